@@ -1,0 +1,11 @@
+namespace QuaviRix
+{
+    /// <summary>
+    /// Physical link to the device: serial port or Bluetooth Low Energy.
+    /// </summary>
+    public enum CommunicationType
+    {
+        Serial,
+        BluetoothLowEnergyService,
+    }
+}

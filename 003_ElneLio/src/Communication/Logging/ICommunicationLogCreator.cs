@@ -1,0 +1,10 @@
+namespace ElneLio.Communication.Logging
+{
+    /// <summary>
+    /// Factory so each session can obtain its own log instance.
+    /// </summary>
+    public interface ICommunicationLogCreator
+    {
+        ICommunicationLog Create();
+    }
+}
