@@ -113,6 +113,11 @@ namespace DlmsAPI
     public enum CONFORMANCE_BLOCK
     {
         /// <summary>
+        /// Żaden bit nie jest ustawiony (brak wynegocjowanych usług)
+        /// </summary>
+        None = 0,
+
+        /// <summary>
         /// Bit  na pozycji 24 (bit23) jest zarezerwowany dla innych przeznaczeń
         /// </summary>
         Reserved0 = (1 << 23),

@@ -394,7 +394,7 @@ namespace DlmsAPI
                     stoCBuffer.AddRange(stoC);
                     try
                     {
-                        CosemMember member = CosemMember.Create("0-0:40.0.0.255", 15, 0, 1, CosemMemberType.method);
+                        CosemMember member = CosemMember.Create("0-0:40.0.0.255", 15, 0, 1, CosemMemberType.METHOD);
                         RequestResult rr = DoTransactionActionRequest(member, stoCBuffer);
                         rr.CheckResponseStatus();
                         ByteBuffer response = rr.ResponseData;

@@ -9,6 +9,10 @@ namespace DlmsAPI
     public enum PDU : byte
     {
         none = 0x00,
+        /// <summary>
+        /// No valid PDU; the same value as none.
+        /// </summary>
+        INVALID_PDU = none,
         initiateRequest = 0x01,
         readRequest = 0x05,
         writeRequest = 0x06,
@@ -70,7 +74,16 @@ namespace DlmsAPI
         ded_set_response = 0xd5,
         ded_action_response = 0xd7,
         exceptionResponse = 0xd8,
-        general_glo_ciphering = 0xdb
+        general_glo_ciphering = 0xdb,
+        /// <summary>
+        /// general-ded-ciphering: a message ciphered with a dedicated key.
+        /// </summary>
+        ge_dedMessage = 0xdc,
+        /// <summary>
+        /// Ciphered get or read reply whose tag is followed directly by the 8-byte server system
+        /// title.
+        /// </summary>
+        glo_get_or_read_dedicatedResponse = 0xdd
     }
 
     public enum Service : byte

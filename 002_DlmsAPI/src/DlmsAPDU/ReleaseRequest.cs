@@ -118,7 +118,7 @@ namespace DlmsAPI.DlmsAPDU
         /// </summary>
         internal void BuildFrame(COSEM_CONTEXT context, Ciphering ciphering, InitiateRequest currentInitiateRequest)
         {
-            this.Reason = ReleaseRequestReason.normal;
+            this.Reason = ReleaseRequestReason.Normal;
             if (ciphering != null)
             {
                 var rawApdu = currentInitiateRequest.ConvertToByteRepresentation();

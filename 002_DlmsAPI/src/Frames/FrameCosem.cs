@@ -106,6 +106,14 @@ namespace DlmsAPI.Frames
             parseSend();
         }
 
+        /// <summary>
+        /// Takes a plain request to send, without a reply and without ciphering.
+        /// </summary>
+        public void setDeprecated(ByteBuffer send)
+        {
+            setDeprecated(send, null, null);
+        }
+
         public void set(IFrame f)
         {
             clearWithBuffers();

@@ -1,0 +1,252 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using CosemDlmsUtilities.CosemTypes;
+using DlmsAPI.Exceptions;
+using DlmsAPI.Properties;
+
+namespace DlmsAPI
+{
+    /// <summary>
+    /// Global ciphering of DLMS APDUs with AES-GCM: authenticated encryption under the unicast key,
+    /// a 12-byte tag, the sender's system title and invocation counter as IV, and the security
+    /// control byte followed by the authentication key as additional authenticated data.
+    /// </summary>
+    public class Ciphering
+    {
+        public enum GCM_DIRECTION
+        {
+            GCM_ENCRYPT,
+            GCM_DECRYPT
+        }
+
+        /// <summary>
+        /// The client's system title, the same one the AARQ sends as calling AP title.
+        /// </summary>
+        private const string ClientSystemTitle = "444E563031323335";
+
+        protected byte SecurityControl = 0x30; // Authentication and encryption
+        protected ByteBuffer ApplicationName; // Client system title
+        protected ByteBuffer MeterName; // Server system title
+        protected ByteBuffer AuthenticationKey;
+        protected ByteBuffer UnicastKey;
+        protected ByteBuffer BroadcastKey;
+        protected uint InvocationCounterReceived;
+        protected uint InvocationCounterOffsetForTest;
+        private bool _invocationCounterReceivedSet;
+
+        /// <summary>
+        /// Invocation counter for the next frame sent.
+        /// </summary>
+        public uint InvocationCounterSend { get; set; }
+
+        public Ciphering()
+        {
+            ApplicationName = new ByteBuffer(ClientSystemTitle);
+            InvocationCounterSend = 1;
+        }
+
+        /// <summary>
+        /// Copy with its own buffers; the counters go on from the same values.
+        /// </summary>
+        public Ciphering Clone()
+        {
+            Ciphering cloned = (Ciphering)MemberwiseClone();
+            cloned.ApplicationName = ApplicationName?.Clone();
+            cloned.MeterName = MeterName?.Clone();
+            cloned.AuthenticationKey = AuthenticationKey?.Clone();
+            cloned.UnicastKey = UnicastKey?.Clone();
+            cloned.BroadcastKey = BroadcastKey?.Clone();
+            return (cloned);
+        }
+
+        public ByteBuffer GetMeterName()
+        {
+            return (MeterName);
+        }
+
+        public void SetMeterName(ByteBuffer meterName)
+        {
+            MeterName = meterName;
+        }
+
+        public void SetMeterName(string meterName)
+        {
+            MeterName = new ByteBuffer(Encoding.ASCII.GetBytes(meterName));
+        }
+
+        public void SetSystemTitle(byte[] systemTitle)
+        {
+            ApplicationName = new ByteBuffer(systemTitle);
+        }
+
+        public void SetAuthenticationKey(byte[] key)
+        {
+            AuthenticationKey = key == null ? null : new ByteBuffer(key);
+        }
+
+        public void SetUnicastKey(byte[] key)
+        {
+            UnicastKey = key == null ? null : new ByteBuffer(key);
+        }
+
+        public void SetBroadcastKey(byte[] key)
+        {
+            BroadcastKey = key == null ? null : new ByteBuffer(key);
+        }
+
+        /// <summary>
+        /// Takes the counter of a received frame; a counter not above the last one received is a
+        /// replay and is refused.
+        /// </summary>
+        public void SetConsecutiveInvocationCounterReceived(uint invocationCounter)
+        {
+            if (_invocationCounterReceivedSet && invocationCounter <= InvocationCounterReceived)
+            {
+                throw new CipheringFrameCounterException(string.Format("Invocation counter received {0} is not above the last one {1}", invocationCounter, InvocationCounterReceived));
+            }
+            SetFirstInvocationCounterReceived(invocationCounter);
+        }
+
+        /// <summary>
+        /// Takes the counter of a received frame that starts a new sequence, without comparing it.
+        /// </summary>
+        public void SetFirstInvocationCounterReceived(uint invocationCounter)
+        {
+            InvocationCounterReceived = invocationCounter;
+            _invocationCounterReceivedSet = true;
+        }
+
+        /// <summary>
+        /// Encrypt a pdu
+        /// </summary>
+        /// <param name="data">pdu to encrypt</param>
+        /// <returns>Security control, invocation counter, ciphered pdu and tag</returns>
+        public virtual ByteBuffer Encrypt(ByteBuffer data)
+        {
+            ByteBuffer iv = new ByteBuffer();
+            iv.AddRange(ApplicationName);
+            iv.AddUInt32(InvocationCounterSend);
+
+            ByteBuffer aad = new ByteBuffer();
+            aad.AddUInt8(SecurityControl);
+            aad.AddRange(AuthenticationKey);
+
+            ByteBuffer cipheredData;
+            GcmMemory(out cipheredData, iv, UnicastKey, aad, data, GCM_DIRECTION.GCM_ENCRYPT, false, 3);
+
+            ByteBuffer returned = new ByteBuffer();
+            returned.AddUInt8(SecurityControl);
+            returned.AddUInt32(InvocationCounterSend);
+            returned.AddRange(cipheredData);
+            InvocationCounterSend++;
+            InvocationCounterSend += InvocationCounterOffsetForTest; // Only for test
+            return (returned);
+        }
+
+        /// <summary>
+        /// Decrypt a pdu sent by the meter, under its system title and the counter received
+        /// </summary>
+        /// <param name="data">Ciphered pdu followed by the tag</param>
+        /// <returns>Plain pdu</returns>
+        public virtual ByteBuffer Decrypt(ByteBuffer data)
+        {
+            return (DecryptWithTitle(data, InvocationCounterReceived, MeterName));
+        }
+
+        /// <summary>
+        /// Decrypt a pdu this client sent, under its own system title
+        /// </summary>
+        public virtual ByteBuffer DecryptSendWithSystemTitle(ByteBuffer data, uint invocationCounter)
+        {
+            return (DecryptWithTitle(data, invocationCounter, ApplicationName));
+        }
+
+        internal virtual ByteBuffer EncryptWithAuthenticationAndEncryption(ByteBuffer data)
+        {
+            return (Encrypt(data));
+        }
+
+        internal virtual ByteBuffer DecryptWithAuthenticationAndEncryption(ByteBuffer cipheredData)
+        {
+            return (Decrypt(cipheredData));
+        }
+
+        private ByteBuffer DecryptWithTitle(ByteBuffer data, uint invocationCounter, ByteBuffer title)
+        {
+            ByteBuffer iv = new ByteBuffer();
+            iv.AddRange(title);
+            iv.AddUInt32(invocationCounter);
+
+            ByteBuffer aad = new ByteBuffer();
+            aad.AddUInt8(SecurityControl);
+            aad.AddRange(AuthenticationKey);
+
+            ByteBuffer plainData;
+            GcmMemory(out plainData, iv, UnicastKey, aad, data, GCM_DIRECTION.GCM_DECRYPT, false, 3);
+            return (plainData);
+        }
+
+        /// <summary>
+        /// AES-GCM over buffers. Encrypting gives the ciphered input followed by the tag; decrypting
+        /// takes the ciphered input followed by the tag and gives the plain input, or throws when
+        /// the tag does not match. With withoutTag no tag is written or checked.
+        /// </summary>
+        /// <param name="output">Result</param>
+        /// <param name="iv">Nonce: system title and invocation counter (12 bytes)</param>
+        /// <param name="key">Block cipher key</param>
+        /// <param name="aad">Data authenticated but not encrypted</param>
+        /// <param name="input">Data to encrypt or decrypt</param>
+        /// <param name="direction">Encrypt or decrypt</param>
+        /// <param name="withoutTag">Encryption only</param>
+        /// <param name="tagSizeInWords">Tag length in 32-bit words</param>
+        protected void GcmMemory(out ByteBuffer output, ByteBuffer iv, ByteBuffer key, ByteBuffer aad, ByteBuffer input, GCM_DIRECTION direction, bool withoutTag, int tagSizeInWords)
+        {
+            if (key == null)
+            {
+                throw new ArgumentNullException(nameof(key), string.Format(Messages.CanTBeNull, "key"));
+            }
+            int tagSize = tagSizeInWords * 4;
+            byte[] nonce = iv.ToArray();
+            byte[] associatedData = aad == null ? new byte[0] : aad.ToArray();
+            byte[] source = input.ToArray();
+
+            using (AesGcm aes = new AesGcm(key.ToArray(), tagSize))
+            {
+                if (direction == GCM_DIRECTION.GCM_ENCRYPT || withoutTag)
+                {
+                    // The counter-mode keystream is the same both ways, so without a tag to check
+                    // decrypting is encrypting again.
+                    byte[] result = new byte[source.Length];
+                    byte[] tag = new byte[tagSize];
+                    aes.Encrypt(nonce, source, result, tag, associatedData);
+                    output = new ByteBuffer(result);
+                    if (!withoutTag)
+                    {
+                        output.AddRange(tag);
+                    }
+                    return;
+                }
+
+                if (source.Length < tagSize)
+                {
+                    throw new CipheringMessageAuthenticationCodeCheckingException(Messages.msgAuthenticationFailure);
+                }
+                byte[] ciphered = new byte[source.Length - tagSize];
+                byte[] receivedTag = new byte[tagSize];
+                Array.Copy(source, 0, ciphered, 0, ciphered.Length);
+                Array.Copy(source, ciphered.Length, receivedTag, 0, tagSize);
+                byte[] plain = new byte[ciphered.Length];
+                try
+                {
+                    aes.Decrypt(nonce, ciphered, receivedTag, plain, associatedData);
+                }
+                catch (CryptographicException)
+                {
+                    throw new CipheringMessageAuthenticationCodeCheckingException(Messages.msgAuthenticationFailure);
+                }
+                output = new ByteBuffer(plain);
+            }
+        }
+    }
+}

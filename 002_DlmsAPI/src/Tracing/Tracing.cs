@@ -1,0 +1,4 @@
+namespace DlmsAPI.Tracing
+{
+    // The APDU files import this namespace; it holds no types yet.
+}
