@@ -1,0 +1,10 @@
+namespace CosemDlmsUtilities.CosemHelpers
+{
+    /// <summary>
+    /// The namespace holds no public type; DlmsAPI names it in its usings. A namespace is seen by
+    /// another assembly only when it holds a type, hence this empty one.
+    /// </summary>
+    internal static class NamespaceDoc
+    {
+    }
+}
