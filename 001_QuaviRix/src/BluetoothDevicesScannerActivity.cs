@@ -184,10 +184,10 @@ namespace QuaviRix
             }
 
             string deviceIdString = ((TextView) e.View).Text;
-            if (deviceIdString != null)
+            // Only device rows hold name and address on separate lines; the placeholder row
+            // picks nothing.
+            if (deviceIdString != null && deviceIdString.Contains('\n'))
             {
-                // A row holds name and address on separate lines; data[1] needs both parts, which
-                // the placeholder row lacks.
                 string[] data = deviceIdString.Split('\n', StringSplitOptions.RemoveEmptyEntries);
 
                 string nameOnly = data[0];

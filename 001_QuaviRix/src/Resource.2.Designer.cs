@@ -1,7 +1,6 @@
 #pragma warning disable 1591
 
 namespace QuaviRix {
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.3.99.109")]
     public partial class Resource {
         
         public static void UpdateIdValues() {
