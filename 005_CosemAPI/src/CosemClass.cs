@@ -1,5 +1,6 @@
 #region
 
+using CosemAPI.CosemClassInformations;
 using CosemAPI.Enums;
 using CosemAPI.Exceptions;
 using CosemAPI.Properties;

@@ -1,6 +1,7 @@
 #region Using section
 
 using ElneLio;
+using System;
 using CosemAPI.Enums;
 using CosemAPI.Structures;
 using CosemDlmsUtilities;

@@ -64,12 +64,12 @@ namespace CosemAPI.Structures
         public AccessRight(int numberOfAttributes, int numberOfMethods)
         {
             // Ids run 1..N in order and are cast to sbyte, so counts above 127 wrap to negative
-            // ids. Every attribute starts READ_WRITE with null selectors, and every method starts
+            // ids. Every attribute starts READ_AND_WRITE with null selectors, and every method starts
             // ACCESS.
             this.AttributesAccess = new System.Collections.Generic.List<AttributeAccess>(numberOfAttributes);
             for (int i = 1; i <= numberOfAttributes; i++)
             {
-                this.AttributesAccess.Add(new AttributeAccess((sbyte)i, Enums.AttributeAccessMode.READ_WRITE, null));                
+                this.AttributesAccess.Add(new AttributeAccess((sbyte)i, Enums.AttributeAccessMode.READ_AND_WRITE, null));                
             }
             this.MethodsAccess = new System.Collections.Generic.List<MethodAccess>(numberOfMethods);
             for (int i = 1; i <= numberOfMethods; i++)

@@ -116,7 +116,7 @@ namespace CosemAPI.Structures
                 // becomes "1,2". An empty string throws ArgumentOutOfRangeException.
                 selektorsString = selektorsString.Remove(0, 1);
                 selektorsString = selektorsString.Remove(selektorsString.Length - 1, 1);
-                string[] accessSelectorsTab = StringManipulation.CosemAPIUtilities.DecomposeStringToSequenceOfValues(selektorsString).ToArray();
+                string[] accessSelectorsTab = CosemAPIUtilities.DecomposeStringToSequenceOfValues(selektorsString).ToArray();
                 AccessSelectors = new List<sbyte>();
                 foreach (string val in accessSelectorsTab)
                 {

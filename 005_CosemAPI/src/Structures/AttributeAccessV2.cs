@@ -79,7 +79,7 @@ namespace CosemAPI.Structures
             {
                 selektorsString = selektorsString.Remove(0, 1);
                 selektorsString = selektorsString.Remove(selektorsString.Length - 1, 1);
-                string[] accessSelectorsTab = StringManipulation.CosemAPIUtilities.DecomposeStringToSequenceOfValues(selektorsString).ToArray();
+                string[] accessSelectorsTab = CosemAPIUtilities.DecomposeStringToSequenceOfValues(selektorsString).ToArray();
                 AccessSelectors = new List<sbyte>();
                 foreach (string val in accessSelectorsTab)
                 {
