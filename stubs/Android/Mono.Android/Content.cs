@@ -1,0 +1,356 @@
+// Stand-in for Android.Content of Mono.Android: Context (system services, broadcasts, resources of the one
+// installed app), Intent/IntentFilter, BroadcastReceiver, the clipboard, DialogClickEventArgs and Res.Resources.
+using System;
+using System.Collections.Generic;
+using AndroidStandIn;
+
+namespace Android.Content
+{
+    public abstract partial class Context : Java.Lang.Object
+    {
+        public const string ClipboardService = "clipboard";
+        public const string BluetoothService = "bluetooth";
+        public const string UsbService = "usb";
+        public const string LocationService = "location";
+        public const string LayoutInflaterService = "layout_inflater";
+
+        public virtual Res.Resources Resources => Phone.Resources;
+
+        public virtual string PackageName => Phone.Package.PackageName;
+
+        public virtual Context ApplicationContext => Android.App.Application.Context;
+
+        public virtual Java.Lang.Object GetSystemService(string name) => Phone.GetSystemService(name);
+
+        public string GetString(int resId) => Resources.GetString(resId);
+
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            Phone.RegisterReceiver(receiver, filter, this);
+            return null;
+        }
+
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.UnregisterReceiver(receiver);
+
+        public virtual void SendBroadcast(Intent intent) => Phone.SendBroadcast(intent);
+
+        public virtual void StartActivity(Intent intent) => Phone.StartActivity(intent, null, -1);
+
+        public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));
+    }
+
+    public partial class ContextWrapper : Context
+    {
+    }
+
+    public abstract partial class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public partial class IntentFilter : Java.Lang.Object
+    {
+        private readonly List<string> _actions = new List<string>();
+
+        public IntentFilter()
+        {
+        }
+
+        public IntentFilter(string action)
+        {
+            AddAction(action);
+        }
+
+        public void AddAction(string action) => _actions.Add(action);
+
+        public bool HasAction(string action) => _actions.Contains(action);
+
+        public int CountActions() => _actions.Count;
+    }
+
+    public partial class Intent : Java.Lang.Object
+    {
+        public const string ActionMain = "android.intent.action.MAIN";
+
+        private readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
+
+        public Intent()
+        {
+        }
+
+        public Intent(string action)
+        {
+            Action = action;
+        }
+
+        public Intent(Context packageContext, Type type)
+        {
+            ComponentType = type;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
+        public string Action { get; set; }
+
+        public Android.Net.Uri Data { get; set; }
+
+        /// <summary>The activity class the intent names (what a ComponentName would say).</summary>
+        public Type ComponentType { get; set; }
+
+        public Intent SetClass(Context packageContext, Type type)
+        {
+            ComponentType = type;
+            return this;
+        }
+
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
+
+        private Intent Put(string name, object value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string value) => Put(name, value);
+        public Intent PutExtra(string name, bool value) => Put(name, value);
+        public Intent PutExtra(string name, int value) => Put(name, value);
+        public Intent PutExtra(string name, short value) => Put(name, value);
+        public Intent PutExtra(string name, long value) => Put(name, value);
+        public Intent PutExtra(string name, double value) => Put(name, value);
+        public Intent PutExtra(string name, byte[] value) => Put(name, value);
+        public Intent PutExtra(string name, string[] value) => Put(name, value);
+        public Intent PutExtra(string name, Android.OS.IParcelable value) => Put(name, value);
+
+        public bool HasExtra(string name) => _extras.ContainsKey(name);
+
+        private T Get<T>(string name, T defaultValue) => _extras.TryGetValue(name, out object v) && v is T t ? t : defaultValue;
+
+        public string GetStringExtra(string name) => Get<string>(name, null);
+        public bool GetBooleanExtra(string name, bool defaultValue) => Get(name, defaultValue);
+        public int GetIntExtra(string name, int defaultValue) => Get(name, defaultValue);
+        public short GetShortExtra(string name, short defaultValue) => Get(name, defaultValue);
+        public long GetLongExtra(string name, long defaultValue) => Get(name, defaultValue);
+        public double GetDoubleExtra(string name, double defaultValue) => Get(name, defaultValue);
+        public byte[] GetByteArrayExtra(string name) => Get<byte[]>(name, null);
+        public string[] GetStringArrayExtra(string name) => Get<string[]>(name, null);
+        public Android.OS.IParcelable GetParcelableExtra(string name) => Get<Android.OS.IParcelable>(name, null);
+    }
+
+    public partial class ActivityNotFoundException : Java.Lang.RuntimeException
+    {
+        public ActivityNotFoundException() { }
+        public ActivityNotFoundException(string message) : base(message) { }
+    }
+
+    public partial class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which)
+        {
+            Which = which;
+        }
+
+        public int Which { get; }
+    }
+
+    public partial class ClipData : Java.Lang.Object
+    {
+        private readonly List<Item> _items = new List<Item>();
+
+        public ClipData(string label, Item item)
+        {
+            Label = label;
+            _items.Add(item);
+        }
+
+        public string Label { get; }
+
+        public int ItemCount => _items.Count;
+
+        public Item GetItemAt(int index) => _items[index];
+
+        public void AddItem(Item item) => _items.Add(item);
+
+        public static ClipData NewPlainText(string label, string text) => new ClipData(label, new Item(text));
+
+        public partial class Item : Java.Lang.Object
+        {
+            public Item(string text)
+            {
+                Text = text;
+            }
+
+            public string Text { get; }
+
+            public string CoerceToText(Context context) => Text ?? "";
+        }
+    }
+
+    public partial class ClipboardManager : Java.Lang.Object
+    {
+        private ClipData _clip;
+
+        public ClipData PrimaryClip
+        {
+            get { lock (this) { return _clip; } }
+            set { lock (this) { _clip = value; } }
+        }
+
+        public bool HasPrimaryClip => PrimaryClip != null;
+
+        public void ClearPrimaryClip() => PrimaryClip = null;
+    }
+}
+
+namespace Android.Content.PM
+{
+    [Flags]
+    public enum ConfigChanges
+    {
+        Mcc = 1,
+        Mnc = 2,
+        Locale = 4,
+        Touchscreen = 8,
+        Keyboard = 16,
+        KeyboardHidden = 32,
+        Navigation = 64,
+        Orientation = 128,
+        ScreenLayout = 256,
+        UiMode = 512,
+        ScreenSize = 1024,
+        SmallestScreenSize = 2048,
+        Density = 4096,
+        LayoutDirection = 8192,
+        FontScale = 1073741824
+    }
+
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Landscape = 0,
+        Portrait = 1,
+        User = 2,
+        Behind = 3,
+        Sensor = 4,
+        Nosensor = 5
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2,
+        SingleInstance = 3
+    }
+}
+
+namespace Android.Content.Res
+{
+    public partial class Resources : Java.Lang.Object
+    {
+        private readonly AppPackage _package;
+
+        internal Resources(AppPackage package)
+        {
+            _package = package;
+        }
+
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+
+        public string GetString(int id) => _package.GetString(id);
+
+        public string GetString(int id, params Java.Lang.Object[] formatArgs) => string.Format(ToNetFormat(_package.GetString(id)), formatArgs);
+
+        public string GetText(int id) => _package.GetString(id);
+
+        /// <summary>Resource id of a name, looked up in the app's Resource designer ("id" -> Resource.Id ...); 0 when absent.</summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            if (string.IsNullOrEmpty(defType) && name.Contains("/"))
+            {
+                defType = name.Substring(0, name.IndexOf('/')).Split(':')[^1];
+                name = name.Substring(name.IndexOf('/') + 1);
+            }
+            string kind = defType == null ? null : char.ToUpperInvariant(defType[0]) + defType.Substring(1);
+            return kind == null ? 0 : _package.Id(kind, name);
+        }
+
+        public string GetResourceEntryName(int resid) =>
+            _package.Name("Id", resid) ?? _package.Name("String", resid) ?? _package.Name("Layout", resid) ??
+            throw new NotFoundException("Resource ID #0x" + resid.ToString("x"));
+
+        private static string ToNetFormat(string javaFormat)
+        {
+            // %1$s / %s placeholders of Android strings become {0} .. of .NET.
+            var sb = new System.Text.StringBuilder();
+            int next = 0;
+            for (int i = 0; i < javaFormat.Length; i++)
+            {
+                char c = javaFormat[i];
+                if (c == '%' && i + 1 < javaFormat.Length)
+                {
+                    int j = i + 1;
+                    int index = -1;
+                    int k = j;
+                    while (k < javaFormat.Length && char.IsDigit(javaFormat[k]))
+                    {
+                        k++;
+                    }
+                    if (k > j && k < javaFormat.Length && javaFormat[k] == '$')
+                    {
+                        index = int.Parse(javaFormat.Substring(j, k - j)) - 1;
+                        j = k + 1;
+                    }
+                    if (j < javaFormat.Length && "sdf".IndexOf(javaFormat[j]) >= 0)
+                    {
+                        sb.Append('{').Append(index >= 0 ? index : next++).Append('}');
+                        i = j;
+                        continue;
+                    }
+                    if (javaFormat[j] == '%')
+                    {
+                        sb.Append('%');
+                        i = j;
+                        continue;
+                    }
+                }
+                if (c == '{' || c == '}')
+                {
+                    sb.Append(c);
+                }
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
+        public partial class NotFoundException : Java.Lang.RuntimeException
+        {
+            public NotFoundException() { }
+            public NotFoundException(string message) : base(message) { }
+        }
+    }
+}
+
+namespace Android.Net
+{
+    public partial class Uri : Java.Lang.Object
+    {
+        private readonly string _text;
+
+        protected Uri(string text)
+        {
+            _text = text;
+        }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public override string ToString() => _text;
+    }
+}

@@ -1,0 +1,695 @@
+// Stand-in for Android.Bluetooth's GATT client (BluetoothGatt, BluetoothGattCallback, services, characteristics,
+// descriptors) as ElneLio.ForAndroid uses it, and for the BLE optical probe on the other side of the link
+// (GattProbe). A GATT connection goes to a device of the devices file; the probe forwards what is written to its TX
+// characteristic to the device's far end (the meter stand-in on loopback host:port) and notifies what comes back
+// on its RX characteristic. Callbacks arrive asynchronously, each on its own thread, as the code relies on;
+// notifications come in order from the thread that reads the far end.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using AndroidStandIn;
+using Java.Util;
+
+namespace Android.Bluetooth
+{
+    public enum GattStatus
+    {
+        Success = 0,
+        ReadNotPermitted = 2,
+        WriteNotPermitted = 3,
+        RequestNotSupported = 6,
+        Failure = 257
+    }
+
+    [Flags]
+    public enum GattProperty
+    {
+        Broadcast = 1,
+        Read = 2,
+        WriteNoResponse = 4,
+        Write = 8,
+        Notify = 16,
+        Indicate = 32,
+        SignedWrite = 64,
+        ExtendedProps = 128
+    }
+
+    public enum GattWriteType
+    {
+        NoResponse = 1,
+        Default = 2,
+        Signed = 4
+    }
+
+    public enum ProfileState
+    {
+        Disconnected = 0,
+        Connecting = 1,
+        Connected = 2,
+        Disconnecting = 3
+    }
+
+    public enum ProfileType
+    {
+        Headset = 1,
+        A2dp = 2,
+        Health = 3,
+        Gatt = 7,
+        GattServer = 8
+    }
+
+    public enum State
+    {
+        Disconnected = 0,
+        Connecting = 1,
+        Connected = 2,
+        Disconnecting = 3,
+        Off = 10,
+        TurningOn = 11,
+        On = 12,
+        TurningOff = 13
+    }
+
+    public enum ScanMode
+    {
+        None = 20,
+        Connectable = 21,
+        ConnectableDiscoverable = 23
+    }
+
+    public sealed partial class BluetoothAdapter
+    {
+        /// <summary>The stand-in phone is connectable and discoverable.</summary>
+        public ScanMode ScanMode => ScanMode.ConnectableDiscoverable;
+    }
+
+    public sealed partial class BluetoothDevice
+    {
+        /// <summary>Starts a GATT connection; the callback hears OnConnectionStateChange on another thread.</summary>
+        public BluetoothGatt ConnectGatt(Android.Content.Context context, bool autoConnect, BluetoothGattCallback callback)
+        {
+            var gatt = new BluetoothGatt(this, callback);
+            gatt.Start();
+            return gatt;
+        }
+    }
+
+    public partial class BluetoothManager
+    {
+        public ProfileState GetConnectionState(BluetoothDevice device, ProfileType profile)
+        {
+            return device != null && BluetoothGatt.ConnectedAddresses().Contains(device.Address) ? ProfileState.Connected : ProfileState.Disconnected;
+        }
+
+        public IList<BluetoothDevice> GetConnectedDevices(ProfileType profile)
+        {
+            var addresses = BluetoothGatt.ConnectedAddresses();
+            return Neighbourhood.Bluetooth().Where(d => addresses.Contains(d.Address)).ToList();
+        }
+    }
+
+    public abstract partial class BluetoothGattCallback : Java.Lang.Object
+    {
+        public virtual void OnConnectionStateChange(BluetoothGatt gatt, GattStatus status, ProfileState newState) { }
+        public virtual void OnServicesDiscovered(BluetoothGatt gatt, GattStatus status) { }
+        public virtual void OnMtuChanged(BluetoothGatt gatt, int mtu, GattStatus status) { }
+        public virtual void OnCharacteristicRead(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, GattStatus status) { }
+        public virtual void OnCharacteristicWrite(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, GattStatus status) { }
+        public virtual void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic) { }
+        public virtual void OnDescriptorWrite(BluetoothGatt gatt, BluetoothGattDescriptor descriptor, GattStatus status) { }
+    }
+
+    public partial class BluetoothGattService : Java.Lang.Object
+    {
+        internal BluetoothGattService(UUID uuid)
+        {
+            Uuid = uuid;
+        }
+
+        public UUID Uuid { get; }
+
+        public IList<BluetoothGattCharacteristic> Characteristics { get; } = new List<BluetoothGattCharacteristic>();
+    }
+
+    public partial class BluetoothGattCharacteristic : Java.Lang.Object
+    {
+        private byte[] _value;
+
+        internal BluetoothGattCharacteristic(UUID uuid, GattProperty properties)
+        {
+            Uuid = uuid;
+            Properties = properties;
+            WriteType = (properties & GattProperty.Write) == 0 && (properties & GattProperty.WriteNoResponse) != 0 ? GattWriteType.NoResponse : GattWriteType.Default;
+        }
+
+        public UUID Uuid { get; }
+
+        public GattProperty Properties { get; }
+
+        public GattWriteType WriteType { get; set; }
+
+        public IList<BluetoothGattDescriptor> Descriptors { get; } = new List<BluetoothGattDescriptor>();
+
+        /// <summary>Set by SetCharacteristicNotification on this side of the link.</summary>
+        internal bool NotificationsEnabled;
+
+        public byte[] GetValue() => _value;
+
+        public bool SetValue(byte[] value)
+        {
+            _value = value == null ? null : (byte[])value.Clone();
+            return true;
+        }
+    }
+
+    public partial class BluetoothGattDescriptor : Java.Lang.Object
+    {
+        private byte[] _value;
+
+        internal BluetoothGattDescriptor(UUID uuid, BluetoothGattCharacteristic characteristic)
+        {
+            Uuid = uuid;
+            Characteristic = characteristic;
+        }
+
+        public static IList<byte> EnableNotificationValue => new byte[] { 0x01, 0x00 };
+
+        public static IList<byte> EnableIndicationValue => new byte[] { 0x02, 0x00 };
+
+        public static IList<byte> DisableNotificationValue => new byte[] { 0x00, 0x00 };
+
+        public UUID Uuid { get; }
+
+        public BluetoothGattCharacteristic Characteristic { get; }
+
+        public byte[] GetValue() => _value;
+
+        public bool SetValue(byte[] value)
+        {
+            _value = value == null ? null : (byte[])value.Clone();
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// One GATT client connection to a device of the devices file. The device end is a GattProbe (one per address,
+    /// kept between connections, so what was written to it stays).
+    /// </summary>
+    public partial class BluetoothGatt : Java.Lang.Object
+    {
+        /// <summary>Android's default ATT MTU and its largest one.</summary>
+        internal const int DefaultMtu = 23;
+        internal const int MaxMtu = 517;
+
+        private static readonly List<BluetoothGatt> Open = new List<BluetoothGatt>();
+
+        private readonly BluetoothGattCallback _callback;
+        private readonly object _sync = new object();
+        private GattProbe _probe;
+        private List<BluetoothGattService> _services = new List<BluetoothGattService>();
+        private bool _connected;
+        private bool _closed;
+
+        internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback)
+        {
+            Device = device;
+            _callback = callback;
+        }
+
+        public BluetoothDevice Device { get; }
+
+        public IList<BluetoothGattService> Services
+        {
+            get { lock (_sync) { return _services.ToList(); } }
+        }
+
+        internal int Mtu { get; private set; } = DefaultMtu;
+
+        internal static HashSet<string> ConnectedAddresses()
+        {
+            lock (Open)
+            {
+                return new HashSet<string>(Open.Where(g => g._connected).Select(g => g.Device.Address));
+            }
+        }
+
+        /// <summary>Runs a callback on a thread of its own (the code waits inside callbacks for other callbacks).</summary>
+        private void Callback(Action<BluetoothGattCallback> call)
+        {
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    call(_callback);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("BluetoothGattCallback threw: " + e);
+                }
+            });
+            thread.IsBackground = true;
+            thread.Name = "GATT callback";
+            thread.Start();
+        }
+
+        internal void Start()
+        {
+            Callback(callback =>
+            {
+                // Only a device that is near the phone (listed in the devices file) answers.
+                bool near = Neighbourhood.Bluetooth().Any(d => string.Equals(d.Address, Device.Address, StringComparison.OrdinalIgnoreCase));
+                lock (_sync)
+                {
+                    if (_closed)
+                    {
+                        return;
+                    }
+                    if (near)
+                    {
+                        _probe = GattProbe.For(Device);
+                        _probe.Attach(this);
+                        _connected = true;
+                    }
+                }
+                if (!near)
+                {
+                    Thread.Sleep(1000);
+                    // 133 is the GATT_ERROR Android reports when a direct connection cannot be made.
+                    callback.OnConnectionStateChange(this, (GattStatus)133, ProfileState.Disconnected);
+                    return;
+                }
+                lock (Open)
+                {
+                    Open.Add(this);
+                }
+                callback.OnConnectionStateChange(this, GattStatus.Success, ProfileState.Connected);
+            });
+        }
+
+        private bool Connected
+        {
+            get { lock (_sync) { return _connected && !_closed; } }
+        }
+
+        public bool DiscoverServices()
+        {
+            if (!Connected)
+            {
+                return false;
+            }
+            Callback(callback =>
+            {
+                lock (_sync)
+                {
+                    _services = _probe.BuildServices();
+                }
+                callback.OnServicesDiscovered(this, GattStatus.Success);
+            });
+            return true;
+        }
+
+        public bool RequestMtu(int mtu)
+        {
+            if (!Connected)
+            {
+                return false;
+            }
+            Callback(callback =>
+            {
+                int agreed = Math.Max(DefaultMtu, Math.Min(mtu, MaxMtu));
+                Mtu = agreed;
+                callback.OnMtuChanged(this, agreed, GattStatus.Success);
+            });
+            return true;
+        }
+
+        public bool SetCharacteristicNotification(BluetoothGattCharacteristic characteristic, bool enable)
+        {
+            if (characteristic == null || !Connected)
+            {
+                return false;
+            }
+            characteristic.NotificationsEnabled = enable;
+            return true;
+        }
+
+        public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic)
+        {
+            if (characteristic == null || !Connected ||
+                (characteristic.Properties & (GattProperty.Write | GattProperty.WriteNoResponse)) == 0)
+            {
+                return false;
+            }
+            byte[] value = characteristic.GetValue() ?? new byte[0];
+            Callback(callback =>
+            {
+                GattStatus status = _probe.Write(this, characteristic.Uuid, value);
+                callback.OnCharacteristicWrite(this, characteristic, status);
+            });
+            return true;
+        }
+
+        public bool ReadCharacteristic(BluetoothGattCharacteristic characteristic)
+        {
+            if (characteristic == null || !Connected || (characteristic.Properties & GattProperty.Read) == 0)
+            {
+                return false;
+            }
+            Callback(callback =>
+            {
+                byte[] value = _probe.Read(characteristic.Uuid);
+                if (value == null)
+                {
+                    callback.OnCharacteristicRead(this, characteristic, GattStatus.ReadNotPermitted);
+                    return;
+                }
+                characteristic.SetValue(value);
+                callback.OnCharacteristicRead(this, characteristic, GattStatus.Success);
+            });
+            return true;
+        }
+
+        public bool WriteDescriptor(BluetoothGattDescriptor descriptor)
+        {
+            if (descriptor == null || !Connected)
+            {
+                return false;
+            }
+            Callback(callback => callback.OnDescriptorWrite(this, descriptor, GattStatus.Success));
+            return true;
+        }
+
+        /// <summary>Called by the probe: a notification of the characteristic, if this side enabled it (locally and in its CCCD).</summary>
+        internal void Notify(UUID characteristicUuid, byte[] value)
+        {
+            BluetoothGattCharacteristic characteristic;
+            lock (_sync)
+            {
+                if (!_connected || _closed)
+                {
+                    return;
+                }
+                characteristic = _services.SelectMany(s => s.Characteristics).FirstOrDefault(c => c.Uuid.Equals(characteristicUuid));
+            }
+            if (characteristic == null || !characteristic.NotificationsEnabled)
+            {
+                return;
+            }
+            byte[] cccd = characteristic.Descriptors.FirstOrDefault(d => d.Uuid.Equals(GattProbe.Cccd))?.GetValue();
+            if (cccd == null || cccd.Length == 0 || cccd[0] == 0)
+            {
+                return;
+            }
+            characteristic.SetValue(value);
+            _callback.OnCharacteristicChanged(this, characteristic);
+        }
+
+        public void Disconnect()
+        {
+            bool was;
+            lock (_sync)
+            {
+                was = _connected;
+                _connected = false;
+            }
+            Detach();
+            if (was)
+            {
+                Callback(callback => callback.OnConnectionStateChange(this, GattStatus.Success, ProfileState.Disconnected));
+            }
+        }
+
+        public void Close()
+        {
+            lock (_sync)
+            {
+                _closed = true;
+                _connected = false;
+            }
+            Detach();
+        }
+
+        private void Detach()
+        {
+            lock (Open)
+            {
+                Open.Remove(this);
+            }
+            _probe?.Detach(this);
+        }
+    }
+
+    /// <summary>
+    /// The BLE optical probe a device of the devices file stands for: its GATT table (serial port service with TX, RX,
+    /// line settings, sleep delay and firmware version; battery service; TI OAD firmware download service), the values
+    /// written to it, and its optical side, a TCP connection to the device's far end.
+    /// </summary>
+    internal sealed class GattProbe
+    {
+        public static readonly UUID Cccd = UUID.FromString("00002902-0000-1000-8000-00805f9b34fb");
+        private static readonly UUID UserDescription = UUID.FromString("00002901-0000-1000-8000-00805f9b34fb");
+
+        public static readonly UUID SerialService = UUID.FromString("194247d0-7cbc-11e9-089e-2a86e4085a59");
+        public static readonly UUID Tx = UUID.FromString("07005991-b131-3396-014c-664c9867b918");
+        public static readonly UUID Rx = UUID.FromString("07005991-b131-3396-014c-664c9867b913");
+        public static readonly UUID Baud = UUID.FromString("07005991-b131-3396-014c-664c9867b912");
+        public static readonly UUID StopBits = UUID.FromString("07005991-b131-3396-014c-664c9867b911");
+        public static readonly UUID ParityBit = UUID.FromString("07005991-b131-3396-014c-664c9867b910");
+        public static readonly UUID DataBits = UUID.FromString("07005991-b131-3396-014c-664c9867b909");
+        public static readonly UUID SleepDelay = UUID.FromString("07005991-b131-3396-014c-664c9867b920");
+        public static readonly UUID FirmwareVersion = UUID.FromString("07005991-b131-3396-014c-664c9867b977");
+        private static readonly UUID BatteryService = UUID.FromString("0000180f-0000-1000-8000-00805f9b34fb");
+        public static readonly UUID BatteryLevel = UUID.FromString("00002a19-0000-1000-8000-00805f9b34fb");
+        private static readonly UUID OadService = UUID.FromString("f000ffc0-0451-4000-b000-000000000000");
+        public static readonly UUID OadImageIdentify = UUID.FromString("f000ffc1-0451-4000-b000-000000000000");
+        public static readonly UUID OadImageBlock = UUID.FromString("f000ffc2-0451-4000-b000-000000000000");
+        public static readonly UUID OadExtendedControl = UUID.FromString("f000ffc5-0451-4000-b000-000000000000");
+        private static readonly UUID OadResetService = UUID.FromString("f000ffd0-0451-4000-b000-000000000000");
+        public static readonly UUID OadStartOrReset = UUID.FromString("f000ffd1-0451-4000-b000-000000000000");
+
+        private static readonly Dictionary<string, GattProbe> Probes = new Dictionary<string, GattProbe>();
+
+        private readonly object _sync = new object();
+        private readonly List<BluetoothGatt> _clients = new List<BluetoothGatt>();
+        private readonly Dictionary<string, byte[]> _values = new Dictionary<string, byte[]>();
+        private readonly GattOad _oad;
+        private string _farEnd;
+        private TcpClient _optical;
+
+        private GattProbe()
+        {
+            // What a new probe holds: fast mode (19200), 8N1, a sleep delay of 60 s, firmware 1.0.0, full battery.
+            _values[Baud.ToString()] = new byte[] { 0 };
+            _values[DataBits.ToString()] = new byte[] { 8 };
+            _values[ParityBit.ToString()] = new byte[] { 0 };
+            _values[StopBits.ToString()] = new byte[] { 1 };
+            _values[SleepDelay.ToString()] = BitConverter.GetBytes((ushort)60);
+            _values[FirmwareVersion.ToString()] = new byte[] { 1, 0, 0 };
+            _values[BatteryLevel.ToString()] = new byte[] { 100 };
+            _oad = new GattOad(this);
+        }
+
+        public static GattProbe For(BluetoothDevice device)
+        {
+            lock (Probes)
+            {
+                if (!Probes.TryGetValue(device.Address, out GattProbe probe))
+                {
+                    probe = new GattProbe();
+                    Probes[device.Address] = probe;
+                }
+                probe._farEnd = device.FarEnd;
+                return probe;
+            }
+        }
+
+        /// <summary>Each connection discovers its own copies of the probe's services.</summary>
+        public List<BluetoothGattService> BuildServices()
+        {
+            var serial = Service(SerialService,
+                Characteristic(Tx, GattProperty.Write | GattProperty.WriteNoResponse),
+                Characteristic(Rx, GattProperty.Notify, Cccd),
+                Characteristic(Baud, GattProperty.Read | GattProperty.Write | GattProperty.WriteNoResponse, UserDescription),
+                Characteristic(StopBits, GattProperty.Read | GattProperty.Write | GattProperty.WriteNoResponse, UserDescription),
+                Characteristic(ParityBit, GattProperty.Read | GattProperty.Write | GattProperty.WriteNoResponse, UserDescription),
+                Characteristic(DataBits, GattProperty.Read | GattProperty.Write | GattProperty.WriteNoResponse, UserDescription),
+                Characteristic(SleepDelay, GattProperty.Read | GattProperty.Write, UserDescription),
+                Characteristic(FirmwareVersion, GattProperty.Read, UserDescription));
+            var battery = Service(BatteryService, Characteristic(BatteryLevel, GattProperty.Read | GattProperty.Notify, Cccd));
+            var oad = Service(OadService,
+                Characteristic(OadImageIdentify, GattProperty.Write | GattProperty.WriteNoResponse | GattProperty.Notify, Cccd),
+                Characteristic(OadImageBlock, GattProperty.Write | GattProperty.WriteNoResponse | GattProperty.Notify, Cccd),
+                Characteristic(OadExtendedControl, GattProperty.Write | GattProperty.WriteNoResponse | GattProperty.Notify, Cccd));
+            var reset = Service(OadResetService, Characteristic(OadStartOrReset, GattProperty.Write | GattProperty.WriteNoResponse));
+            return new List<BluetoothGattService> { serial, battery, oad, reset };
+        }
+
+        private static BluetoothGattService Service(UUID uuid, params BluetoothGattCharacteristic[] characteristics)
+        {
+            var service = new BluetoothGattService(uuid);
+            foreach (var c in characteristics)
+            {
+                service.Characteristics.Add(c);
+            }
+            return service;
+        }
+
+        private static BluetoothGattCharacteristic Characteristic(UUID uuid, GattProperty properties, params UUID[] descriptors)
+        {
+            var characteristic = new BluetoothGattCharacteristic(uuid, properties);
+            foreach (var d in descriptors)
+            {
+                characteristic.Descriptors.Add(new BluetoothGattDescriptor(d, characteristic));
+            }
+            return characteristic;
+        }
+
+        public void Attach(BluetoothGatt gatt)
+        {
+            lock (_sync)
+            {
+                _clients.Add(gatt);
+            }
+        }
+
+        public void Detach(BluetoothGatt gatt)
+        {
+            TcpClient optical = null;
+            lock (_sync)
+            {
+                _clients.Remove(gatt);
+                if (_clients.Count == 0)
+                {
+                    optical = _optical;
+                    _optical = null;
+                }
+            }
+            optical?.Close();
+        }
+
+        public byte[] Read(UUID uuid)
+        {
+            lock (_sync)
+            {
+                return _values.TryGetValue(uuid.ToString(), out byte[] v) ? (byte[])v.Clone() : null;
+            }
+        }
+
+        public GattStatus Write(BluetoothGatt from, UUID uuid, byte[] value)
+        {
+            if (uuid.Equals(Tx))
+            {
+                return SendToFarEnd(value) ? GattStatus.Success : GattStatus.Failure;
+            }
+            if (uuid.Equals(OadImageIdentify) || uuid.Equals(OadImageBlock) || uuid.Equals(OadExtendedControl) || uuid.Equals(OadStartOrReset))
+            {
+                return _oad.Write(uuid, value);
+            }
+            lock (_sync)
+            {
+                if (!_values.ContainsKey(uuid.ToString()) || uuid.Equals(FirmwareVersion) || uuid.Equals(BatteryLevel))
+                {
+                    return GattStatus.WriteNotPermitted;
+                }
+                _values[uuid.ToString()] = (byte[])value.Clone();
+            }
+            return GattStatus.Success;
+        }
+
+        internal void SetFirmwareVersion(byte[] version)
+        {
+            lock (_sync)
+            {
+                _values[FirmwareVersion.ToString()] = version;
+            }
+        }
+
+        /// <summary>Notifies every connected client (each one delivers only if it enabled the notification).</summary>
+        public void Notify(UUID uuid, byte[] value)
+        {
+            BluetoothGatt[] clients;
+            lock (_sync)
+            {
+                clients = _clients.ToArray();
+            }
+            foreach (var client in clients)
+            {
+                // A notification carries at most MTU - 3 bytes.
+                int size = client.Mtu - 3;
+                for (int offset = 0; offset < value.Length; offset += size)
+                {
+                    client.Notify(uuid, value.Skip(offset).Take(size).ToArray());
+                }
+            }
+        }
+
+        /// <summary>The optical side: bytes go to the far end; a reader thread notifies RX with what comes back.</summary>
+        private bool SendToFarEnd(byte[] data)
+        {
+            TcpClient optical;
+            lock (_sync)
+            {
+                if (_optical == null)
+                {
+                    if (string.IsNullOrEmpty(_farEnd))
+                    {
+                        // No meter in front of the probe: the light goes nowhere.
+                        return true;
+                    }
+                    int colon = _farEnd.LastIndexOf(':');
+                    try
+                    {
+                        _optical = new TcpClient();
+                        _optical.Connect(_farEnd.Substring(0, colon), int.Parse(_farEnd.Substring(colon + 1)));
+                        _optical.NoDelay = true;
+                    }
+                    catch (SocketException)
+                    {
+                        _optical = null;
+                        return true;
+                    }
+                    var started = _optical;
+                    var reader = new Thread(() => ReadFarEnd(started)) { IsBackground = true, Name = "GATT probe optical reader" };
+                    reader.Start();
+                }
+                optical = _optical;
+            }
+            try
+            {
+                optical.GetStream().Write(data, 0, data.Length);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        private void ReadFarEnd(TcpClient optical)
+        {
+            var buffer = new byte[4096];
+            try
+            {
+                var stream = optical.GetStream();
+                int n;
+                while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    Notify(Rx, buffer.Take(n).ToArray());
+                }
+            }
+            catch (Exception)
+            {
+                // The connection was closed.
+            }
+            lock (_sync)
+            {
+                if (_optical == optical)
+                {
+                    _optical = null;
+                }
+            }
+        }
+    }
+}

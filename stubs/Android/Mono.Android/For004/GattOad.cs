@@ -1,0 +1,155 @@
+// Stand-in for the firmware download target of the BLE optical probe (TI OAD over GATT, as ElneLio.ForAndroid
+// drives it): extended control commands (block size, start, image status, enable), image identify with the image
+// header, and numbered image blocks, each answered by a notification on the characteristic written.
+using System;
+using System.Collections.Generic;
+using Java.Util;
+
+namespace Android.Bluetooth
+{
+    internal sealed class GattOad
+    {
+        private const byte GetBlockSize = 1;
+        private const byte StartProcess = 3;
+        private const byte EnableImage = 4;
+        private const byte GetImageStatus = 8;
+        private const byte ImageBlockWrite = 0x12;
+
+        private const byte Success = 0;
+        private const byte NotStarted = 5;
+        private const byte DownloadNotComplete = 6;
+        private const byte InvalidFile = 10;
+        private const byte DownloadComplete = 14;
+
+        /// <summary>Block size the target offers: 4 bytes of block number and 240 of image.</summary>
+        private const ushort BlockSize = 244;
+
+        private readonly GattProbe _probe;
+        private readonly object _sync = new object();
+        private readonly List<byte> _image = new List<byte>();
+        private uint _imageLength;
+        private bool _identified;
+        private bool _started;
+        private uint _nextBlock;
+
+        public GattOad(GattProbe probe)
+        {
+            _probe = probe;
+        }
+
+        public GattStatus Write(UUID uuid, byte[] value)
+        {
+            byte[] answer;
+            lock (_sync)
+            {
+                if (uuid.Equals(GattProbe.OadStartOrReset))
+                {
+                    // The target restarts into its download mode: a download in progress is dropped.
+                    Reset();
+                    return GattStatus.Success;
+                }
+                if (value.Length == 0)
+                {
+                    return GattStatus.Failure;
+                }
+                if (uuid.Equals(GattProbe.OadImageIdentify))
+                {
+                    answer = Identify(value);
+                }
+                else if (uuid.Equals(GattProbe.OadImageBlock))
+                {
+                    answer = Block(value);
+                }
+                else
+                {
+                    answer = Control(value[0]);
+                }
+            }
+            _probe.Notify(uuid, answer);
+            return GattStatus.Success;
+        }
+
+        private void Reset()
+        {
+            _image.Clear();
+            _imageLength = 0;
+            _identified = false;
+            _started = false;
+            _nextBlock = 0;
+        }
+
+        private byte[] Identify(byte[] header)
+        {
+            Reset();
+            if (header.Length != 32)
+            {
+                return new[] { InvalidFile };
+            }
+            _imageLength = BitConverter.ToUInt32(header, 12);
+            if (_imageLength < 32)
+            {
+                return new[] { InvalidFile };
+            }
+            _identified = true;
+            return new[] { Success };
+        }
+
+        private byte[] Control(byte command)
+        {
+            switch (command)
+            {
+                case GetBlockSize:
+                    return new[] { command, (byte)(BlockSize & 0xff), (byte)(BlockSize >> 8) };
+                case StartProcess:
+                    if (!_identified)
+                    {
+                        return new[] { ImageBlockWrite, NotStarted };
+                    }
+                    _started = true;
+                    _nextBlock = 0;
+                    _image.Clear();
+                    return BlockAnswer(Success, 0);
+                case GetImageStatus:
+                    return new[] { command, Complete ? Success : DownloadNotComplete };
+                case EnableImage:
+                    return new[] { command, Complete ? Success : DownloadNotComplete };
+                default:
+                    // OAD_EXT_NOT_SUPPORTED
+                    return new[] { command, (byte)13 };
+            }
+        }
+
+        private bool Complete => _started && _image.Count >= _imageLength;
+
+        private byte[] Block(byte[] block)
+        {
+            if (!_started)
+            {
+                return BlockAnswer(NotStarted, 0);
+            }
+            if (block.Length < 5)
+            {
+                return BlockAnswer(InvalidFile, _nextBlock);
+            }
+            uint number = BitConverter.ToUInt32(block, 0);
+            if (number != _nextBlock)
+            {
+                // Asks for the block it expects.
+                return BlockAnswer(Success, _nextBlock);
+            }
+            for (int i = 4; i < block.Length && _image.Count < _imageLength; i++)
+            {
+                _image.Add(block[i]);
+            }
+            _nextBlock++;
+            return BlockAnswer(Complete ? DownloadComplete : Success, number);
+        }
+
+        private static byte[] BlockAnswer(byte status, uint block)
+        {
+            var answer = new List<byte> { ImageBlockWrite, status };
+            answer.AddRange(BitConverter.GetBytes(block));
+            return answer.ToArray();
+        }
+    }
+}
