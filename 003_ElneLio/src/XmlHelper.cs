@@ -6,8 +6,8 @@ namespace ElneLio
 {
     /// <summary>
     /// XmlSerializer round trip; the serializer is made for T, the static type at the call.
-    /// Line breaks in values are written as character references so that they read back
-    /// unchanged (e.g. a "\r\n" NewLine).
+    /// Line breaks in values are written as character references and white space is kept when
+    /// reading, so that a value such as a "\r\n" NewLine reads back unchanged.
     /// </summary>
     public static class XmlHelper
     {
@@ -32,8 +32,9 @@ namespace ElneLio
             XmlSerializer serializer = new XmlSerializer(typeof(T));
 
             using (StringReader stringReader = new StringReader(xml))
+            using (XmlReader xmlReader = XmlReader.Create(stringReader))
             {
-                return (T)serializer.Deserialize(stringReader);
+                return (T)serializer.Deserialize(xmlReader);
             }
         }
     }
