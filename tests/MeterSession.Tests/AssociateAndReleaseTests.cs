@@ -1,0 +1,44 @@
+using System.Linq;
+using DlmsAPI;
+using DlmsAPI.Exceptions;
+
+namespace MeterSession.Tests
+{
+    public class AssociateAndReleaseTests : IClassFixture<MeterLine>
+    {
+        private readonly MeterLine _line;
+
+        public AssociateAndReleaseTests(MeterLine line)
+        {
+            _line = line;
+        }
+
+        public static TheoryData<string> Securities => new TheoryData<string> { "none", "low", "high" };
+
+        private static CosemProtocolParameters Parameters(string security) =>
+            security == "none" ? MeterLine.NoSecurity() : security == "low" ? MeterLine.LowLevel() : MeterLine.HighLevel();
+
+        [Theory]
+        [MemberData(nameof(Securities))]
+        public void ConnectAssociatesAndDisconnectReleases(string security)
+        {
+            var client = _line.Client(Parameters(security));
+            client.InvocationCounterValue = 77;
+
+            client.Connect();
+
+            Assert.True(client.IsConnected());
+            Assert.Contains("-> AARE accepted", _line.Meter.Journal.Last(l => l.StartsWith("AARQ")));
+            if (security == "high")
+            {
+                Assert.Equal("ACTION IC15 0.0.40.0.0.255 #1 -> Success", _line.Meter.Journal.Last(l => l.StartsWith("ACTION")));
+            }
+
+            client.Disconnect();
+
+            Assert.False(client.IsConnected());
+            Assert.Equal("DISC -> UA", _line.Meter.Journal.Last(l => l.Contains("->")));
+            Assert.Equal(client.Protocol.GetInvocationCounterSendActualValue(), client.InvocationCounterValue);
+        }
+    }
+}
