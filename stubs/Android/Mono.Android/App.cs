@@ -225,7 +225,7 @@ namespace Android.App
         {
             if (Items == null || which < 0 || which >= Items.Length)
             {
-                throw new ArgumentOutOfRangeException(nameof(which), "The dialog has no item " + which + ".");
+                throw new FingerException("The dialog has no item " + which + ".");
             }
             if (SingleChoice)
             {
@@ -244,7 +244,7 @@ namespace Android.App
         {
             if (!Buttons.TryGetValue(which, out var button))
             {
-                throw new InvalidOperationException("The dialog has no such button.");
+                throw new FingerException("The dialog has no such button.");
             }
             button.Item2?.Invoke(this, new DialogClickEventArgs(which));
             Dismiss();

@@ -13,8 +13,37 @@ using Android.Widget;
 
 namespace AndroidStandIn
 {
+    /// <summary>A finger command that cannot be done on the screen as it is (no such view, no dialog open ...).</summary>
+    public class FingerException : InvalidOperationException
+    {
+        public FingerException(string message) : base(message)
+        {
+        }
+    }
+
     public static partial class Phone
     {
+        /// <summary>Runs a finger's action on the UI thread; what the app's code throws there is a crash (and comes back to the caller).</summary>
+        private static void Do(Action action)
+        {
+            OnUi(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (FingerException)
+                {
+                    throw;
+                }
+                catch (Exception e)
+                {
+                    ReportCrash(e);
+                    throw;
+                }
+            });
+        }
+
         /// <summary>The view with this id name (Resource.Id field or layout id) on the current screen, null when none.</summary>
         public static View View(string idName) => OnUi(() => FindView(idName));
 
@@ -52,18 +81,18 @@ namespace AndroidStandIn
         {
             if (Stack.Count == 0)
             {
-                throw new InvalidOperationException("No activity is on the screen.");
+                throw new FingerException("No activity is on the screen.");
             }
             if (Dialogs.Count > 0)
             {
-                throw new InvalidOperationException("A dialog covers the screen: choose, ok, cancel or back.");
+                throw new FingerException("A dialog covers the screen: choose, ok, cancel or back.");
             }
-            var view = FindView(idName) ?? throw new InvalidOperationException("No view with id " + idName + " on the screen.");
+            var view = FindView(idName) ?? throw new FingerException("No view with id " + idName + " on the screen.");
             for (var v = view; v != null; v = v.Parent)
             {
                 if (v.Visibility != ViewStates.Visible)
                 {
-                    throw new InvalidOperationException("View " + idName + " is not visible.");
+                    throw new FingerException("View " + idName + " is not visible.");
                 }
             }
             return view;
@@ -107,7 +136,7 @@ namespace AndroidStandIn
         /// <summary>A short tap on a text view at the boundary before character <paramref name="offset"/>.</summary>
         public static void Touch(string idName, int offset)
         {
-            OnUi(() =>
+            Do(() =>
             {
                 if (DismissMenuFirst())
                 {
@@ -126,7 +155,7 @@ namespace AndroidStandIn
         {
             View view = null;
             bool dismissed = false;
-            OnUi(() =>
+            Do(() =>
             {
                 dismissed = DismissMenuFirst();
                 if (dismissed)
@@ -143,7 +172,7 @@ namespace AndroidStandIn
                 return;
             }
             Thread.Sleep(LongPressMs);
-            OnUi(() =>
+            Do(() =>
             {
                 view.LongPress();
                 float[] at = Spot(view, -1);
@@ -155,7 +184,7 @@ namespace AndroidStandIn
         /// <summary>A tap on row <paramref name="position"/> of a list (the first visible list, or the one with <paramref name="listId"/>).</summary>
         public static void Item(int position, string listId = null)
         {
-            OnUi(() =>
+            Do(() =>
             {
                 if (DismissMenuFirst())
                 {
@@ -164,21 +193,21 @@ namespace AndroidStandIn
                 AdapterView list;
                 if (listId != null)
                 {
-                    list = Target(listId) as AdapterView ?? throw new InvalidOperationException(listId + " is not a list.");
+                    list = Target(listId) as AdapterView ?? throw new FingerException(listId + " is not a list.");
                 }
                 else
                 {
                     if (Dialogs.Count > 0)
                     {
-                        throw new InvalidOperationException("A dialog covers the screen: choose, ok, cancel or back.");
+                        throw new FingerException("A dialog covers the screen: choose, ok, cancel or back.");
                     }
                     list = Walk(Stack.LastOrDefault()?.ContentView).OfType<AdapterView>().FirstOrDefault(v => v.Visibility == ViewStates.Visible)
-                        ?? throw new InvalidOperationException("No list on the screen.");
+                        ?? throw new FingerException("No list on the screen.");
                 }
                 var adapter = list.RawAdapter;
                 if (adapter == null || position < 0 || position >= adapter.Count)
                 {
-                    throw new InvalidOperationException("The list has no row " + position + ".");
+                    throw new FingerException("The list has no row " + position + ".");
                 }
                 var row = adapter.GetView(position, null, list);
                 list.PerformItemClick(row, position, adapter.GetItemId(position));
@@ -189,14 +218,14 @@ namespace AndroidStandIn
         /// <summary>Picks item <paramref name="index"/> of the open popup menu, else of the open dialog's list.</summary>
         public static void Choose(int index)
         {
-            OnUi(() =>
+            Do(() =>
             {
                 if (_menu != null)
                 {
                     _menu.ClickItem(index);
                     return;
                 }
-                var dialog = Dialogs.LastOrDefault() as AlertDialog ?? throw new InvalidOperationException("No menu or list dialog is open.");
+                var dialog = Dialogs.LastOrDefault() as AlertDialog ?? throw new FingerException("No menu or list dialog is open.");
                 dialog.ClickItem(index);
             });
             Settle();
@@ -210,12 +239,12 @@ namespace AndroidStandIn
 
         private static void DialogButton(int which, string name)
         {
-            OnUi(() =>
+            Do(() =>
             {
-                var dialog = Dialogs.LastOrDefault() as AlertDialog ?? throw new InvalidOperationException("No dialog is open.");
+                var dialog = Dialogs.LastOrDefault() as AlertDialog ?? throw new FingerException("No dialog is open.");
                 if (!dialog.Buttons.ContainsKey(which))
                 {
-                    throw new InvalidOperationException("The dialog has no " + name + " button.");
+                    throw new FingerException("The dialog has no " + name + " button.");
                 }
                 dialog.ClickButton(which);
             });
@@ -225,7 +254,7 @@ namespace AndroidStandIn
         /// <summary>The back key: closes an open menu, cancels a cancelable dialog, else the activity's OnBackPressed.</summary>
         public static void Back()
         {
-            OnUi(() =>
+            Do(() =>
             {
                 if (DismissMenuFirst())
                 {
@@ -272,10 +301,7 @@ namespace AndroidStandIn
                         sb.Append(" (busy)");
                     }
                     sb.Append("   [").Append(activity.GetType().Name).AppendLine("]");
-                    foreach (var view in Walk(activity.ContentView))
-                    {
-                        Describe(view, sb);
-                    }
+                    Render(activity.ContentView, sb);
                 }
                 var dialog = Dialogs.LastOrDefault();
                 if (dialog != null)
@@ -315,18 +341,6 @@ namespace AndroidStandIn
             });
         }
 
-        private static bool Shown(View view)
-        {
-            for (var v = view; v != null; v = v.Parent)
-            {
-                if (v.Visibility != ViewStates.Visible)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
         private static string OneLine(string s) => (s ?? "").Replace("\n", " / ");
 
         /// <summary>The view's text with '|' where it drew a vertical line (a text cursor).</summary>
@@ -351,52 +365,77 @@ namespace AndroidStandIn
             return text;
         }
 
-        private static void Describe(View view, StringBuilder sb)
+        /// <summary>One line per view; the views of a horizontal row share a line. Hidden views are left out.</summary>
+        private static void Render(View view, StringBuilder sb)
         {
-            if (!Shown(view))
+            if (view == null || view.Visibility != ViewStates.Visible)
             {
                 return;
             }
+            if (view is AdapterView list)
+            {
+                string id = IdNameOf(view);
+                var adapter = list.RawAdapter;
+                int count = adapter?.Count ?? 0;
+                sb.Append("  ").Append(id ?? "-").Append(" (").Append(view.GetType().Name).Append("): ")
+                    .Append(count).Append(count == 1 ? " row" : " rows").AppendLine(view.Enabled ? "" : " (disabled)");
+                for (int i = 0; i < count; i++)
+                {
+                    var row = adapter.GetView(i, null, list);
+                    string rowText = string.Join(" ", Walk(row).OfType<TextView>().Select(x => x.Text).Where(x => x.Length > 0));
+                    sb.Append("    [").Append(i).Append("] ").AppendLine(OneLine(rowText));
+                }
+                return;
+            }
+            if (view is ViewGroup group)
+            {
+                var children = Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).Where(c => c.Visibility == ViewStates.Visible).ToList();
+                if (group is LinearLayout row && row.Orientation == Orientation.Horizontal && children.All(c => !(c is ViewGroup)))
+                {
+                    var parts = children.Select(Describe).Where(d => d != null).ToList();
+                    if (parts.Count > 0)
+                    {
+                        sb.Append("  ").AppendLine(string.Join("   ", parts));
+                    }
+                    return;
+                }
+                foreach (var c in children)
+                {
+                    Render(c, sb);
+                }
+                return;
+            }
+            string line = Describe(view);
+            if (line != null)
+            {
+                sb.Append("  ").AppendLine(line);
+            }
+        }
+
+        /// <summary>A view as text: [id "label"] for a button, id: "text" for a text, id (Kind) otherwise; null when it shows nothing.</summary>
+        private static string Describe(View view)
+        {
             string id = IdNameOf(view);
-            string kind = view.GetType().Name;
             string state = view.Enabled ? "" : " (disabled)";
             switch (view)
             {
+                case Button b:
+                    return "[" + (id ?? "-") + " \"" + OneLine(b.Text) + "\"]" + state;
                 case TextView t:
                     string text = Drawn(t);
                     if (id == null && text.Length == 0)
                     {
-                        return;
+                        return null;
                     }
-                    sb.Append("  ").Append(id ?? "-").Append(" (").Append(kind).Append("): \"").Append(OneLine(text)).Append('"');
-                    if (text.Length == 0 && !string.IsNullOrEmpty(t.Hint))
-                    {
-                        sb.Append(" hint \"").Append(t.Hint).Append('"');
-                    }
-                    sb.AppendLine(state);
-                    break;
-                case AdapterView list:
-                    var adapter = list.RawAdapter;
-                    int count = adapter?.Count ?? 0;
-                    sb.Append("  ").Append(id ?? "-").Append(" (").Append(kind).Append("): ").Append(count).Append(count == 1 ? " row" : " rows").AppendLine(state);
-                    for (int i = 0; i < count; i++)
-                    {
-                        var row = adapter.GetView(i, null, list);
-                        string rowText = string.Join(" ", Walk(row).OfType<TextView>().Select(x => x.Text).Where(x => x.Length > 0));
-                        sb.Append("    [").Append(i).Append("] ").AppendLine(OneLine(rowText));
-                    }
-                    break;
-                case ViewGroup _:
-                    break;
+                    string hint = text.Length == 0 && !string.IsNullOrEmpty(t.Hint) ? " (hint \"" + OneLine(t.Hint) + "\")" : "";
+                    string kind = t.GetType() == typeof(TextView) ? "" : " (" + t.GetType().Name + ")";
+                    return (id ?? "-") + kind + ": \"" + OneLine(text) + "\"" + hint + state;
+                case ImageButton _:
+                    return "[" + (id ?? "-") + "]" + state;
                 case ProgressBar _:
-                    sb.Append("  ").Append(id ?? "-").Append(" (").Append(kind).AppendLine(") working");
-                    break;
+                    return (id ?? "-") + " (ProgressBar) working";
                 default:
-                    if (id != null)
-                    {
-                        sb.Append("  ").Append(id).Append(" (").Append(kind).Append(')').AppendLine(state);
-                    }
-                    break;
+                    return id == null ? null : id + " (" + view.GetType().Name + ")" + state;
             }
         }
 

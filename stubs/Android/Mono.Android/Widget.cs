@@ -111,11 +111,27 @@ namespace Android.Widget
         public int Progress { get; set; }
     }
 
+    public enum Orientation
+    {
+        Horizontal = 0,
+        Vertical = 1
+    }
+
     public partial class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
-        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public LinearLayout(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
+
+        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+            if (attrs?.GetAttributeValue(LayoutAttributes.AndroidNs, "orientation") == "vertical")
+            {
+                Orientation = Orientation.Vertical;
+            }
+        }
+
+        /// <summary>Horizontal unless the layout says vertical, as on Android.</summary>
+        public Orientation Orientation { get; set; } = Orientation.Horizontal;
     }
 
     public partial class RelativeLayout : ViewGroup
@@ -406,7 +422,7 @@ namespace Android.Widget
         {
             if (index < 0 || index >= _menu.Size())
             {
-                throw new ArgumentOutOfRangeException(nameof(index), "The menu has no item " + index + ".");
+                throw new FingerException("The menu has no item " + index + ".");
             }
             var item = _menu.GetItem(index);
             Dismiss();
