@@ -371,7 +371,7 @@ namespace CosemDlmsUtilities.CosemTypes
         /// <param name="defineStatus"></param>
         private void FromDateTime(DateTime dateTime, bool defineWeekday = true, bool defineHundreths = true, bool defineStatus = false)
         {
-            Date newDate = new Date((ushort)dateTime.Year, (byte)dateTime.Month, (byte)dateTime.Day, defineWeekday ? (byte)((int)dateTime.DayOfWeek + 1) : (byte)0xFF);
+            Date newDate = new Date((ushort)dateTime.Year, (byte)dateTime.Month, (byte)dateTime.Day, defineWeekday ? (byte)(dateTime.DayOfWeek == System.DayOfWeek.Sunday ? 7 : (int)dateTime.DayOfWeek) : (byte)0xFF);
             // Hundredths are milliseconds divided by 10, so 987 ms gives 98.
             Time newTime = new Time((byte)dateTime.Hour, (byte)dateTime.Minute, (byte)dateTime.Second, defineHundreths ? (byte)(dateTime.Millisecond / 10) : (byte)0xFF);
             var utcTime = dateTime.ToUniversalTime();

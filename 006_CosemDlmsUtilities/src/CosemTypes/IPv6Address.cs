@@ -191,11 +191,10 @@ namespace CosemDlmsUtilities.CosemTypes
 
         private void SetValuesFromNotCompleteIPv6Address(string ipv6Address)
         {
-            // Turning "::" into ":" merges the gap into the separators. The branches below then
-            // work out where the zero groups belong from how many groups remain and whether the
-            // input began with "::".
-            ipv6Address = ipv6Address.Replace("::", ":");
-            string[] fields = StringHelper.Split(ipv6Address, new[] { ':' }, true);
+            // Cutting at "::" leaves the groups before the gap and those after it. The branches
+            // below then work out where the zero groups belong from how many parts remain and
+            // whether the input began with "::".
+            string[] fields = ipv6Address.Split(new[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
 
             if (fields.Length == 0)
                 foreach (PropertyInfo pi in GetType().GetProperties())
@@ -209,8 +208,7 @@ namespace CosemDlmsUtilities.CosemTypes
                 string[] singleField = StringHelper.Split(fields[0], new[] { ':' }, true);
                 int numberOfDefinedFields = singleField.Length;
                 int numberOfSkippedFields = 8 - numberOfDefinedFields;
-                // This reads the string after "::" was replaced, so it checks for the leading
-                // colon pair in the rewritten text.
+                // The input still holds "::", so a leading pair means the zeros come first.
                 bool skippedAreInTheBeginning = ipv6Address.Substring(0, 2) == "::";
 
                 if (skippedAreInTheBeginning)
