@@ -39,7 +39,7 @@ namespace DlmsAPI.Structures
             {
                 return;
             }
-            string message = string.Format(RequestMember.IsAttribute() ? Messages.msgAttributeAccessError : Messages.msgMethodAccessError, RequestMember.Id, RequestMember.Obis);
+            string message = string.Format(RequestMember.IsAttribute() ? Messages.msgAttributeAccessError : Messages.msgMethodAccessError, RequestMember.Id, RequestMember.Obis, nameof(CheckResponseStatus));
             string pdu = (ResponsePduType == PDU.INVALID_PDU) ? "" : ResponsePduType.ToString().ToUpperInvariant();
             throw new CosemDataAccessResultException((string.IsNullOrEmpty(pdu) ? pdu : pdu + " ") + message, (byte)ResponseStatus.Value);
         }
