@@ -154,7 +154,8 @@ namespace AndroidStandIn
         /// <summary>True once the app was started and its last activity has finished.</summary>
         public static bool Closed => _launched && OnUi(() => Stack.Count == 0);
 
-        public static Dialog OpenDialog => OnUi(() => Dialogs.LastOrDefault());
+        /// <summary>The dialog on top of the screen (all dialogs the app builds are AlertDialogs), null when none is open.</summary>
+        public static AlertDialog OpenDialog => OnUi(() => Dialogs.LastOrDefault() as AlertDialog);
 
         public static PopupMenu OpenMenu => OnUi(() => _menu);
 
