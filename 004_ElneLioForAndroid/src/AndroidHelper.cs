@@ -147,6 +147,15 @@ namespace ElneLio.ForAndroid
             return false;
         }
 
+        /// <summary>
+        /// The Java stream under a stream that a Java object hands out (such as a Bluetooth
+        /// socket's InputStream); null when the stream wraps none.
+        /// </summary>
+        public static Java.IO.InputStream GetJavaInputStream(System.IO.Stream stream)
+        {
+            return (stream as Android.Runtime.InputStreamInvoker)?.BaseInputStream;
+        }
+
         public static void MakeToast(Context context, string text, ToastLength time)
         {
             // Posting to the main looper lets callers on any thread show a toast. The toast

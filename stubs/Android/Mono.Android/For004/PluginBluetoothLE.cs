@@ -1,0 +1,701 @@
+// Stand-in for the Plugin.BluetoothLE 6.x library (CrossBleAdapter, IAdapter, IDevice, IGattCharacteristic,
+// IGattDescriptor, their GATT results and extension methods) that ElneLio.ForAndroid's PluginSerialPortGattClient
+// uses. It works over the stand-in's Android GATT client (BluetoothGatt with the probe of the devices file), as the
+// real plugin works over Android's: known devices by the MAC-derived Guid 00000000-0000-0000-0000-AABBCCDDEEFF,
+// connection, service and descriptor discovery, reads, writes, notifications and MTU requests, each answered as an
+// observable that emits on another thread.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Android.Bluetooth;
+
+namespace Plugin.BluetoothLE
+{
+    public static class CrossBleAdapter
+    {
+        private static IAdapter _current;
+
+        /// <summary>The phone's Bluetooth LE adapter.</summary>
+        public static IAdapter Current
+        {
+            get => _current ?? (_current = new StandInAdapter());
+            set => _current = value;
+        }
+    }
+
+    public interface IAdapter
+    {
+        /// <summary>The device with that id (emitted once) when it is near the phone; nothing when it is not.</summary>
+        IObservable<IDevice> GetKnownDevice(Guid deviceId);
+    }
+
+    public enum ConnectionStatus
+    {
+        Disconnected = 0,
+        Disconnecting = 1,
+        Connected = 2,
+        Connecting = 3
+    }
+
+    public interface IDevice
+    {
+        Guid Uuid { get; }
+        string Name { get; }
+        ConnectionStatus Status { get; }
+        int MtuSize { get; }
+        void Connect();
+        void CancelConnection();
+        IObservable<ConnectionStatus> WhenStatusChanged();
+        IObservable<int> RequestMtu(int size);
+        IObservable<int> WhenMtuChanged();
+        IObservable<IGattCharacteristic> GetCharacteristicsForService(Guid serviceUuid);
+    }
+
+    [Flags]
+    public enum CharacteristicProperties
+    {
+        Broadcast = 1,
+        Read = 2,
+        WriteWithoutResponse = 4,
+        Write = 8,
+        Notify = 16,
+        Indicate = 32,
+        AuthenticatedSignedWrites = 64,
+        ExtendedProperties = 128
+    }
+
+    public interface IGattCharacteristic
+    {
+        Guid Uuid { get; }
+        CharacteristicProperties Properties { get; }
+        byte[] Value { get; }
+        bool IsNotifying { get; }
+        IObservable<IGattDescriptor> DiscoverDescriptors();
+        IObservable<CharacteristicGattResult> EnableNotifications(bool useIndicationsIfAvailable = false);
+        IObservable<CharacteristicGattResult> WhenNotificationReceived();
+        IObservable<CharacteristicGattResult> Write(byte[] value);
+        IObservable<CharacteristicGattResult> WriteWithoutResponse(byte[] value);
+    }
+
+    public interface IGattDescriptor
+    {
+        Guid Uuid { get; }
+        string Description { get; }
+        byte[] Value { get; }
+        IObservable<DescriptorGattResult> Read();
+    }
+
+    public class CharacteristicGattResult
+    {
+        public CharacteristicGattResult(IGattCharacteristic characteristic, byte[] data)
+        {
+            Characteristic = characteristic;
+            Data = data;
+        }
+
+        public IGattCharacteristic Characteristic { get; }
+        public byte[] Data { get; }
+    }
+
+    public class DescriptorGattResult
+    {
+        public DescriptorGattResult(IGattDescriptor descriptor, byte[] data)
+        {
+            Descriptor = descriptor;
+            Data = data;
+        }
+
+        public IGattDescriptor Descriptor { get; }
+        public byte[] Data { get; }
+    }
+
+    public static class Extensions
+    {
+        /// <summary>Connects and emits the device once it is connected (its services discovered).</summary>
+        public static IObservable<IDevice> ConnectWait(this IDevice device)
+        {
+            return new StandInObservable<IDevice>(observer =>
+            {
+                IDisposable subscription = null;
+                int done = 0;
+                subscription = device.WhenStatusChanged().Subscribe(new StandInObserver<ConnectionStatus>(status =>
+                {
+                    if (status == ConnectionStatus.Connected && Interlocked.Exchange(ref done, 1) == 0)
+                    {
+                        observer.OnNext(device);
+                        observer.OnCompleted();
+                    }
+                }));
+                if (device.Status != ConnectionStatus.Connected)
+                {
+                    device.Connect();
+                }
+                else if (Interlocked.Exchange(ref done, 1) == 0)
+                {
+                    StandInObservable<IDevice>.Later(() =>
+                    {
+                        observer.OnNext(device);
+                        observer.OnCompleted();
+                    });
+                }
+                return subscription;
+            });
+        }
+
+        /// <summary>Emits the device each time it becomes disconnected.</summary>
+        public static IObservable<IDevice> WhenDisconnected(this IDevice device)
+        {
+            return new StandInObservable<IDevice>(observer => device.WhenStatusChanged().Subscribe(new StandInObserver<ConnectionStatus>(status =>
+            {
+                if (status == ConnectionStatus.Disconnected)
+                {
+                    observer.OnNext(device);
+                }
+            })));
+        }
+
+        /// <summary>Android 5 and later can request a larger MTU.</summary>
+        public static bool IsMtuRequestAvailable(this IDevice device) => true;
+
+        public static bool CanIndicate(this IGattCharacteristic characteristic) =>
+            (characteristic.Properties & CharacteristicProperties.Indicate) != 0;
+
+        public static bool CanWriteWithResponse(this IGattCharacteristic characteristic) =>
+            (characteristic.Properties & CharacteristicProperties.Write) != 0;
+
+        public static bool CanWriteWithoutResponse(this IGattCharacteristic characteristic) =>
+            (characteristic.Properties & CharacteristicProperties.WriteWithoutResponse) != 0;
+    }
+
+    /// <summary>An observable whose subscription runs the given body; Later runs work on a thread of its own.</summary>
+    internal sealed class StandInObservable<T> : IObservable<T>
+    {
+        private readonly Func<IObserver<T>, IDisposable> _subscribe;
+
+        public StandInObservable(Func<IObserver<T>, IDisposable> subscribe)
+        {
+            _subscribe = subscribe;
+        }
+
+        public IDisposable Subscribe(IObserver<T> observer)
+        {
+            var guarded = new GuardedObserver(observer);
+            IDisposable inner = _subscribe(guarded);
+            return new Unsubscriber(() =>
+            {
+                guarded.Stop();
+                inner?.Dispose();
+            });
+        }
+
+        /// <summary>Subscribing starts the body on another thread; what it throws goes to OnError.</summary>
+        public static IObservable<T> Async(Action<IObserver<T>> body)
+        {
+            return new StandInObservable<T>(observer =>
+            {
+                Later(() =>
+                {
+                    try
+                    {
+                        body(observer);
+                    }
+                    catch (Exception e)
+                    {
+                        observer.OnError(e);
+                    }
+                });
+                return null;
+            });
+        }
+
+        public static void Later(Action work)
+        {
+            new Thread(() => work()) { IsBackground = true, Name = "BLE plugin" }.Start();
+        }
+
+        private sealed class GuardedObserver : IObserver<T>
+        {
+            private readonly IObserver<T> _observer;
+            private volatile bool _stopped;
+
+            public GuardedObserver(IObserver<T> observer)
+            {
+                _observer = observer;
+            }
+
+            public void Stop() => _stopped = true;
+
+            public void OnNext(T value)
+            {
+                if (!_stopped)
+                {
+                    _observer.OnNext(value);
+                }
+            }
+
+            public void OnError(Exception error)
+            {
+                if (!_stopped)
+                {
+                    _stopped = true;
+                    _observer.OnError(error);
+                }
+            }
+
+            public void OnCompleted()
+            {
+                if (!_stopped)
+                {
+                    _stopped = true;
+                    _observer.OnCompleted();
+                }
+            }
+        }
+    }
+
+    internal sealed class StandInObserver<T> : IObserver<T>
+    {
+        private readonly Action<T> _next;
+
+        public StandInObserver(Action<T> next)
+        {
+            _next = next;
+        }
+
+        public void OnNext(T value) => _next(value);
+        public void OnError(Exception error) { }
+        public void OnCompleted() { }
+    }
+
+    internal sealed class Unsubscriber : IDisposable
+    {
+        private Action _dispose;
+
+        public Unsubscriber(Action dispose)
+        {
+            _dispose = dispose;
+        }
+
+        public void Dispose() => Interlocked.Exchange(ref _dispose, null)?.Invoke();
+    }
+
+    /// <summary>Hot events: every subscriber hears what is published after it subscribed.</summary>
+    internal sealed class StandInSubject<T> : IObservable<T>
+    {
+        private readonly List<IObserver<T>> _observers = new List<IObserver<T>>();
+
+        public IDisposable Subscribe(IObserver<T> observer)
+        {
+            lock (_observers)
+            {
+                _observers.Add(observer);
+            }
+            return new Unsubscriber(() =>
+            {
+                lock (_observers)
+                {
+                    _observers.Remove(observer);
+                }
+            });
+        }
+
+        public void Publish(T value)
+        {
+            IObserver<T>[] observers;
+            lock (_observers)
+            {
+                observers = _observers.ToArray();
+            }
+            foreach (var observer in observers)
+            {
+                observer.OnNext(value);
+            }
+        }
+    }
+
+    internal sealed class StandInAdapter : IAdapter
+    {
+        private readonly Dictionary<string, StandInDevice> _devices = new Dictionary<string, StandInDevice>();
+
+        public IObservable<IDevice> GetKnownDevice(Guid deviceId)
+        {
+            return StandInObservable<IDevice>.Async(observer =>
+            {
+                string hex = deviceId.ToString("N").Substring(20).ToUpperInvariant();
+                string address = string.Join(":", Enumerable.Range(0, 6).Select(i => hex.Substring(i * 2, 2)));
+                var device = AndroidStandIn.Neighbourhood.Bluetooth().FirstOrDefault(d => d.Address == address);
+                if (device != null)
+                {
+                    StandInDevice known;
+                    lock (_devices)
+                    {
+                        if (!_devices.TryGetValue(address, out known))
+                        {
+                            known = new StandInDevice(deviceId, device);
+                            _devices[address] = known;
+                        }
+                    }
+                    observer.OnNext(known);
+                }
+                observer.OnCompleted();
+            });
+        }
+    }
+
+    internal sealed class StandInDevice : BluetoothGattCallback, IDevice
+    {
+        private readonly BluetoothDevice _device;
+        private readonly object _sync = new object();
+        private readonly StandInSubject<ConnectionStatus> _status = new StandInSubject<ConnectionStatus>();
+        private readonly StandInSubject<int> _mtuChanged = new StandInSubject<int>();
+        private readonly List<IObserver<int>> _mtuRequests = new List<IObserver<int>>();
+        private readonly Dictionary<BluetoothGattCharacteristic, StandInCharacteristic> _characteristics =
+            new Dictionary<BluetoothGattCharacteristic, StandInCharacteristic>();
+        private BluetoothGatt _gatt;
+        private ConnectionStatus _state = ConnectionStatus.Disconnected;
+
+        public StandInDevice(Guid uuid, BluetoothDevice device)
+        {
+            Uuid = uuid;
+            _device = device;
+        }
+
+        public Guid Uuid { get; }
+
+        public string Name => _device.Name;
+
+        public ConnectionStatus Status
+        {
+            get { lock (_sync) { return _state; } }
+        }
+
+        public int MtuSize
+        {
+            get { lock (_sync) { return _gatt?.Mtu ?? BluetoothGatt.DefaultMtu; } }
+        }
+
+        internal BluetoothGatt Gatt
+        {
+            get { lock (_sync) { return _gatt; } }
+        }
+
+        private void SetStatus(ConnectionStatus status)
+        {
+            lock (_sync)
+            {
+                _state = status;
+            }
+            _status.Publish(status);
+        }
+
+        public void Connect()
+        {
+            lock (_sync)
+            {
+                if (_gatt != null)
+                {
+                    return;
+                }
+                _state = ConnectionStatus.Connecting;
+                _gatt = _device.ConnectGatt(Android.App.Application.Context, false, this);
+            }
+            _status.Publish(ConnectionStatus.Connecting);
+        }
+
+        public void CancelConnection()
+        {
+            BluetoothGatt gatt;
+            lock (_sync)
+            {
+                gatt = _gatt;
+            }
+            if (gatt == null)
+            {
+                return;
+            }
+            SetStatus(ConnectionStatus.Disconnecting);
+            gatt.Disconnect();
+        }
+
+        public IObservable<ConnectionStatus> WhenStatusChanged() => _status;
+
+        public IObservable<int> WhenMtuChanged() => _mtuChanged;
+
+        public IObservable<int> RequestMtu(int size)
+        {
+            return new StandInObservable<int>(observer =>
+            {
+                lock (_mtuRequests)
+                {
+                    _mtuRequests.Add(observer);
+                }
+                if (Gatt == null || !Gatt.RequestMtu(size))
+                {
+                    lock (_mtuRequests)
+                    {
+                        _mtuRequests.Remove(observer);
+                    }
+                    StandInObservable<int>.Later(() => observer.OnError(new InvalidOperationException("MTU request failed")));
+                }
+                return null;
+            });
+        }
+
+        public IObservable<IGattCharacteristic> GetCharacteristicsForService(Guid serviceUuid)
+        {
+            return StandInObservable<IGattCharacteristic>.Async(observer =>
+            {
+                var gatt = Gatt ?? throw new InvalidOperationException("Not connected");
+                var service = gatt.Services.FirstOrDefault(s => Guid.Parse(s.Uuid.ToString()) == serviceUuid);
+                if (service != null)
+                {
+                    foreach (var c in service.Characteristics)
+                    {
+                        observer.OnNext(Wrap(c));
+                    }
+                }
+                observer.OnCompleted();
+            });
+        }
+
+        private StandInCharacteristic Wrap(BluetoothGattCharacteristic characteristic)
+        {
+            lock (_characteristics)
+            {
+                if (!_characteristics.TryGetValue(characteristic, out var wrapped))
+                {
+                    wrapped = new StandInCharacteristic(this, characteristic);
+                    _characteristics[characteristic] = wrapped;
+                }
+                return wrapped;
+            }
+        }
+
+        public override void OnConnectionStateChange(BluetoothGatt gatt, GattStatus status, ProfileState newState)
+        {
+            if (status == GattStatus.Success && newState == ProfileState.Connected)
+            {
+                // The plugin finds the services before it reports the connection.
+                gatt.DiscoverServices();
+                return;
+            }
+            lock (_sync)
+            {
+                if (_gatt == gatt)
+                {
+                    _gatt = null;
+                }
+            }
+            lock (_characteristics)
+            {
+                _characteristics.Clear();
+            }
+            gatt.Close();
+            SetStatus(ConnectionStatus.Disconnected);
+        }
+
+        public override void OnServicesDiscovered(BluetoothGatt gatt, GattStatus status)
+        {
+            SetStatus(status == GattStatus.Success ? ConnectionStatus.Connected : ConnectionStatus.Disconnected);
+        }
+
+        public override void OnMtuChanged(BluetoothGatt gatt, int mtu, GattStatus status)
+        {
+            IObserver<int>[] requests;
+            lock (_mtuRequests)
+            {
+                requests = _mtuRequests.ToArray();
+                _mtuRequests.Clear();
+            }
+            foreach (var r in requests)
+            {
+                r.OnNext(mtu);
+                r.OnCompleted();
+            }
+            _mtuChanged.Publish(mtu);
+        }
+
+        public override void OnCharacteristicWrite(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, GattStatus status)
+        {
+            Wrap(characteristic).Written(status);
+        }
+
+        public override void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic)
+        {
+            Wrap(characteristic).Notified(characteristic.GetValue());
+        }
+
+        public override void OnDescriptorWrite(BluetoothGatt gatt, BluetoothGattDescriptor descriptor, GattStatus status)
+        {
+            Wrap(descriptor.Characteristic).DescriptorWritten(status);
+        }
+    }
+
+    internal sealed class StandInCharacteristic : IGattCharacteristic
+    {
+        private readonly StandInDevice _device;
+        private readonly BluetoothGattCharacteristic _characteristic;
+        private readonly StandInSubject<CharacteristicGattResult> _notifications = new StandInSubject<CharacteristicGattResult>();
+        private readonly Queue<Tuple<IObserver<CharacteristicGattResult>, byte[]>> _writes = new Queue<Tuple<IObserver<CharacteristicGattResult>, byte[]>>();
+        private readonly Queue<IObserver<CharacteristicGattResult>> _enables = new Queue<IObserver<CharacteristicGattResult>>();
+        private byte[] _value;
+
+        public StandInCharacteristic(StandInDevice device, BluetoothGattCharacteristic characteristic)
+        {
+            _device = device;
+            _characteristic = characteristic;
+            Uuid = Guid.Parse(characteristic.Uuid.ToString());
+        }
+
+        public Guid Uuid { get; }
+
+        public CharacteristicProperties Properties => (CharacteristicProperties)(int)_characteristic.Properties;
+
+        public byte[] Value => _value;
+
+        public bool IsNotifying { get; private set; }
+
+        public IObservable<IGattDescriptor> DiscoverDescriptors()
+        {
+            return StandInObservable<IGattDescriptor>.Async(observer =>
+            {
+                foreach (var d in _characteristic.Descriptors)
+                {
+                    observer.OnNext(new StandInDescriptor(d));
+                }
+                observer.OnCompleted();
+            });
+        }
+
+        public IObservable<CharacteristicGattResult> EnableNotifications(bool useIndicationsIfAvailable = false)
+        {
+            return new StandInObservable<CharacteristicGattResult>(observer =>
+            {
+                var gatt = _device.Gatt;
+                var cccd = _characteristic.Descriptors.FirstOrDefault(d => d.Uuid.Equals(GattProbe.Cccd));
+                if (gatt == null || cccd == null)
+                {
+                    StandInObservable<CharacteristicGattResult>.Later(() => observer.OnError(new InvalidOperationException("Notifications cannot be enabled")));
+                    return null;
+                }
+                bool indicate = useIndicationsIfAvailable && this.CanIndicate();
+                cccd.SetValue((indicate ? BluetoothGattDescriptor.EnableIndicationValue : BluetoothGattDescriptor.EnableNotificationValue).ToArray());
+                lock (_enables)
+                {
+                    _enables.Enqueue(observer);
+                }
+                gatt.SetCharacteristicNotification(_characteristic, true);
+                gatt.WriteDescriptor(cccd);
+                return null;
+            });
+        }
+
+        internal void DescriptorWritten(GattStatus status)
+        {
+            IObserver<CharacteristicGattResult> observer;
+            lock (_enables)
+            {
+                observer = _enables.Count > 0 ? _enables.Dequeue() : null;
+            }
+            if (observer == null)
+            {
+                return;
+            }
+            if (status != GattStatus.Success)
+            {
+                observer.OnError(new InvalidOperationException("Descriptor write failed: " + status));
+                return;
+            }
+            IsNotifying = true;
+            observer.OnNext(new CharacteristicGattResult(this, null));
+            observer.OnCompleted();
+        }
+
+        public IObservable<CharacteristicGattResult> WhenNotificationReceived() => _notifications;
+
+        internal void Notified(byte[] value)
+        {
+            _value = value;
+            _notifications.Publish(new CharacteristicGattResult(this, value));
+        }
+
+        public IObservable<CharacteristicGattResult> Write(byte[] value) => WriteAs(value, GattWriteType.Default);
+
+        public IObservable<CharacteristicGattResult> WriteWithoutResponse(byte[] value) => WriteAs(value, GattWriteType.NoResponse);
+
+        private IObservable<CharacteristicGattResult> WriteAs(byte[] value, GattWriteType type)
+        {
+            return new StandInObservable<CharacteristicGattResult>(observer =>
+            {
+                var gatt = _device.Gatt;
+                lock (_writes)
+                {
+                    _writes.Enqueue(Tuple.Create(observer, value));
+                    _characteristic.WriteType = type;
+                    _characteristic.SetValue(value);
+                    if (gatt != null && gatt.WriteCharacteristic(_characteristic))
+                    {
+                        return null;
+                    }
+                    _writes.Dequeue();
+                }
+                StandInObservable<CharacteristicGattResult>.Later(() => observer.OnError(new InvalidOperationException("Write failed")));
+                return null;
+            });
+        }
+
+        internal void Written(GattStatus status)
+        {
+            Tuple<IObserver<CharacteristicGattResult>, byte[]> write;
+            lock (_writes)
+            {
+                write = _writes.Count > 0 ? _writes.Dequeue() : null;
+            }
+            if (write == null)
+            {
+                return;
+            }
+            if (status != GattStatus.Success)
+            {
+                write.Item1.OnError(new InvalidOperationException("Write failed: " + status));
+                return;
+            }
+            _value = write.Item2;
+            write.Item1.OnNext(new CharacteristicGattResult(this, write.Item2));
+            write.Item1.OnCompleted();
+        }
+    }
+
+    internal sealed class StandInDescriptor : IGattDescriptor
+    {
+        private readonly BluetoothGattDescriptor _descriptor;
+
+        public StandInDescriptor(BluetoothGattDescriptor descriptor)
+        {
+            _descriptor = descriptor;
+            Uuid = Guid.Parse(descriptor.Uuid.ToString());
+        }
+
+        public Guid Uuid { get; }
+
+        /// <summary>The name of the descriptor's kind, as the plugin gives it for the known ones.</summary>
+        public string Description =>
+            Uuid == Guid.Parse("00002902-0000-1000-8000-00805f9b34fb") ? "Client Characteristic Configuration"
+            : Uuid == Guid.Parse("00002901-0000-1000-8000-00805f9b34fb") ? "Characteristic User Description"
+            : null;
+
+        public byte[] Value => _descriptor.GetValue();
+
+        /// <summary>The configuration a new connection starts with is 00 00 (nothing enabled).</summary>
+        public IObservable<DescriptorGattResult> Read()
+        {
+            return StandInObservable<DescriptorGattResult>.Async(observer =>
+            {
+                byte[] value = _descriptor.GetValue() ?? new byte[] { 0, 0 };
+                observer.OnNext(new DescriptorGattResult(this, value));
+                observer.OnCompleted();
+            });
+        }
+    }
+}
