@@ -44,8 +44,7 @@ namespace AndroidHost
             Console.SetError(log);
             Screen = screen;
 
-            // Naming a type of the app loads its assembly, where the phone looks for the MainLauncher activity.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(QuaviRix.Resource).TypeHandle);
+            // The app's assembly, where the phone looks for the MainLauncher activity.
             Phone.Start(resources, devices, typeof(QuaviRix.Resource).Assembly);
             Screen.WriteLine("app log: " + logFile);
             Screen.WriteLine("devices file: " + (Neighbourhood.File ?? "(none: nothing near the phone)"));
@@ -121,7 +120,6 @@ namespace AndroidHost
                 }
                 Screen.Write(Phone.Screen());
             }
-            Screen.Write(Phone.Screen());
             Phone.Stop();
             return 0;
         }
