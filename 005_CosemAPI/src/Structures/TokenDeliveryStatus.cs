@@ -135,7 +135,7 @@ namespace CosemAPI.Structures
                 // Authentication and validation failures end up here when called through
                 // GetDescription.
                 default:
-                    msg = msg + " " + deliveryStatus;
+                    msg = msg + " " + deliveryStatus.StatusCode;
                     break;
             }
 
