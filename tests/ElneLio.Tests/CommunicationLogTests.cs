@@ -75,6 +75,11 @@ namespace ElneLio.Tests
                 CommunicationLogManager.DisableLogging();
                 CommunicationLogManager.ClearLogs();
                 CommunicationLogManager.Creator = null;
+                // Stops the appender and the watch on the config file before the folder goes.
+                foreach (var repository in log4net.LogManager.GetAllRepositories().Where(r => r.Name.EndsWith("Repository")))
+                {
+                    repository.Shutdown();
+                }
                 Directory.Delete(directory, true);
             }
         }
