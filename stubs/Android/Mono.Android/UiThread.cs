@@ -61,9 +61,13 @@ namespace AndroidStandIn
 
         public void Remove(object token)
         {
+            if (token == null)
+            {
+                return;
+            }
             lock (_lock)
             {
-                _queue.RemoveAll(e => token == null || ReferenceEquals(e.Token, token));
+                _queue.RemoveAll(e => ReferenceEquals(e.Token, token));
             }
         }
 
