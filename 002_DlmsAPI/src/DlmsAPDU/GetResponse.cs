@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 namespace DlmsAPI.DlmsAPDU
 {
     /// <summary>
-    /// Get response; only the normal form, choice 1, is handled.
+    /// Get response; the normal form, choice 1, and the with-list form, choice 3, are handled.
     /// </summary>
     [XmlRoot(IsNullable = true)]
     public class GetResponse : IDlmsApdu
@@ -20,6 +20,9 @@ namespace DlmsAPI.DlmsAPDU
 
         [XmlElement(Order = 1)]
         public GetResponseNormal GetResponseNormal;
+
+        [XmlArray(Order = 2)]
+        public List<GetDataResult> GetResponseWithList;
 
         #region IDlmsApdu 成员
 
@@ -38,12 +41,29 @@ namespace DlmsAPI.DlmsAPDU
             {
                 throw new InvalidEnumArgumentException("Invalid PDU type: " + tag);
             }
-            // This choice byte selects the response form; any value other than 1 throws.
+            // This choice byte selects the response form; any value other than 1 or 3 throws.
             var i = byteRepresentation.ParseUInt8();
             if (i == 1)
             {
                 this.GetResponseNormal = new GetResponseNormal();
                 this.GetResponseNormal.Parse(byteRepresentation);
+            }
+            else if (i == 3)
+            {
+                // Invoke id, the count, then per attribute choice 0 and one data element, or
+                // choice 1 and an access result.
+                byteRepresentation.ParseUInt8();
+                var count = byteRepresentation.ParseLength8182();
+                this.GetResponseWithList = new List<GetDataResult>();
+                for (var n = 0; n < count; n++)
+                {
+                    var result = new GetDataResult();
+                    if (byteRepresentation.ParseUInt8() == 0)
+                        result.Data = byteRepresentation.ParseMultipleData().ToByteArray();
+                    else
+                        result.DataAccessResult = (DataAccessResult)byteRepresentation.ParseUInt8();
+                    this.GetResponseWithList.Add(result);
+                }
             }
             else
                 throw new NotImplementedException();
@@ -92,6 +112,16 @@ namespace DlmsAPI.DlmsAPDU
                     // Each result is added right after it is built and lastResult is reset, so the
                     // check after the loop never adds anything.
                     lastResult = null;
+                }
+                else if (getResponse.GetResponseWithList != null)
+                {
+                    foreach (var result in getResponse.GetResponseWithList)
+                    {
+                        ret.Add(new RequestResult(null, PDU.getResponse, result.Data == null ? null : new ByteBuffer(result.Data))
+                        {
+                            ResponseStatus = (COSEM_DATA_ACCESS_RESULT)result.DataAccessResult
+                        });
+                    }
                 }
                 else
                     throw new NotImplementedException();
