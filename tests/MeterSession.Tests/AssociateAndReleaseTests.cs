@@ -40,5 +40,26 @@ namespace MeterSession.Tests
             Assert.Equal("DISC -> UA", _line.Meter.Journal.Last(l => l.Contains("->")));
             Assert.Equal(client.Protocol.GetInvocationCounterSendActualValue(), client.InvocationCounterValue);
         }
+
+        public static TheoryData<CosemProtocolParameters> WrongSecrets => new TheoryData<CosemProtocolParameters>
+        {
+            MeterLine.LowLevel("87654321"),
+            MeterLine.HighLevel(new byte[16])
+        };
+
+        [Theory]
+        [MemberData(nameof(WrongSecrets))]
+        public void WrongPasswordOrKeyIsRefused(CosemProtocolParameters parameters)
+        {
+            var client = _line.Client(parameters);
+            try
+            {
+                Assert.Throws<CosemProtocolAssociationException>(() => client.Connect());
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
     }
 }
