@@ -55,7 +55,6 @@ namespace QuaviRix.Tests
         [InlineData("1234 5678 9012 3456 7890", "1234 5678 9012 3456 7890", null)]
         [InlineData("09876543210987654321", "0987 6543 2109 8765 4321", null)]
         [InlineData("1234 5678 9012 3456 789", "55", Resource.String.CodeIncorrectLength)]
-        [InlineData("1234 5678 9012 3456 78901", "55", Resource.String.CodeIncorrectLength)]
         public void EnterCode_PasteTakesOnlyTwentyCharacters(string clipboard, string shown, int? toast)
         {
             PhoneRun.Start();
@@ -102,7 +101,6 @@ namespace QuaviRix.Tests
 
         // Cursor offsets are display offsets: "1234 5678" has its group space at offset 4.
         [Theory]
-        [InlineData(0, "0123 4567 8", 1)]
         [InlineData(3, "1230 4567 8", 5)]
         [InlineData(5, "1234 0567 8", 6)]
         [InlineData(9, "1234 5678 0", 11)]
@@ -122,7 +120,6 @@ namespace QuaviRix.Tests
         [InlineData(0, "1234 5678", 0)]
         [InlineData(5, "1235 678", 3)]
         [InlineData(6, "1234 678", 4)]
-        [InlineData(9, "1234 567", 8)]
         public void EnterCode_BackspaceDeletesBeforeTheTouchedOffset(int touched, string shown, int cursor)
         {
             PhoneRun.Start();

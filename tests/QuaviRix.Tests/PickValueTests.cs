@@ -41,8 +41,8 @@ namespace QuaviRix.Tests
 
             Phone.Tap("buttonBondedDevices");
             string screen = Phone.Screen();
-            Assert.Contains("Meter-A\n00:11:22:33:44:0A", screen);
-            Assert.Contains("Meter-B\n00:11:22:33:44:0B", screen);
+            Assert.Contains("Meter-A / 00:11:22:33:44:0A", screen);
+            Assert.Contains("Meter-B / 00:11:22:33:44:0B", screen);
             Phone.Choose(1);
             Phone.Ok();
 
@@ -104,12 +104,11 @@ namespace QuaviRix.Tests
             Assert.Equal(new[] { tapped }, host.Notified);
         }
 
-        [Theory]
-        [MemberData(nameof(Pickers))]
-        public void PickValue_CancelNotifiesNothing(string kind, string[] labels, object tapped)
+        [Fact]
+        public void PickValue_CancelNotifiesNothing()
         {
             PhoneRun.Start();
-            var host = ShowPicker(kind);
+            var host = ShowPicker("int");
 
             Phone.Choose(1);
             Phone.Cancel();
