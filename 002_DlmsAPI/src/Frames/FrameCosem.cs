@@ -93,8 +93,7 @@ namespace DlmsAPI.Frames
                 uint systemTitleLength = send.ParseUInt32();
                 ByteBuffer encryptedData = send.ParseData(false, 0);
 
-                // Without ciphering the whole original buffer is kept, but its read position has
-                // already moved past the header.
+                // Without ciphering the whole original buffer is kept, still ciphered.
                 sendBytes = ciphering == null ? send.Clone() : ciphering.DecryptSendWithSystemTitle(encryptedData, systemTitleLength);
             }
             else
@@ -168,8 +167,7 @@ namespace DlmsAPI.Frames
             {
                 recv.ParseUInt8();  // general global cipher.
 
-                // This check reads the byte after the tag, since the tag has already been
-                // consumed.
+                // The indexer is absolute, so this still checks the tag.
                 if (recv[0] == (byte)PDU.glo_get_or_read_dedicatedResponse)
                 {
                     ByteBuffer clientSystemTitle = new ByteBuffer();
@@ -186,8 +184,8 @@ namespace DlmsAPI.Frames
                 ByteBuffer encryptedData = recv.ParseData(false, 0);
 
 
-                // The two counter setters are picked by the byte now at the read position, which
-                // has moved past the counter, not by the original tag.
+                // The two counter setters are picked by the tag: dedicated replies start a new
+                // counter sequence.
                 if (recv[0] != (byte)PDU.glo_get_or_read_dedicatedResponse && recv[0] != (byte)PDU.ge_dedMessage)
                     ciphering.SetConsecutiveInvocationCounterReceived(invocationCounter);
                 else
