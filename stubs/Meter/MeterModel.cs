@@ -20,7 +20,7 @@
 // Token format this meter accepts (11 bytes): token number, type<<4 | rate, charge 1 (4 bytes,
 // 0.1 kWh), charge 2 (4 bytes, 0.1 kWh), check byte (sum of the first ten bytes, modulo 256).
 // Types: 1 one rate (charge 1 into the given rate), 2 both rates, 3 reset credit, 4 unlock
-// communication. A token number not above the last accepted one is refused as used.
+// communication. A token number accepted before is refused as used.
 // The code record: status (0 OK, 1 not OK, 3 used), type<<4 | rate, charge 1, charge 2.
 using System;
 using System.Collections.Generic;
@@ -211,7 +211,7 @@ namespace Meter
         private DateTime? _tokenTime;
         private byte _statusCode;
         private byte[] _statusData = Array.Empty<byte>();
-        private byte _lastTokenNumber;
+        private readonly HashSet<byte> _usedTokenNumbers = new HashSet<byte>();
 
         public TokenGatewayObject(MeterModel model) : base(115, "0.0.19.40.0.255") { _model = model; }
 
@@ -267,7 +267,7 @@ namespace Meter
                 Status(6, Record(1, typeAndRate, 0, 0));                 // validation failure
                 return;
             }
-            if (token[0] <= _lastTokenNumber)
+            if (_usedTokenNumbers.Contains(token[0]))
             {
                 Status(7, Record(3, typeAndRate, charge1, charge2));     // execution failure: used
                 return;
@@ -279,7 +279,7 @@ namespace Meter
                 case 3: _model.Credit1.Value = 0; _model.Credit2.Value = 0; break;
                 case 4: _model.CommunicationUnlocked = true; break;
             }
-            _lastTokenNumber = token[0];
+            _usedTokenNumbers.Add(token[0]);
             byte[] record = Record(0, typeAndRate, charge1, charge2);
             _model.LastAcceptedCode.Value = Axdr.Octets(record);
             Status(3, record);                                           // execution OK
