@@ -74,9 +74,9 @@ namespace CosemAPI
             var valueType = (CosemDataTypes.Types)buffer[actualPosition++];
             switch (valueType)
             {
-                case CosemDataTypes.Types.Structure:
-                case CosemDataTypes.Types.Array:
-                case CosemDataTypes.Types.CompactArray:
+                case CosemDataTypes.Types.STRUCTURE:
+                case CosemDataTypes.Types.ARRAY:
+                case CosemDataTypes.Types.COMPACT_ARRAY:
 
                     int valuePosition = actualPosition;
                     // For complex types the value after the tag is the element count, not a byte
@@ -115,10 +115,10 @@ namespace CosemAPI
             // Only non-complex types get here, because every complex case above returns.
             switch (valueType)
             {
-                case CosemDataTypes.Types.BitString:
-                case CosemDataTypes.Types.OctetString:
-                case CosemDataTypes.Types.VisibleString:
-                case CosemDataTypes.Types.Utf8String:
+                case CosemDataTypes.Types.BIT_STRING:
+                case CosemDataTypes.Types.OCTET_STRING:
+                case CosemDataTypes.Types.VISIBLE_STRING:
+                case CosemDataTypes.Types.UTF8_STRING:
 
                     int lengthPosition = actualPosition;
                     // For strings the encoded size is the byte length; for a bit string it is a
@@ -126,7 +126,7 @@ namespace CosemAPI
                     ushort? size = CosemDataTypesConverter.GetCosemComplexTypeSizeSafeVersion(buffer, ref lengthPosition);
                     int? length = size;
 
-                    if (valueType == CosemDataTypes.Types.BitString && length != null)
+                    if (valueType == CosemDataTypes.Types.BIT_STRING && length != null)
                     {
                         // Bits become whole bytes by integer division, so 12 bits gives 1 byte and
                         // 7 bits gives 0.

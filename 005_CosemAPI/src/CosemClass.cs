@@ -259,7 +259,7 @@ public abstract class CosemClass
     {
         if (!AttributeWithGivenIdExists(attributeId))
         {
-            throw new WrongMemberIdException(CosemMemberType.Attribute, attributeId, AttributesCount);
+            throw new WrongMemberIdException(CosemMemberType.ATTRIBUTE, attributeId, AttributesCount);
         }
 
         // Attributes are looked up by Id, not position. Methods, by contrast, are addressed by
@@ -293,7 +293,7 @@ public abstract class CosemClass
             return GetAttributeById((uint)++index);
         }
 
-        throw new WrongMemberNameException(CosemMemberType.Attribute, attributeName);
+        throw new WrongMemberNameException(CosemMemberType.ATTRIBUTE, attributeName);
     }
 
     /// <summary>
@@ -371,7 +371,7 @@ public abstract class CosemClass
             return _methods[(int)--methodId];
         }
 
-        throw new WrongMemberIdException(CosemMemberType.Method, methodId, _methods.Count);
+        throw new WrongMemberIdException(CosemMemberType.METHOD, methodId, _methods.Count);
     }
 
     /// <summary>
@@ -389,7 +389,7 @@ public abstract class CosemClass
             return GetMethodById((uint)++index);
         }
 
-        throw new WrongMemberNameException(CosemMemberType.Method, methodName);
+        throw new WrongMemberNameException(CosemMemberType.METHOD, methodName);
     }
 
     /// <summary>
@@ -449,7 +449,7 @@ public abstract class CosemClass
 
         if (!AttributeWithGivenIdExists(attributeId))
         {
-            throw new WrongMemberIdException(CosemMemberType.Attribute, attributeId, AttributesCount);
+            throw new WrongMemberIdException(CosemMemberType.ATTRIBUTE, attributeId, AttributesCount);
         }
 
         var isValueCosemTypeCorrect = false;
@@ -464,7 +464,7 @@ public abstract class CosemClass
         {
             // The value can be: null, a single value (not a Choice), or a value of a Choice
             var currentAttribute = GetAttributeById(attributeId);
-            var isValueCosemTypeChoice = currentAttribute.ValueCosemType == CosemDataTypes.Types.Choice;
+            var isValueCosemTypeChoice = currentAttribute.ValueCosemType == CosemDataTypes.Types.CHOICE;
             // Without such a list, the new attribute must keep both the COSEM type and the .NET
             // value type of the current one. A current type of Choice accepts any replacement.
             isValueCosemTypeCorrect =
@@ -481,7 +481,7 @@ public abstract class CosemClass
         }
         else
         {
-            throw new WrongMemberTypeException(CosemMemberType.Attribute);
+            throw new WrongMemberTypeException(CosemMemberType.ATTRIBUTE);
         }
     }
 
@@ -622,7 +622,7 @@ public abstract class CosemClass
     {
         if (!AttributeWithGivenIdExists(attributeId))
         {
-            throw new WrongMemberIdException(CosemMemberType.Attribute, attributeId, AttributesCount);
+            throw new WrongMemberIdException(CosemMemberType.ATTRIBUTE, attributeId, AttributesCount);
         }
 
         GetAttributeById(attributeId).SetValue(attributeValue);
@@ -723,7 +723,7 @@ public abstract class CosemClass
 
         if (methodId > _methods.Count)
         {
-            throw new WrongMemberIdException(CosemMemberType.Method, methodId, _methods.Count);
+            throw new WrongMemberIdException(CosemMemberType.METHOD, methodId, _methods.Count);
         }
 
         var isCosemTypeCorrect = false;
@@ -735,7 +735,7 @@ public abstract class CosemClass
         else
         {
             var currentMethod = GetMethodById(methodId);
-            var isValueCosemTypeChoice = currentMethod.ValueCosemType == CosemDataTypes.Types.Choice;
+            var isValueCosemTypeChoice = currentMethod.ValueCosemType == CosemDataTypes.Types.CHOICE;
             isCosemTypeCorrect = (currentMethod.ValueCosemType == method.ValueCosemType
                                  && currentMethod.ValueType == method.ValueType)
                                 || isValueCosemTypeChoice;
@@ -748,7 +748,7 @@ public abstract class CosemClass
         }
         else
         {
-            throw new WrongMemberTypeException(CosemMemberType.Method);
+            throw new WrongMemberTypeException(CosemMemberType.METHOD);
         }
     }
 
@@ -766,7 +766,7 @@ public abstract class CosemClass
         }
         else
         {
-            throw new WrongMemberIdException(CosemMemberType.Method, methodId, _methods.Count);
+            throw new WrongMemberIdException(CosemMemberType.METHOD, methodId, _methods.Count);
         }
     }
 
@@ -850,7 +850,7 @@ public abstract class CosemClass
     {
         if (!AttributeWithGivenIdExists(attributeId))
         {
-            throw new WrongMemberIdException(CosemMemberType.Attribute, attributeId, AttributesCount);
+            throw new WrongMemberIdException(CosemMemberType.ATTRIBUTE, attributeId, AttributesCount);
         }
 
         return GetAttributeById(attributeId).IsRead();
@@ -866,7 +866,7 @@ public abstract class CosemClass
     {
         if (!AttributeWithGivenIdExists(attributeId))
         {
-            throw new WrongMemberIdException(CosemMemberType.Attribute, attributeId, AttributesCount);
+            throw new WrongMemberIdException(CosemMemberType.ATTRIBUTE, attributeId, AttributesCount);
         }
 
         return GetAttributeById(attributeId).IsWrite();
@@ -919,7 +919,7 @@ public abstract class CosemClass
             return _methods[(int)methodId - 1].IsAllowed();
         }
 
-        throw new WrongMemberIdException(CosemMemberType.Method, methodId, _methods.Count);
+        throw new WrongMemberIdException(CosemMemberType.METHOD, methodId, _methods.Count);
     }
 
     /// <summary>

@@ -39,7 +39,7 @@ public abstract class CosemClassAttribute : CosemClassMember
     /// <param name="ic">COSEM interface class instance to which this attribute belongs.</param>
     protected CosemClassAttribute(string name, uint id, string description, CosemDataTypes.Types valueCosemType, Type valueType, CosemClass ic) : base(name, id, description, ic, valueCosemType, valueType)
     {
-        MemberType = CosemDlmsUtilities.CosemMemberType.Attribute;
+        MemberType = CosemDlmsUtilities.CosemMemberType.ATTRIBUTE;
     }
 
     #endregion
@@ -70,8 +70,8 @@ public abstract class CosemClassAttribute : CosemClassMember
     /// </summary>
     public bool IsNullValue =>
         Value == null ||
-        ValueCosemType == CosemDataTypes.Types.NullData ||
-        (ValueCosemType == CosemDataTypes.Types.Choice && ValueCosemTypeWhenChoice == CosemDataTypes.Types.NullData);
+        ValueCosemType == CosemDataTypes.Types.NULL_DATA ||
+        (ValueCosemType == CosemDataTypes.Types.CHOICE && ValueCosemTypeWhenChoice == CosemDataTypes.Types.NULL_DATA);
     /// <summary>
     ///     Wether the parameter was read from meter
     /// </summary>

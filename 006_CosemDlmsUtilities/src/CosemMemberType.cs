@@ -19,18 +19,6 @@ namespace CosemDlmsUtilities
         /// <summary>
         /// Cosem object.
         /// </summary>
-        OBJECT = 0x02,
-
-        /// <summary>
-        /// Other spellings used by callers; the same values as above.
-        /// </summary>
-        Attribute = ATTRIBUTE,
-        Method = METHOD,
-        method = METHOD,
-
-        /// <summary>
-        /// Written by the structure method classes for a member that is a method.
-        /// </summary>
-        STRUCTURE = METHOD
+        OBJECT = 0x02
     }
 }

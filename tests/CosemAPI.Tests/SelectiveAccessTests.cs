@@ -22,7 +22,7 @@ namespace CosemAPI.Tests
         public void RangeOfClockTimesIsReadFromXml()
         {
             CosemSelective selective = CosemSelective.FromXml(Xml(
-                "<request><range_descriptor obis=\"0.0.1.0.0.255\" class=\"8\" attribute=\"2\" value_type=\"OctetString\" formatted_as=\"DateTime\""
+                "<request><range_descriptor obis=\"0.0.1.0.0.255\" class=\"8\" attribute=\"2\" value_type=\"octet_string\" formatted_as=\"date_time\""
                 + " from_value=\"2026-12-01-02 00:00:00:00;0x8000;0xFF\" to_value=\"2026-12-14-01 13:30:00:00;0x8000;0xFF\"/></request>"));
 
             Assert.True(selective.ByRange);

@@ -11,7 +11,7 @@ namespace CosemDlmsUtilities.Tests
     {
         [Theory]
         [InlineData(CosemMemberType.ATTRIBUTE, "<cosem_object class=\"3\" obis=\"1-0:1.8.0*255\" attribute=\"2\" />", "class=3;obis=1-0:1.8.0*255;attribute=2")]
-        [InlineData(CosemMemberType.method, "<cosem_object class=\"3\" obis=\"1-0:1.8.0*255\" method=\"2\" />", "class=3;obis=1-0:1.8.0*255;method=2")]
+        [InlineData(CosemMemberType.METHOD, "<cosem_object class=\"3\" obis=\"1-0:1.8.0*255\" method=\"2\" />", "class=3;obis=1-0:1.8.0*255;method=2")]
         [InlineData(CosemMemberType.OBJECT, "<cosem_object class=\"3\" obis=\"1-0:1.8.0*255\" />", "class=3;obis=1-0:1.8.0*255;")]
         public void MemberMakesAnXmlRoundTrip(CosemMemberType memberType, string xml, string text)
         {

@@ -106,7 +106,7 @@ namespace DlmsAPI.Client
                 }
 
                 // The third argument is fixed at 0 for every member built from an obis string.
-                var attribute = CosemMember.Create(obis, classId, 0, id, CosemMemberType.Attribute);
+                var attribute = CosemMember.Create(obis, classId, 0, id, CosemMemberType.ATTRIBUTE);
 
                 //Odczyt lub zapis atrybutu musi wywołac counter packet ponieważ jest chroniony przez zabezpieczenie
                 RequestResult result = this.Protocol.DoTransactionGetRequest(attribute, selective);
@@ -242,7 +242,7 @@ namespace DlmsAPI.Client
                     throw new ArgumentNullException("Nie podano kodu obis.");
                 }
 
-                CosemMember attribute = CosemMember.Create(obis, classId, 0, id, CosemMemberType.Attribute);
+                CosemMember attribute = CosemMember.Create(obis, classId, 0, id, CosemMemberType.ATTRIBUTE);
 
                 // A null value is passed on as null; the protocol decides how to handle it.
                 var byteBuffer = (cosemValue == null) ? null : new CosemDlmsUtilities.CosemTypes.ByteBuffer(cosemValue);
@@ -321,7 +321,7 @@ namespace DlmsAPI.Client
                     throw new ArgumentNullException("Nie podano kodu obis.");
                 }
 
-                CosemMember method = CosemMember.Create(obis, classId, 0, id, CosemMemberType.Method);
+                CosemMember method = CosemMember.Create(obis, classId, 0, id, CosemMemberType.METHOD);
 
                 var byteBuffer = (cosemValue == null) ? null : new CosemDlmsUtilities.CosemTypes.ByteBuffer(cosemValue);
                 // The method's return data goes to ResponseData, while MemberValue keeps the

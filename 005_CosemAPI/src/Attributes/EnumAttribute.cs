@@ -29,7 +29,7 @@ namespace CosemAPI.Attributes
         ///     <paramref name="type" /> is not an enumerated type.
         /// </exception>
         public EnumAttribute(string name, uint id, string description,
-            Type type, CosemClass ic) : base(name, id, description, CosemDataTypes.Types.Enum, type, ic)
+            Type type, CosemClass ic) : base(name, id, description, CosemDataTypes.Types.ENUM, type, ic)
         {
             // The first value that EnumHelper returns for the type becomes the initial value, so a
             // freshly built enum attribute is never null. A non-enum type is rejected before any
@@ -37,7 +37,7 @@ namespace CosemAPI.Attributes
             if (type.IsEnum)
                 Value = EnumHelper.GetValues(type)[0];
             else
-                throw new WrongMemberTypeException(CosemMemberType.Attribute, Messages.msgIsNotEnumType);
+                throw new WrongMemberTypeException(CosemMemberType.ATTRIBUTE, Messages.msgIsNotEnumType);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace CosemAPI.Attributes
                     {
                         // Every inner failure is rethrown as a type mismatch, so a bad string and
                         // a wrong type both surface as WrongMemberTypeException.
-                        throw new WrongMemberTypeException(CosemMemberType.Attribute, ValueType);
+                        throw new WrongMemberTypeException(CosemMemberType.ATTRIBUTE, ValueType);
                     }
             }
             catch (Exception ex)
@@ -245,10 +245,10 @@ namespace CosemAPI.Attributes
                         // example the bytes 16 03 give the value 3 when 16 is the Enum tag. A
                         // one-byte array fails at the value read and is wrapped below.
                         var cosemType = (CosemDataTypes.Types)dlmsAttrValue[index++];
-                        if (cosemType != CosemDataTypes.Types.Enum)
+                        if (cosemType != CosemDataTypes.Types.ENUM)
                             throw new Exception(Messages.msgWrongDataType + " " + string.Format(
                                 Messages.msgExpectedVsReceived,
-                                CosemDataTypes.Types.Enum, cosemType));
+                                CosemDataTypes.Types.ENUM, cosemType));
 
                         // Any bytes after the value are ignored.
                         var tempByte = dlmsAttrValue[index];

@@ -34,13 +34,13 @@ namespace CosemAPI.Attributes
         /// <param name="entryType">Typ elementów tablicy.</param>
         /// <param name="ic">Wskaźnik do klasy COSEM zawierającej atrybut.</param>
         /// <exception cref="WrongMemberTypeException">Gdy <paramref name="cosemEntryType"/> nie jest typem prostym.</exception>
-        public SimpleArrayAttribute(string name, uint id, string description, Type type, CosemDataTypes.Types cosemEntryType, Type entryType, CosemClass ic) : base(name, id, description, CosemDataTypes.Types.Array, type, ic)
+        public SimpleArrayAttribute(string name, uint id, string description, Type type, CosemDataTypes.Types cosemEntryType, Type entryType, CosemClass ic) : base(name, id, description, CosemDataTypes.Types.ARRAY, type, ic)
         {
             // The entry type is checked only after the base constructor has run, so an attribute
             // whose entry type is not simple is never created.
             if (!CosemDataTypes.CheckIfCosemTypeIsSimple(cosemEntryType))
             {
-                throw new WrongMemberTypeException(CosemMemberType.Method, Messages.msgEntryTypeMustBeSimple);
+                throw new WrongMemberTypeException(CosemMemberType.METHOD, Messages.msgEntryTypeMustBeSimple);
             }
             Value = null;
             _entryType = entryType;
@@ -219,9 +219,9 @@ namespace CosemAPI.Attributes
                     // The index walks the buffer in this order: the array tag, the element count,
                     // then a tag and an encoded value for each element.
                     CosemDataTypes.Types cosemType = (CosemDataTypes.Types)dlmsAttrValue[index++];
-                    if (cosemType != CosemDataTypes.Types.Array)
+                    if (cosemType != CosemDataTypes.Types.ARRAY)
                     {
-                        throw new Exception(Messages.msgWrongDataType + " " + string.Format(Messages.msgExpectedVsReceived, CosemDataTypes.Types.Array, cosemType));
+                        throw new Exception(Messages.msgWrongDataType + " " + string.Format(Messages.msgExpectedVsReceived, CosemDataTypes.Types.ARRAY, cosemType));
                     }
                     // Reads the element count starting at index and moves index on to the first
                     // element tag.

@@ -81,7 +81,7 @@ namespace CosemAPI.Attributes
             }
             else
             {
-                throw new WrongMemberTypeException(CosemMemberType.Attribute, Messages.msgSimpleDataTypeExpected);
+                throw new WrongMemberTypeException(CosemMemberType.ATTRIBUTE, Messages.msgSimpleDataTypeExpected);
             }
         }
 

@@ -28,7 +28,7 @@ namespace CosemAPI.Attributes
         /// <param name="type">Typ atrybutu.</param>
         /// <param name="entryType">Typ elementów tablicy.</param>
         /// <param name="ic">Wskaźnik do klasy COSEM zawierającej atrybut.</param>
-        public StructureArrayAttribute(string name, uint id, string description, Type type, Type entryType, CosemClass ic) : base(name, id, description, CosemDataTypes.Types.Array, type, ic)
+        public StructureArrayAttribute(string name, uint id, string description, Type type, Type entryType, CosemClass ic) : base(name, id, description, CosemDataTypes.Types.ARRAY, type, ic)
         {
             // The entry type is not checked here. A missing constructor only shows up when a value
             // is parsed.
@@ -236,17 +236,17 @@ namespace CosemAPI.Attributes
                     // Expected layout: the array tag, the count, then for each entry a structure
                     // tag, a field count, and one tag plus value per field.
                     CosemDataTypes.Types arrayType = (CosemDataTypes.Types)dlmsAttrValue[index++];
-                    if (arrayType != CosemDataTypes.Types.Array)
+                    if (arrayType != CosemDataTypes.Types.ARRAY)
                     {
-                        throw new Exception(Messages.msgWrongDataType + " " + string.Format(Messages.msgExpectedVsReceived, CosemDataTypes.Types.Array, arrayType));
+                        throw new Exception(Messages.msgWrongDataType + " " + string.Format(Messages.msgExpectedVsReceived, CosemDataTypes.Types.ARRAY, arrayType));
                     }
                     ushort arraySize = CosemDataTypesConverter.GetCosemComplexTypeSize(dlmsAttrValue, ref index);
                     for (int i = 0; i < arraySize; i++)
                     {
                         CosemDataTypes.Types structureType = (CosemDataTypes.Types)dlmsAttrValue[index++];
-                        if (structureType != CosemDataTypes.Types.Structure)
+                        if (structureType != CosemDataTypes.Types.STRUCTURE)
                         {
-                            throw new Exception(Messages.msgWrongDataType + " " + string.Format(Messages.msgExpectedVsReceived, CosemDataTypes.Types.Structure, structureType));
+                            throw new Exception(Messages.msgWrongDataType + " " + string.Format(Messages.msgExpectedVsReceived, CosemDataTypes.Types.STRUCTURE, structureType));
                         }
                         // Fields are matched to the public properties of the entry type by
                         // position: the j-th field is converted with the j-th property's type.
@@ -319,7 +319,7 @@ namespace CosemAPI.Attributes
                 }
                 else
                 {
-                    throw new WrongMemberTypeException(CosemMemberType.Method, ValueType);
+                    throw new WrongMemberTypeException(CosemMemberType.METHOD, ValueType);
                 }
             }
             catch (Exception exception)

@@ -11,7 +11,7 @@ namespace CosemAPI.Attributes;
 public sealed class StructureAttribute : CosemClassAttribute
 {
     public StructureAttribute(string name, uint id, string description, System.Type valueType, CosemClass IC) :
-        base(name, id, description, Type.Structure, valueType, IC)
+        base(name, id, description, Type.STRUCTURE, valueType, IC)
     {
         // The value stays null until one of the SetValueFrom methods sets it.
         Value = null;
@@ -191,9 +191,9 @@ public sealed class StructureAttribute : CosemClassAttribute
                 // The first byte is the type tag and must be the structure tag. readIndex then
                 // points at the length encoding read by GetCosemComplexTypeSize.
                 Type cosemType = (Type)dlmsAttrValue[readIndex++];
-                if (cosemType != Type.Structure)
+                if (cosemType != Type.STRUCTURE)
                 {
-                    throw new Exception($"{Properties.Messages.msgWrongDataType} {string.Format(Properties.Messages.msgExpectedVsReceived, Type.Structure, cosemType)}");
+                    throw new Exception($"{Properties.Messages.msgWrongDataType} {string.Format(Properties.Messages.msgExpectedVsReceived, Type.STRUCTURE, cosemType)}");
                 }
 
                 var valueTypeProps = ValueType.GetProperties();

@@ -28,7 +28,7 @@ namespace CosemAPI.Exceptions
         /// <param name="membersCount">Number of attributes/methods of the interface class.</param>
         public WrongMemberIdException(CosemMemberType memberType, uint memberId, int membersCount) :
             base(string.Format(
-                (memberType == CosemMemberType.Attribute) ? Messages.msgWrongAttributeId : Messages.msgWrongMethodId,
+                (memberType == CosemMemberType.ATTRIBUTE) ? Messages.msgWrongAttributeId : Messages.msgWrongMethodId,
                 memberId, membersCount))
         {
         }

@@ -24,7 +24,7 @@ namespace CosemAPI.Exceptions
         /// <param name="memberName">Name of the member (attribute or method).</param>
         public WrongMemberNameException(CosemMemberType memberType, string memberName) :
             base(string.Format(
-                (memberType == CosemMemberType.Attribute) ? Messages.msgWrongAttributeName : Messages.msgWrongMethodName,
+                (memberType == CosemMemberType.ATTRIBUTE) ? Messages.msgWrongAttributeName : Messages.msgWrongMethodName,
                 memberName))
         {
         }

@@ -19,7 +19,7 @@ namespace CosemAPI.Exceptions
         /// <param name="memberType">Type of the member (attribute or method).</param>
         /// <param name="message">The message that describes excluded value.</param>
         public WrongMemberValueException(CosemMemberType memberType, string message) :
-            base(((memberType == CosemMemberType.Attribute)
+            base(((memberType == CosemMemberType.ATTRIBUTE)
                 ? Messages.msgWrongAttributeValue
                 : Messages.msgWrongMethodValue) + " " + message)
         {

@@ -77,7 +77,7 @@ namespace CosemAPI.InterfaceClasses
                         "priority",
                         4,
                         "Describes the activation priority of this “Credit” object.",
-                        CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.UNSIGNED_INTEGER,
+                        CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.UNSIGNED,
                         typeof(byte),
                         this));
 

@@ -76,7 +76,7 @@ namespace CosemAPI.InterfaceClasses
                         "status",
                         4,
                         "The clock_status maintained by the meter",
-                        CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.UNSIGNED_INTEGER,
+                        CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.UNSIGNED,
                         typeof(byte),
                         this));
 

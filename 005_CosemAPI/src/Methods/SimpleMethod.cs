@@ -29,7 +29,7 @@ namespace CosemAPI.Methods
         {
             if (!CosemDataTypes.CheckIfCosemTypeIsSimple(valueCosemType))
             {
-                throw new WrongMemberTypeException(CosemMemberType.STRUCTURE,
+                throw new WrongMemberTypeException(CosemMemberType.METHOD,
                     Messages.msgSimpleDataTypeExpected);
             }
         }

@@ -31,7 +31,7 @@ namespace CosemAPI.Methods
             Type valueType, CosemClass IC) :
             base(name, id, description, Types.STRUCTURE, valueType, IC)
         {
-            this.MemberType = CosemMemberType.STRUCTURE;
+            this.MemberType = CosemMemberType.METHOD;
             
             this.Value = null;
         }

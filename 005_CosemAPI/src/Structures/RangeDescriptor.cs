@@ -126,8 +126,8 @@ namespace CosemAPI.Structures
                 // The type tag follows IsOctetString: octet-string dates are tagged OctetString,
                 // others DateTime. If from and to differ in this flag, Init rejects them as
                 // mismatched types.
-                ChoiceValue fromValue = new ChoiceValue(from.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OctetString : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DateTime, from);
-                ChoiceValue toValue = new ChoiceValue(to.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OctetString : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DateTime, to);
+                ChoiceValue fromValue = new ChoiceValue(from.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OCTET_STRING : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DATE_TIME, from);
+                ChoiceValue toValue = new ChoiceValue(to.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OCTET_STRING : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DATE_TIME, to);
 
                 List<CaptureObject> selectedObjects = new List<CaptureObject>();
                 // A null list is treated as empty.
@@ -172,8 +172,8 @@ namespace CosemAPI.Structures
                 {
                     throw new ArgumentNullException("to", "End (last) date is not defined.");
                 }
-                ChoiceValue fromValue = new ChoiceValue(from.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OctetString : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DateTime, from);
-                ChoiceValue toValue = new ChoiceValue(to.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OctetString : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DateTime, to);
+                ChoiceValue fromValue = new ChoiceValue(from.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OCTET_STRING : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DATE_TIME, from);
+                ChoiceValue toValue = new ChoiceValue(to.IsOctetString ? CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OCTET_STRING : CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DATE_TIME, to);
 
                 Init(restrictingObject, fromValue, toValue, selectedCaptureObjects);
             }
@@ -267,7 +267,7 @@ namespace CosemAPI.Structures
                 // For octet strings, the runtime type of the start value, such as DateTimeType,
                 // drives the conversion. The end value is converted with that same type, so both
                 // ends must hold compatible objects.
-                if (fromType == CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OctetString)
+                if (fromType == CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OCTET_STRING)
                 {
                     //octet string values are converted according to the actual type of the stored value
                     fromToSysType = from.Value.GetType();
@@ -441,7 +441,7 @@ namespace CosemAPI.Structures
                 // formatted_as is read only when value_type is OctetString and is ignored
                 // otherwise. It picks the system type used to parse the text and must be DateTime,
                 // Date or Time. Without it, the octet string's own mapping is used.
-                if (valueType == CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OctetString && el.HasAttribute("formatted_as"))
+                if (valueType == CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.OCTET_STRING && el.HasAttribute("formatted_as"))
                 {
                     CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types valueOctetStringType;
                     string octetStringTypeStr = el.GetAttribute("formatted_as");
@@ -457,9 +457,9 @@ namespace CosemAPI.Structures
 
                     if (!CosemDlmsUtilities.CosemTypes.CosemDataTypes.CheckIfCosemTypeIsSimple(valueOctetStringType)) { throw new Exception("Only simple data types are allowed. " + string.Format(Messages.msgCosemValueTypeIsNotSimple, valueOctetStringType)); }
 
-                    if (valueOctetStringType != CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DateTime &&
-                        valueOctetStringType != CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.Date &&
-                        valueOctetStringType != CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.Time) { throw new Exception(Messages.msgWrongDateTimeCosemType + " " + string.Format("\"{0}\".", valueOctetStringType)); }
+                    if (valueOctetStringType != CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DATE_TIME &&
+                        valueOctetStringType != CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.DATE &&
+                        valueOctetStringType != CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types.TIME) { throw new Exception(Messages.msgWrongDateTimeCosemType + " " + string.Format("\"{0}\".", valueOctetStringType)); }
 
                     valueSystemType = CosemDlmsUtilities.CosemTypes.CosemDataTypes.MapToSystemType(valueOctetStringType);
                 }

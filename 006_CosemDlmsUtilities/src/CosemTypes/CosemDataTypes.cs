@@ -617,24 +617,6 @@ namespace CosemDlmsUtilities.CosemTypes
             /// Kernel type: AxdrChoice
             /// </summary>
             CHOICE = 0x22,
-
-            /// <summary>
-            /// Other spellings used by callers; the same values as above.
-            /// </summary>
-            NullData = NULL_DATA,
-            BitString = BIT_STRING,
-            OctetString = OCTET_STRING,
-            VisibleString = VISIBLE_STRING,
-            Utf8String = UTF8_STRING,
-            Enum = ENUM,
-            DateTime = DATE_TIME,
-            Date = DATE,
-            Time = TIME,
-            Array = ARRAY,
-            Structure = STRUCTURE,
-            CompactArray = COMPACT_ARRAY,
-            Choice = CHOICE,
-            UNSIGNED_INTEGER = UNSIGNED,
         };
     }
 
