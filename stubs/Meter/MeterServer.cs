@@ -99,7 +99,8 @@ namespace Meter
                     {
                         if (pending[0] == 0x7E)
                         {
-                            if (pending.Count > 1 && pending[1] == 0x7E) { pending.RemoveAt(0); continue; }
+                            // A flag not followed by a frame format byte (0xA_) only separates frames.
+                            if (pending.Count > 1 && (pending[1] >> 4) != 0x0A) { pending.RemoveAt(0); continue; }
                             int length = HdlcLink.FrameLength(pending);
                             if (length == 0 || pending.Count < length) break;
                             byte[] frame = pending.Take(length).ToArray();

@@ -2,16 +2,19 @@ using System;
 using CosemDlmsUtilities;
 using DlmsAPI;
 using DlmsAPI.Client;
+using DlmsAPI.Exceptions;
 using Meter;
 
 namespace MeterSession.Tests
 {
     public class ReadAttributeTests : IClassFixture<MeterLine>, IDisposable
     {
+        private readonly MeterLine _line;
         private readonly DlmsClient _client;
 
         public ReadAttributeTests(MeterLine line)
         {
+            _line = line;
             _client = line.Client(MeterLine.NoSecurity());
             _client.Connect();
         }
@@ -48,6 +51,22 @@ namespace MeterSession.Tests
 
             Assert.Equal(expected, result.AccessResult);
             Assert.Null(result.MemberValue);
+        }
+
+        [Fact]
+        public void ReadWithoutAssociationThrowsTheExceptionResponse()
+        {
+            var client = _line.Client(MeterLine.NoSecurity());
+            client.Protocol.Connect();
+            try
+            {
+                var error = Assert.Throws<FrameCosemException>(() => client.ReadCosemAttribute("0.0.1.0.0.255", 8, 2));
+                Assert.Contains("ServiceNotAllowed", error.Message);
+            }
+            finally
+            {
+                client.Disconnect();
+            }
         }
     }
 }
