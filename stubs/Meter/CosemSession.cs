@@ -75,7 +75,7 @@ namespace Meter
                         return Exception(ExceptionStateError.ServiceUnknown, ExceptionServiceError.ServiceNotSupported);
                 }
             }
-            catch (Exception ex) when (ex is NotImplementedException || ex is FormatException || ex is ArgumentException || ex is IndexOutOfRangeException || ex is InvalidOperationException)
+            catch (Exception ex)
             {
                 _log("APDU not understood (" + ex.Message + ") -> exception-response");
                 return Exception(ExceptionStateError.ServiceNotAllowed, ExceptionServiceError.OtherReason);

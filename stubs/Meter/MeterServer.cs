@@ -105,7 +105,17 @@ namespace Meter
                             if (length == 0 || pending.Count < length) break;
                             byte[] frame = pending.Take(length).ToArray();
                             pending.RemoveRange(0, length);
-                            foreach (byte[] reply in link.Handle(frame)) stream.Write(reply, 0, reply.Length);
+                            List<byte[]> replies;
+                            try
+                            {
+                                replies = link.Handle(frame);
+                            }
+                            catch (Exception ex) when (!(ex is IOException))
+                            {
+                                Log("frame not handled (" + ex.Message + "), dropped");
+                                continue;
+                            }
+                            foreach (byte[] reply in replies) stream.Write(reply, 0, reply.Length);
                         }
                         else if (OpticalProbe.MayBeCommand(pending))
                         {
