@@ -87,6 +87,17 @@ namespace Android.Bluetooth
 
     public sealed partial class BluetoothDevice
     {
+        /// <summary>removeBond, a hidden Android method apps reach through Java reflection: the phone forgets the pairing.</summary>
+        internal bool RemoveBond()
+        {
+            if (BondState == Bond.None)
+            {
+                return false;
+            }
+            BondState = Bond.None;
+            return true;
+        }
+
         /// <summary>Starts a GATT connection; the callback hears OnConnectionStateChange on another thread.</summary>
         public BluetoothGatt ConnectGatt(Android.Content.Context context, bool autoConnect, BluetoothGattCallback callback)
         {
@@ -199,6 +210,10 @@ namespace Android.Bluetooth
     /// </summary>
     public partial class BluetoothGatt : Java.Lang.Object
     {
+        /// <summary>Time a link takes to come up, and a service discovery to finish, over the air.</summary>
+        internal const int ConnectMs = 150;
+        internal const int DiscoveryMs = 50;
+
         /// <summary>Android's default ATT MTU and its largest one.</summary>
         internal const int DefaultMtu = 23;
         internal const int MaxMtu = 517;
@@ -258,6 +273,7 @@ namespace Android.Bluetooth
         {
             Callback(callback =>
             {
+                Thread.Sleep(ConnectMs);
                 // Only a device that is near the phone (listed in the devices file) answers.
                 bool near = Neighbourhood.Bluetooth().Any(d => string.Equals(d.Address, Device.Address, StringComparison.OrdinalIgnoreCase));
                 lock (_sync)
@@ -275,7 +291,7 @@ namespace Android.Bluetooth
                 }
                 if (!near)
                 {
-                    Thread.Sleep(1000);
+                    Thread.Sleep(1000 - ConnectMs);
                     // 133 is the GATT_ERROR Android reports when a direct connection cannot be made.
                     callback.OnConnectionStateChange(this, (GattStatus)133, ProfileState.Disconnected);
                     return;
@@ -301,6 +317,7 @@ namespace Android.Bluetooth
             }
             Callback(callback =>
             {
+                Thread.Sleep(DiscoveryMs);
                 lock (_sync)
                 {
                     _services = _probe.BuildServices();

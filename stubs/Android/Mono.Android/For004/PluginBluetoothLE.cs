@@ -324,6 +324,10 @@ namespace Plugin.BluetoothLE
             {
                 string hex = deviceId.ToString("N").Substring(20).ToUpperInvariant();
                 string address = string.Join(":", Enumerable.Range(0, 6).Select(i => hex.Substring(i * 2, 2)));
+                if (AndroidStandIn.Neighbourhood.File == null)
+                {
+                    AndroidStandIn.Neighbourhood.File = AndroidStandIn.Neighbourhood.FindDefault();
+                }
                 var device = AndroidStandIn.Neighbourhood.Bluetooth().FirstOrDefault(d => d.Address == address);
                 if (device != null)
                 {

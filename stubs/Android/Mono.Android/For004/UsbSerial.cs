@@ -18,6 +18,10 @@ namespace Android.Hardware.Usb
         /// <summary>Far end (host:port) of the USB serial device of that name plugged in now; null when it is not.</summary>
         internal string FarEnd(string deviceName)
         {
+            if (Neighbourhood.File == null)
+            {
+                Neighbourhood.File = Neighbourhood.FindDefault();
+            }
             var line = Neighbourhood.Lines("usb").FirstOrDefault(f => f.Length >= 2 && f[0] == deviceName);
             return line == null || line[1].Length == 0 || line[1] == "-" ? null : line[1];
         }

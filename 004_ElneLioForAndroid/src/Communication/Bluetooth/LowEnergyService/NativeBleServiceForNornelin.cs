@@ -335,8 +335,9 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 			_optoDlmsCommunicationCallback.WriteGenericCharacteristic(_bluetoothGatt, Java.Util.UUID.FromString(UUID_SPS_SERVER_TX), buffer);
 			var count = 0;
 			const int timeout = 3000;
-			// Waits up to 3 s for the write confirmation from the callback.
-			if (!_optoDlmsCommunicationCallback.SentTimeoutEvent.WaitOne(timeout))
+			// The write above already waited up to 3 s for the callback; a frame it did not
+			// confirm is sent once more.
+			if (!TxWriteConfirmed)
 			{
 				Log.Warn(Tag, "BT timeout during writing to DSPS server");
 				_optoDlmsCommunicationCallback.WriteGenericCharacteristic(_bluetoothGatt, Java.Util.UUID.FromString(UUID_SPS_SERVER_TX), buffer);
