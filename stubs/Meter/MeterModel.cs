@@ -287,6 +287,7 @@ namespace Meter
 
         private void Status(byte code, byte[] data)
         {
+            _model.Log("token " + Convert.ToHexString(_token) + " -> token_status " + code + " " + Convert.ToHexString(data));
             _statusCode = code;
             _statusData = data;
         }
@@ -431,6 +432,8 @@ namespace Meter
         public readonly DataObject LastAcceptedCode = new DataObject("0.0.19.132.1.255", Axdr.Octets(new byte[10]));
         public readonly List<MeterObject> Objects;
         public bool CommunicationUnlocked;
+        /// <summary>Where the meter tells what it did.</summary>
+        public Action<string> Log = line => { };
         /// <summary>The meter's own invocation counter (HLS pass 4).</summary>
         public uint InvocationCounter;
 

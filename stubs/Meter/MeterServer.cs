@@ -23,7 +23,7 @@ namespace Meter
         {
             Options = options;
             _console = console;
-            Model = new MeterModel(options);
+            Model = new MeterModel(options) { Log = Log };
             Probe = new OpticalProbe(options, Log);
             _listener = new TcpListener(IPAddress.Loopback, options.Port);
         }

@@ -66,6 +66,16 @@ namespace MeterSession.Tests
             return new DlmsClient(new CosemProtocol(parameters, new TransportProtocolHdlc(new SerialCommunicationPort(SerialParameters()), 1, 17)));
         }
 
+        /// <summary>Waits up to two seconds for what the meter does with a command that gets no answer.</summary>
+        public static bool Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
         public static CosemProtocolParameters NoSecurity() => new CosemProtocolParameters
         {
             Client = COSEM_CLIENT.PUBLIC,

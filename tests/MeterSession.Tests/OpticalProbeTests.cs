@@ -29,8 +29,7 @@ namespace MeterSession.Tests
             Assert.Equal((Status.OK, "3.92V"), (battery.Status, battery.Value));
             Assert.Equal(Status.OK, speed.Status);
             Assert.Equal(Status.OK, framing.Status);
-            Assert.Equal(2400, _line.Meter.Probe.BaudRate);
-            Assert.Equal("8O1", _line.Meter.Probe.Framing);
+            Assert.True(MeterLine.Eventually(() => _line.Meter.Probe.BaudRate == 2400 && _line.Meter.Probe.Framing == "8O1"));
             Assert.False(probe.IsConnected());
         }
 
@@ -46,8 +45,7 @@ namespace MeterSession.Tests
             port.Open();
             try
             {
-                Assert.Equal(19200, _line.Meter.Probe.BaudRate);
-                Assert.Equal("7E1", _line.Meter.Probe.Framing);
+                Assert.True(MeterLine.Eventually(() => _line.Meter.Probe.BaudRate == 19200 && _line.Meter.Probe.Framing == "7E1"));
             }
             finally
             {
