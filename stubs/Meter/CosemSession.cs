@@ -186,7 +186,12 @@ namespace Meter
             byte securityControl = v.Bytes[0];
             byte[] counter = v.Bytes.Skip(1).Take(4).ToArray();
             byte[] expected = Gmac(_clientTitle.Concat(counter).ToArray(), securityControl, _serverChallenge);
-            if (!CryptographicOperations.FixedTimeEquals(expected, v.Bytes.Skip(5).ToArray())) return null;
+            if (!CryptographicOperations.FixedTimeEquals(expected, v.Bytes.Skip(5).ToArray()))
+            {
+                // f(StoC) is wrong: the client does not hold the keys, the association ends.
+                _level = Level.None;
+                return null;
+            }
 
             _level = Level.HighLevel;
             uint ic = ++_model.InvocationCounter;

@@ -84,6 +84,7 @@ namespace Meter
                     return replies;
                 }
                 byte[] all = ReplyLlc.Concat(reply).ToArray();
+                _segments.Clear();
                 for (int offset = 0; offset < all.Length; offset += _maxTransmit)
                 {
                     _segments.Enqueue(all.Skip(offset).Take(_maxTransmit).ToArray());
