@@ -28,11 +28,8 @@ namespace MeterSession.Tests
             client.Connect();
 
             Assert.True(client.IsConnected());
-            Assert.Contains("-> AARE accepted", _line.Meter.Journal.Last(l => l.StartsWith("AARQ")));
-            if (security == "high")
-            {
-                Assert.Equal("ACTION IC15 0.0.40.0.0.255 #1 -> Success", _line.Meter.Journal.Last(l => l.StartsWith("ACTION")));
-            }
+            // association_status: associated (2), for HLS only after pass 3 and 4.
+            Assert.Equal(new byte[] { 0x16, 0x02 }, client.ReadCosemAttribute("0.0.40.0.0.255", 15, 8).MemberValue);
 
             client.Disconnect();
 
@@ -41,20 +38,22 @@ namespace MeterSession.Tests
             Assert.Equal(client.Protocol.GetInvocationCounterSendActualValue(), client.InvocationCounterValue);
         }
 
-        public static TheoryData<CosemProtocolParameters> WrongSecrets => new TheoryData<CosemProtocolParameters>
-        {
-            MeterLine.LowLevel("87654321"),
-            MeterLine.HighLevel(new byte[16])
-        };
+        public static TheoryData<CosemProtocolParameters, CosemProtocolAssociationException.ACSE_SERVICE_USER> WrongSecrets =>
+            new TheoryData<CosemProtocolParameters, CosemProtocolAssociationException.ACSE_SERVICE_USER>
+            {
+                { MeterLine.LowLevel("87654321"), CosemProtocolAssociationException.ACSE_SERVICE_USER.AUTHENTICATION_FAILURE },
+                { MeterLine.HighLevel(new byte[16]), CosemProtocolAssociationException.ACSE_SERVICE_USER.NO_DIAGNOSTICS_PROVIDED }
+            };
 
         [Theory]
         [MemberData(nameof(WrongSecrets))]
-        public void WrongPasswordOrKeyIsRefused(CosemProtocolParameters parameters)
+        public void WrongPasswordOrKeyIsRefused(CosemProtocolParameters parameters, CosemProtocolAssociationException.ACSE_SERVICE_USER reason)
         {
             var client = _line.Client(parameters);
             try
             {
-                Assert.Throws<CosemProtocolAssociationException>(() => client.Connect());
+                var refused = Assert.Throws<CosemProtocolAssociationException>(() => client.Connect());
+                Assert.Equal(reason, refused._associationErrorReason);
             }
             finally
             {
