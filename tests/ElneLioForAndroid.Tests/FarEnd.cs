@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace ElneLioForAndroid.Tests
+{
+    /// <summary>
+    /// The far end of the stand-in phone's devices for these tests: a TCP listener on 127.0.0.1 that echoes what it
+    /// gets and records it, and the devices file naming it (a bonded classic device, a BLE probe, a USB adapter).
+    /// </summary>
+    public sealed class FarEnd : IDisposable
+    {
+        public const string ClassicAddress = "98:D3:31:F5:2C:07";
+        public const string BleAddress = "00:1A:7D:DA:71:13";
+        public const string UsbName = "ftdi0";
+
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<byte> _received = new List<byte>();
+
+        public FarEnd()
+        {
+            _listener.Start();
+            int port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+            string file = Path.Combine(Path.GetTempPath(), "elnelio-forandroid-tests-" + port + ".txt");
+            File.WriteAllLines(file, new[]
+            {
+                "bt | Echo SPP | " + ClassicAddress + " | Uncategorized | Bonded | -60 | 127.0.0.1:" + port,
+                "bt | Echo probe | " + BleAddress + " | Uncategorized | None | -60 | 127.0.0.1:" + port,
+                "usb | " + UsbName + " | 127.0.0.1:" + port
+            });
+            // Read by the stand-in when it first looks for the devices near the phone.
+            Environment.SetEnvironmentVariable("ANDROID_DEVICES_FILE", file);
+            new Thread(Accept) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Whether the far end echoes what it gets (else it only records it).</summary>
+        public volatile bool Echo = true;
+
+        public byte[] TakeReceived()
+        {
+            lock (_received)
+            {
+                var bytes = _received.ToArray();
+                _received.Clear();
+                return bytes;
+            }
+        }
+
+        private void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient();
+                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException)
+            {
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            var buffer = new byte[1024];
+            try
+            {
+                var stream = client.GetStream();
+                int n;
+                while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    lock (_received)
+                    {
+                        for (int i = 0; i < n; i++)
+                        {
+                            _received.Add(buffer[i]);
+                        }
+                    }
+                    if (Echo)
+                    {
+                        stream.Write(buffer, 0, n);
+                    }
+                }
+            }
+            catch (IOException)
+            {
+            }
+            client.Dispose();
+        }
+
+        public void Dispose() => _listener.Stop();
+    }
+
+    [CollectionDefinition("FarEnd")]
+    public class FarEndCollection : ICollectionFixture<FarEnd>
+    {
+    }
+}
