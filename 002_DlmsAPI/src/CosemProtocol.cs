@@ -358,6 +358,21 @@ namespace DlmsAPI
                     throw new CosemProtocolAssociationException(Messages.msgAssociationError + " " + strAssociationError, (int)aare.ResultSourceDiagnostic.ACSEServiceUser.Value);
                 }
 
+                // The ciphered initiate response is read under the meter's system title (A4), which
+                // the later glo- replies also use, and gives the negotiated conformance.
+                if (aare._gloInitiateResponse != null && Ciphering != null)
+                {
+                    if (aare.RespondingAPTitle != null)
+                    {
+                        Ciphering.SetMeterName(new ByteBuffer(aare.RespondingAPTitle));
+                    }
+                    FrameCosem initiate = new FrameCosem();
+                    initiate.setRecv(new ByteBuffer(aare._gloInitiateResponse), Ciphering);
+                    aare.InitiateResponse = new InitiateResponse();
+                    aare.InitiateResponse.Parse(initiate.GetReceivedBytes());
+                    Conformance = aare.InitiateResponse.NegotiatedConformance.Value;
+                }
+
                 // Without this value ServerMaxReceivePduSize keeps its previous value, which is 0
                 // on a new instance. The send budget then becomes negative.
                 if (aare.InitiateResponse != null && aare.InitiateResponse.ServerMaxReceivePduSize != null)
@@ -1376,6 +1391,15 @@ namespace DlmsAPI
                     }
 
                     DiagnoseFrameIntoLog(null, replyBuffer, Ciphering);
+
+                    // A glo- reply is checked for the meter's invocation counter and decrypted;
+                    // any other reply comes back as it is.
+                    if (Ciphering != null)
+                    {
+                        FrameCosem recvFrame = new FrameCosem();
+                        recvFrame.setRecv(replyBuffer, Ciphering);
+                        replyBuffer = recvFrame.GetReceivedBytes();
+                    }
 
                     IDlmsApdu dlmsApdu = null;
                     try

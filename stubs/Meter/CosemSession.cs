@@ -1,7 +1,9 @@
 // Stand-in for a DLMS/COSEM meter (device side): one application association. It answers AARQ
-// with an AARE (no security, low-level password, HLS-GMAC with pass 3/4), GET normal and with
-// list (with selective access), SET, ACTION and RLRQ, using the project's own APDU classes to read
-// requests and to write most replies.
+// with an AARE (no security, low-level password, HLS-GMAC with pass 3/4; in the plain or the
+// ciphered context), GET normal and with list (with selective access), SET, ACTION and RLRQ,
+// using the project's own APDU classes to read requests and to write most replies. In the
+// ciphered context requests come as glo- APDUs under the client's system title and replies go
+// back as glo- APDUs under the meter's own, AES-128-GCM done here with AesGcm.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +26,8 @@ namespace Meter
         private readonly MeterModel _model;
         private readonly Action<string> _log;
         private Level _level;
+        /// <summary>The association is in the ciphered context: services come and go as glo- APDUs.</summary>
+        private bool _ciphered;
         private byte[] _clientTitle;
         private byte[] _clientChallenge;
         private byte[] _serverChallenge;
@@ -61,14 +65,17 @@ namespace Meter
                     case PDU.getRequest:
                     case PDU.setRequest:
                     case PDU.actionRequest:
-                        if (_level == Level.None)
+                    case PDU.glo_getRequest:
+                    case PDU.glo_setRequest:
+                    case PDU.glo_actionRequest:
+                        if (_level == Level.None || _ciphered != (apdu[0] >= (byte)PDU.glo_getRequest))
                         {
-                            _log(((PDU)apdu[0]) + " without association -> exception-response");
+                            _log(((PDU)apdu[0]) + (_level == Level.None ? " without association" : " out of the association's context") + " -> exception-response");
                             return Exception(ExceptionStateError.ServiceNotAllowed, ExceptionServiceError.OperationNotPossible);
                         }
                         lock (_model.Sync)
                         {
-                            return apdu[0] == (byte)PDU.getRequest ? Get(apdu) : apdu[0] == (byte)PDU.setRequest ? Set(apdu) : Act(apdu);
+                            return _ciphered ? ServeCiphered(apdu) : Serve(apdu);
                         }
                     default:
                         _log("APDU 0x" + apdu[0].ToString("X2") + " not served -> exception-response");
@@ -87,6 +94,27 @@ namespace Meter
             return new ExceptionResponse { StateError = state, ServiceError = service }.ConvertToByteRepresentation();
         }
 
+        private byte[] Serve(byte[] apdu)
+        {
+            return apdu[0] == (byte)PDU.getRequest ? Get(apdu) : apdu[0] == (byte)PDU.setRequest ? Set(apdu) : Act(apdu);
+        }
+
+        /// <summary>A glo- request deciphered and served; the reply goes back ciphered, an exception-response plain.</summary>
+        private byte[] ServeCiphered(byte[] apdu)
+        {
+            int pos = 1;
+            int length = Axdr.ReadLength(apdu, ref pos);
+            byte[] plain = Decipher(apdu.Skip(pos).Take(length).ToArray(), out ExceptionServiceError error);
+            if (plain == null || plain.Length == 0 || plain[0] != apdu[0] - 8)
+            {
+                _log((PDU)apdu[0] + " not deciphered -> exception-response " + error);
+                return Exception(ExceptionStateError.ServiceNotAllowed, error);
+            }
+            _log((PDU)apdu[0] + " deciphered");
+            byte[] reply = Serve(plain);
+            return reply[0] == (byte)PDU.exceptionResponse ? reply : Encipher(reply, (byte)(reply[0] + 8));
+        }
+
         #region Association
 
         private byte[] Associate(byte[] apdu, byte clientAddress)
@@ -96,10 +124,34 @@ namespace Meter
             _level = Level.None;
             byte context = (byte)(aarq.ApplicationContextName ?? 0);
             InitiateRequest initiate = aarq.InitiateRequest;
+            _ciphered = aarq.ApplicationContextName == COSEM_CONTEXT.LN_CIPHERING;
 
-            if (aarq.ApplicationContextName != COSEM_CONTEXT.LN)
+            if (aarq.ApplicationContextName != COSEM_CONTEXT.LN && !_ciphered)
             {
                 return Refuse(context, 2, "application context not supported");
+            }
+            if (_ciphered)
+            {
+                // The initiate-request comes ciphered under the calling AP title (the client's system title).
+                byte[] glo = GloInitiateRequest(apdu);
+                if (aarq.CallingAPTitle == null || aarq.CallingAPTitle.Length != 8 || glo == null)
+                {
+                    return Refuse(context, 1, "ciphered context without calling title or glo-initiate-request");
+                }
+                _clientTitle = aarq.CallingAPTitle;
+                byte[] plain;
+                lock (_model.Sync)
+                {
+                    plain = Decipher(glo, out ExceptionServiceError error);
+                }
+                if (plain == null)
+                {
+                    // confirmed-service-error: initiate-error, other.
+                    _log("AARQ glo-initiate-request not deciphered -> AARE refused");
+                    return Aare(context, 1, 1, null, new byte[] { 0x0E, 0x01, 0x06, 0x00 });
+                }
+                initiate = new InitiateRequest();
+                initiate.Parse(new ByteBuffer(plain));
             }
             if (initiate == null || initiate.ProposedDlmsVersionNumber < 6)
             {
@@ -142,7 +194,14 @@ namespace Meter
             uint c = (uint)conformance;
             byte[] initiateResponse = { 0x08, 0x00, 0x06, 0x5F, 0x1F, 0x04, 0x00, (byte)(c >> 16), (byte)(c >> 8), (byte)c,
                 ServerMaxReceivePduSize >> 8, ServerMaxReceivePduSize & 0xFF, 0x00, 0x07 };
-            _log("AARQ " + (aarq.MechanismName?.ToString() ?? "no security") + " client " + clientAddress + " -> AARE accepted" + (diagnostic == 14 ? ", authentication required" : ""));
+            _log("AARQ " + (aarq.MechanismName?.ToString() ?? "no security") + (_ciphered ? " ciphered" : "") + " client " + clientAddress + " -> AARE accepted" + (diagnostic == 14 ? ", authentication required" : ""));
+            if (_ciphered)
+            {
+                lock (_model.Sync)
+                {
+                    initiateResponse = Encipher(initiateResponse, (byte)PDU.glo_initiateResponse);
+                }
+            }
             return Aare(context, 0, diagnostic, diagnostic == 14 ? _serverChallenge : null, initiateResponse);
         }
 
@@ -158,10 +217,13 @@ namespace Meter
             var body = new List<byte> { 0xA1, 0x09, 0x06, 0x07, 0x60, 0x85, 0x74, 0x05, 0x08, 0x01, context };
             body.AddRange(new byte[] { 0xA2, 0x03, 0x02, 0x01, result });
             body.AddRange(new byte[] { 0xA3, 0x05, 0xA1, 0x03, 0x02, 0x01, diagnostic });
-            if (challenge != null)
+            if (challenge != null || _ciphered)
             {
                 body.AddRange(new byte[] { 0xA4, 0x0A, 0x04, 0x08 });
                 body.AddRange(_model.Options.SystemTitle);
+            }
+            if (challenge != null)
+            {
                 body.AddRange(new byte[] { 0x88, 0x02, 0x07, 0x80 });
                 body.AddRange(new byte[] { 0x89, 0x07, 0x60, 0x85, 0x74, 0x05, 0x08, 0x02, 0x05 });
                 body.AddRange(new byte[] { 0xAA, (byte)(challenge.Length + 2), 0x80, (byte)challenge.Length });
@@ -198,6 +260,83 @@ namespace Meter
             byte[] ourCounter = { (byte)(ic >> 24), (byte)(ic >> 16), (byte)(ic >> 8), (byte)ic };
             byte[] tag = Gmac(_model.Options.SystemTitle.Concat(ourCounter).ToArray(), 0x10, _clientChallenge);
             return Axdr.Octets(new[] { (byte)0x10 }.Concat(ourCounter).Concat(tag).ToArray());
+        }
+
+        /// <summary>The ciphered content of the AARQ's user information when it is a glo-initiate-request (BE 04 .. 21 ..), else null.</summary>
+        private static byte[] GloInitiateRequest(byte[] aarq)
+        {
+            int pos = 1;
+            int end = Axdr.ReadLength(aarq, ref pos);
+            end += pos;
+            while (pos < end)
+            {
+                byte tag = aarq[pos++];
+                int length = Axdr.ReadLength(aarq, ref pos);
+                int inner = pos + 1;
+                if (tag == 0xBE && aarq[pos] == 0x04 && Axdr.ReadLength(aarq, ref inner) > 0 && aarq[inner] == (byte)PDU.glo_initiateRequest)
+                {
+                    inner++;
+                    int n = Axdr.ReadLength(aarq, ref inner);
+                    return aarq.Skip(inner).Take(n).ToArray();
+                }
+                pos += length;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Ciphered content from the client (SC 0x30 | IC | ciphertext | 12-byte tag) read under its
+        /// system title; null when the counter is not above the last one taken from that title
+        /// (invocation-counter-error) or the tag does not match (deciphering-error).
+        /// </summary>
+        private byte[] Decipher(byte[] content, out ExceptionServiceError error)
+        {
+            error = ExceptionServiceError.DecipheringError;
+            if (content.Length < 17 || content[0] != 0x30) return null;
+            uint ic = (uint)(content[1] << 24 | content[2] << 16 | content[3] << 8 | content[4]);
+            string client = Convert.ToHexString(_clientTitle);
+            if (_model.InvocationCountersReceived.TryGetValue(client, out uint last) && ic <= last)
+            {
+                _log("invocation counter " + ic + " from " + client + " not above " + last + " -> refused");
+                error = ExceptionServiceError.InvocationCounterError;
+                return null;
+            }
+            byte[] plain = new byte[content.Length - 17];
+            try
+            {
+                using (var gcm = new AesGcm(_model.Options.UnicastKey, 12))
+                {
+                    gcm.Decrypt(_clientTitle.Concat(content.Skip(1).Take(4)).ToArray(), content.Skip(5).Take(plain.Length).ToArray(),
+                        content.Skip(5 + plain.Length).ToArray(), plain, new byte[] { 0x30 }.Concat(_model.Options.AuthenticationKey).ToArray());
+                }
+            }
+            catch (CryptographicException)
+            {
+                _log("glo- content from " + client + " counter " + ic + " fails its tag -> refused");
+                return null;
+            }
+            _model.InvocationCountersReceived[client] = ic;
+            return plain;
+        }
+
+        /// <summary>A reply ciphered under the meter's system title and its next counter: tag | length | SC 0x30 | IC | ciphertext | 12-byte tag.</summary>
+        private byte[] Encipher(byte[] plain, byte tag)
+        {
+            uint ic = ++_model.InvocationCounter;
+            byte[] counter = { (byte)(ic >> 24), (byte)(ic >> 16), (byte)(ic >> 8), (byte)ic };
+            byte[] ciphered = new byte[plain.Length];
+            byte[] mac = new byte[12];
+            using (var gcm = new AesGcm(_model.Options.UnicastKey, 12))
+            {
+                gcm.Encrypt(_model.Options.SystemTitle.Concat(counter).ToArray(), plain, ciphered, mac, new byte[] { 0x30 }.Concat(_model.Options.AuthenticationKey).ToArray());
+            }
+            var apdu = new List<byte> { tag };
+            Axdr.Length(apdu, 5 + ciphered.Length + mac.Length);
+            apdu.Add(0x30);
+            apdu.AddRange(counter);
+            apdu.AddRange(ciphered);
+            apdu.AddRange(mac);
+            return apdu.ToArray();
         }
 
         /// <summary>AES-GCM over no plaintext: tag (12 bytes) of SC || AK || data under the unicast key.</summary>

@@ -434,8 +434,10 @@ namespace Meter
         public bool CommunicationUnlocked;
         /// <summary>Where the meter tells what it did.</summary>
         public Action<string> Log = line => { };
-        /// <summary>The meter's own invocation counter (HLS pass 4).</summary>
+        /// <summary>The meter's own invocation counter (HLS pass 4, ciphered replies).</summary>
         public uint InvocationCounter;
+        /// <summary>The last invocation counter taken from each client system title (hex); kept across associations.</summary>
+        public readonly Dictionary<string, uint> InvocationCountersReceived = new Dictionary<string, uint>();
 
         public MeterModel(MeterOptions options)
         {

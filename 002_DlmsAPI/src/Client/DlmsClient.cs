@@ -42,6 +42,12 @@ namespace DlmsAPI.Client
         {
             if (this.Protocol != null)
             {
+                // A counter kept from an earlier session counts as used; the next frame goes on
+                // after it.
+                if (this.InvocationCounterValue != 0)
+                {
+                    this.Protocol.SetInvocationCounterSendInitialValue(this.InvocationCounterValue);
+                }
                 this.Protocol.Connect(false);
             }
         }

@@ -43,6 +43,13 @@ namespace DlmsAPI.DlmsAPDU
                     return new ReleaseResponse();
                 case PDU.exceptionResponse:
                     return new ExceptionResponse();
+                case PDU.glo_getRequest:
+                case PDU.glo_setRequest:
+                case PDU.glo_actionRequest:
+                case PDU.glo_getResponse:
+                case PDU.glo_setResponse:
+                case PDU.glo_actionResponse:
+                    return new GloCiphering();
 
                 default:
                     // Any tag not listed here cannot be parsed; a new message type must be added
@@ -108,6 +115,9 @@ namespace DlmsAPI.DlmsAPDU
 
                 if (type == typeof(InitiateRequest))
                     return XmlHelper.Serialize((InitiateRequest)pdu);
+
+                if (type == typeof(GloCiphering))
+                    return XmlHelper.Serialize((GloCiphering)pdu);
 
                 throw new NotImplementedException(type.FullName);
             }

@@ -151,8 +151,9 @@ namespace DlmsAPI.DlmsAPDU
                         if (frame.ParseUInt8() == 4)
                         {
                             frame = frame.ParseData(true);
-                            // User information must start with an initiateRequest tag; any other
-                            // first byte fails the whole parse.
+                            // User information must start with an initiateRequest tag, or the
+                            // glo-initiate-request tag whose ciphered content is kept as it is; any
+                            // other first byte fails the whole parse.
                             if (frame[0] == (byte)PDU.initiateRequest)
                             {
                                 if (frame != null && frame.NotEnd())
@@ -160,6 +161,11 @@ namespace DlmsAPI.DlmsAPDU
                                     this.InitiateRequest = new InitiateRequest();
                                     this.InitiateRequest.Parse(frame);
                                 }
+                            }
+                            else if (frame[0] == (byte)PDU.glo_initiateRequest)
+                            {
+                                frame.ParseUInt8();
+                                _gloInitiateRequest = frame.ParseData(true).ToByteArray();
                             }
                             else
                             {

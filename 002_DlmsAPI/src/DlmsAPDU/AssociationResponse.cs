@@ -32,6 +32,9 @@ namespace DlmsAPI.DlmsAPDU
         [XmlElement(Order = 9)]
         public InitiateResponse InitiateResponse;
 
+        [XmlIgnore]
+        internal byte[] _gloInitiateResponse;
+
         #region IDlmsApdu 成员
 
         public PDU Tag
@@ -118,7 +121,8 @@ namespace DlmsAPI.DlmsAPDU
                         {
                             frame = frame.ParseData(true);
                             // The first byte picks the inner reply type; anything other than an
-                            // initiate response or a service error throws NotSupportedException.
+                            // initiate response, its ciphered form (kept whole for the protocol to
+                            // decrypt) or a service error throws NotSupportedException.
                             var pdu = (PDU)frame[0];
                             switch (pdu)
                             {
@@ -128,6 +132,9 @@ namespace DlmsAPI.DlmsAPDU
                                         this.InitiateResponse = new InitiateResponse();
                                         this.InitiateResponse.Parse(frame);
                                     }
+                                    break;
+                                case PDU.glo_initiateResponse:
+                                    this._gloInitiateResponse = frame.ToByteArray();
                                     break;
                                 case PDU.confirmedServiceError:
                                     this.ConfirmedServiceError = new ConfirmedServiceError();

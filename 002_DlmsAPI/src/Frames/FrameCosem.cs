@@ -158,7 +158,8 @@ namespace DlmsAPI.Frames
         /// </summary>
         public virtual void setRecv(ByteBuffer recv, Ciphering ciphering)
         {
-            if (recv[0] == (byte)PDU.glo_actionResponse ||
+            if (recv[0] == (byte)PDU.glo_initiateResponse ||
+                recv[0] == (byte)PDU.glo_actionResponse ||
                 recv[0] == (byte)PDU.glo_setResponse ||
                 recv[0] == (byte)PDU.glo_getResponse ||
                 recv[0] == (byte)PDU.glo_readResponse ||
