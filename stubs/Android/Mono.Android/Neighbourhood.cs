@@ -15,6 +15,25 @@ namespace AndroidStandIn
     {
         public const string FileVariable = "ANDROID_DEVICES_FILE";
 
+        private static readonly HashSet<string> Unbonded = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The phone forgets its pairing with the device (until the next Phone.Start): its bond reads None.</summary>
+        internal static void Unbond(string address)
+        {
+            lock (Unbonded)
+            {
+                Unbonded.Add(address);
+            }
+        }
+
+        internal static void ForgetUnbonds()
+        {
+            lock (Unbonded)
+            {
+                Unbonded.Clear();
+            }
+        }
+
         /// <summary>The devices file in use (null when there is none: nothing is near the phone).</summary>
         public static string File { get; internal set; }
 
@@ -81,6 +100,13 @@ namespace AndroidStandIn
                 }
                 var major = int.TryParse(f[2], out int n) ? (MajorDeviceClass)n : Enum.Parse<MajorDeviceClass>(f[2], true);
                 var bond = Enum.Parse<Bond>(f[3], true);
+                lock (Unbonded)
+                {
+                    if (Unbonded.Contains(f[1]))
+                    {
+                        bond = Bond.None;
+                    }
+                }
                 short rssi = short.Parse(f[4].Replace("dBm", "").Trim());
                 string farEnd = f[5].Length == 0 || f[5] == "-" ? null : f[5];
                 devices.Add(new BluetoothDevice(f[0].Length == 0 ? null : f[0], f[1].ToUpperInvariant(), major, bond, rssi, farEnd));

@@ -143,6 +143,8 @@ namespace AndroidStandIn
                 _launched = false;
             }
             ClearPreferences();
+            Neighbourhood.ForgetUnbonds();
+            ResetMore();
         }
 
         /// <summary>The activity on top (what the screen shows), null before the start and after the last one finished.</summary>
@@ -230,6 +232,9 @@ namespace AndroidStandIn
         // ---- system services, broadcasts, activities ----
 
         static partial void ClearPreferences();
+
+        /// <summary>More state other stand-in files keep for one phone run, dropped with the rest.</summary>
+        static partial void ResetMore();
 
         static partial void MoreSystemService(string name, ref Java.Lang.Object service);
 
