@@ -21,14 +21,14 @@ namespace MeterSession.Tests
             _line = line;
         }
 
-        /// <summary>HLS-GMAC in the ciphered context; the counter goes on from the last one the meter took from this title.</summary>
+        /// <summary>HLS-GMAC in the ciphered context; the counter goes on after the last one the meter took from this title.</summary>
         private DlmsClient Ciphered(byte[] unicastKey = null, byte[] authenticationKey = null)
         {
             CosemProtocolParameters parameters = MeterLine.HighLevel(unicastKey);
             parameters.ContexType = COSEM_CONTEXT.LN_CIPHERING;
             parameters.AuthenticationKey = authenticationKey ?? MeterLine.AuthenticationKey;
             var client = _line.Client(parameters);
-            client.InvocationCounterValue = LastCounterTaken();
+            client.InvocationCounterValue = LastCounterTaken() + 1;
             return client;
         }
 
@@ -67,7 +67,8 @@ namespace MeterSession.Tests
                 client.Connect();
 
                 Assert.Equal(Axdr.U32(0), client.ReadCosemAttribute(Energy, 3, 2).MemberValue);
-                Assert.True(LastCounterTaken() > kept);
+                // The reconnect goes on from the kept counter: AARQ, HLS pass 3 and the read.
+                Assert.Equal(kept + 2, LastCounterTaken());
             }
             finally
             {

@@ -42,11 +42,11 @@ namespace DlmsAPI.Client
         {
             if (this.Protocol != null)
             {
-                // A counter kept from an earlier session counts as used; the next frame goes on
-                // after it.
+                // The counter kept at the last Disconnect is the next one to send; the initial
+                // value given to the protocol counts as already used.
                 if (this.InvocationCounterValue != 0)
                 {
-                    this.Protocol.SetInvocationCounterSendInitialValue(this.InvocationCounterValue);
+                    this.Protocol.SetInvocationCounterSendInitialValue(this.InvocationCounterValue - 1);
                 }
                 this.Protocol.Connect(false);
             }
