@@ -26,23 +26,7 @@ namespace ElneLio.Communication
         RECEIVE_TIMEOUT,
         SEND_TIMEOUT,
         NEW_LINE,                   // value: \r or \n etc.
-        ADDRESS,                    // value: 12345678 (12345678 has no meaning, address of Bluetooth device)
-
-        // Other spellings of the same identifiers, as ElneLio.ForAndroid names them
-        Address = ADDRESS,
-        BaudRate = BAUD_RATE,
-        DataBits = DATA_BITS,
-        StopBits = STOP_BITS,
-        Parity = PARITY,
-        ReadTimeout = READ_TIMEOUT,
-        WriteTimeout = WRITE_TIMEOUT,
-        ReadIntervalTimeout = READ_INTERVAL_TIMEOUT,
-        PortName = PORT_NAME,
-        ParameterAddress = ADDRESS,
-        ParameterBaudrate = BAUD_RATE,
-        ParameterDataBits = DATA_BITS,
-        ParameterParityBit = PARITY,
-        ParameterStopBits = STOP_BITS
+        ADDRESS                     // value: 12345678 (12345678 has no meaning, address of Bluetooth device)
     }
 
     /// <summary>

@@ -117,26 +117,26 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth
 
         public string Address
         {
-            get { return GetCommunicationParameter(ParameterId.Address); }
-            set { SetCommunicationParameter(ParameterId.Address, value); }
+            get { return GetCommunicationParameter(ParameterId.ADDRESS); }
+            set { SetCommunicationParameter(ParameterId.ADDRESS, value); }
         }
 
         public int ReadTimeout
         {
-            get { return int.Parse(GetCommunicationParameter(ParameterId.ReadTimeout)); }
-            set { SetCommunicationParameter(ParameterId.ReadTimeout, value.ToString()); }
+            get { return int.Parse(GetCommunicationParameter(ParameterId.READ_TIMEOUT)); }
+            set { SetCommunicationParameter(ParameterId.READ_TIMEOUT, value.ToString()); }
         }
 
         public int ReadIntervalTimeout
         {
-            get { return int.Parse(GetCommunicationParameter(ParameterId.ReadIntervalTimeout)); }
-            set { SetCommunicationParameter(ParameterId.ReadIntervalTimeout, value.ToString()); }
+            get { return int.Parse(GetCommunicationParameter(ParameterId.READ_INTERVAL_TIMEOUT)); }
+            set { SetCommunicationParameter(ParameterId.READ_INTERVAL_TIMEOUT, value.ToString()); }
         }
 
         public int WriteTimeout
         {
-            get { return int.Parse(GetCommunicationParameter(ParameterId.WriteTimeout)); }
-            set { SetCommunicationParameter(ParameterId.WriteTimeout, value.ToString()); }
+            get { return int.Parse(GetCommunicationParameter(ParameterId.WRITE_TIMEOUT)); }
+            set { SetCommunicationParameter(ParameterId.WRITE_TIMEOUT, value.ToString()); }
         }
 
         public virtual void Open()
@@ -684,7 +684,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth
         {
             // Only the address affects the live link; other parameters are only stored and used by
             // later calls.
-            if (parameterId == ParameterId.Address)
+            if (parameterId == ParameterId.ADDRESS)
             {
                 // The device is looked up before any close, so an unknown address fails before the
                 // current connection is dropped.

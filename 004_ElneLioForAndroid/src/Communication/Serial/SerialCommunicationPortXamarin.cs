@@ -24,15 +24,15 @@ namespace ElneLio.ForAndroid.Communication.Serial
         /// <summary>
         /// Gets port name.
         /// </summary>
-        public string Name => GetCommunicationParameter(ParameterId.PortName);
+        public string Name => GetCommunicationParameter(ParameterId.PORT_NAME);
 
         /// <summary>
         /// Gets or sets name of the port.
         /// </summary>
         public string PortName
         {
-            get => GetCommunicationParameter(ParameterId.PortName);
-            set => SetCommunicationParameter(ParameterId.PortName, value);
+            get => GetCommunicationParameter(ParameterId.PORT_NAME);
+            set => SetCommunicationParameter(ParameterId.PORT_NAME, value);
         }
 
         /// <summary>
@@ -40,8 +40,8 @@ namespace ElneLio.ForAndroid.Communication.Serial
         /// </summary>
         public int BaudRate
         {
-            get => int.Parse(GetCommunicationParameter(ParameterId.BaudRate));
-            set => SetCommunicationParameter(ParameterId.BaudRate, value.ToString());
+            get => int.Parse(GetCommunicationParameter(ParameterId.BAUD_RATE));
+            set => SetCommunicationParameter(ParameterId.BAUD_RATE, value.ToString());
         }
 
         /// <summary>
@@ -49,8 +49,8 @@ namespace ElneLio.ForAndroid.Communication.Serial
         /// </summary>
         public int ReadTimeout
         {
-            get => int.Parse(GetCommunicationParameter(ParameterId.ReadTimeout));
-            set => SetCommunicationParameter(ParameterId.ReadTimeout, value.ToString());
+            get => int.Parse(GetCommunicationParameter(ParameterId.READ_TIMEOUT));
+            set => SetCommunicationParameter(ParameterId.READ_TIMEOUT, value.ToString());
         }
 
         /// <summary>
@@ -58,8 +58,8 @@ namespace ElneLio.ForAndroid.Communication.Serial
         /// </summary>
         public int WriteTimeout
         {
-            get => int.Parse(GetCommunicationParameter(ParameterId.WriteTimeout));
-            set => SetCommunicationParameter(ParameterId.WriteTimeout, value.ToString());
+            get => int.Parse(GetCommunicationParameter(ParameterId.WRITE_TIMEOUT));
+            set => SetCommunicationParameter(ParameterId.WRITE_TIMEOUT, value.ToString());
         }
 
         /// <summary>
@@ -67,8 +67,8 @@ namespace ElneLio.ForAndroid.Communication.Serial
         /// </summary>
         public int ReadIntervalTimeout
         {
-            get => int.Parse(GetCommunicationParameter(ParameterId.ReadIntervalTimeout));
-            set => SetCommunicationParameter(ParameterId.ReadIntervalTimeout, value.ToString());
+            get => int.Parse(GetCommunicationParameter(ParameterId.READ_INTERVAL_TIMEOUT));
+            set => SetCommunicationParameter(ParameterId.READ_INTERVAL_TIMEOUT, value.ToString());
         }
 
         public SerialCommunicationPortXamarin()
@@ -143,19 +143,19 @@ namespace ElneLio.ForAndroid.Communication.Serial
 
             switch (parameterId)
             {
-                case ParameterId.BaudRate:
+                case ParameterId.BAUD_RATE:
                     _serialPort.BaudRate = int.Parse(parameterValue);
                     break;
-                case ParameterId.DataBits:
+                case ParameterId.DATA_BITS:
                     _serialPort.DataBits = int.Parse(parameterValue);
                     break;
-                case ParameterId.StopBits:
+                case ParameterId.STOP_BITS:
                     _serialPort.StopBits = (StopBits)Enum.Parse(typeof(StopBits), parameterValue, true);
                     break;
-                case ParameterId.Parity:
+                case ParameterId.PARITY:
                     _serialPort.Parity = (Parity)Enum.Parse(typeof(Parity), parameterValue, true);
                     break;
-                case ParameterId.ReadTimeout:
+                case ParameterId.READ_TIMEOUT:
                     _serialPort.ReadTimeout = int.Parse(parameterValue);
                     break;
             }

@@ -89,10 +89,10 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.KmkOpto
         /// </summary>
         protected override void ConfigureBluetoothRemoteDevice()
         {
-            int dataBits = int.Parse(GetCommunicationParameter(ParameterId.ParameterDataBits));
-            Parity parity = (Parity)Enum.Parse(typeof(Parity), GetCommunicationParameter(ParameterId.ParameterParityBit), true);
+            int dataBits = int.Parse(GetCommunicationParameter(ParameterId.DATA_BITS));
+            Parity parity = (Parity)Enum.Parse(typeof(Parity), GetCommunicationParameter(ParameterId.PARITY), true);
             // Parity and stop-bit names parse case-insensitively here.
-            StopBits stopBits = (StopBits)Enum.Parse(typeof(StopBits), GetCommunicationParameter(ParameterId.ParameterStopBits), true);
+            StopBits stopBits = (StopBits)Enum.Parse(typeof(StopBits), GetCommunicationParameter(ParameterId.STOP_BITS), true);
 
             var configCommand = MapToAppropriateKmkCommand(dataBits, parity, stopBits);
             Write(configCommand);
@@ -100,7 +100,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.KmkOpto
             Thread.Sleep(50);
             CommunicationLogManager.Log("BLUETOOTH.CONFIGURE", $"Konfiguracja parametrów {dataBits}{parity}{stopBits}", true);
 
-            int baudRate = int.Parse(GetCommunicationParameter(ParameterId.ParameterBaudrate));
+            int baudRate = int.Parse(GetCommunicationParameter(ParameterId.BAUD_RATE));
             var configBaudRateCommand = MapToAppropriateKmkCommand(baudRate);
             Write(configBaudRateCommand);
             Thread.Sleep(50);
@@ -118,18 +118,18 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.KmkOpto
         {
             switch (parameterId)
             {
-                case ParameterId.ParameterBaudrate:
-                case ParameterId.ParameterDataBits:
-                case ParameterId.ParameterParityBit:
-                case ParameterId.ParameterStopBits:
+                case ParameterId.BAUD_RATE:
+                case ParameterId.DATA_BITS:
+                case ParameterId.PARITY:
+                case ParameterId.STOP_BITS:
                 {
                     try
                     {
-                        int dataBits = int.Parse(GetCommunicationParameter(ParameterId.ParameterDataBits));
-                        Parity parity = (Parity)Enum.Parse(typeof(Parity), GetCommunicationParameter(ParameterId.ParameterParityBit), true);
+                        int dataBits = int.Parse(GetCommunicationParameter(ParameterId.DATA_BITS));
+                        Parity parity = (Parity)Enum.Parse(typeof(Parity), GetCommunicationParameter(ParameterId.PARITY), true);
                         // Unlike ConfigureBluetoothRemoteDevice, stop bits parse case-sensitively
                         // here, so differently cased text ends in the empty catch.
-                        StopBits stopBits = (StopBits)Enum.Parse(typeof(StopBits), GetCommunicationParameter(ParameterId.ParameterStopBits));
+                        StopBits stopBits = (StopBits)Enum.Parse(typeof(StopBits), GetCommunicationParameter(ParameterId.STOP_BITS));
 
                         if (ConfigurationIsSupported(dataBits, parity, stopBits))
                         {
@@ -142,7 +142,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.KmkOpto
                 }
 
                     break;
-                case ParameterId.ParameterAddress:
+                case ParameterId.ADDRESS:
                 {
                     // Returns null when the address is not bonded, and
                     // CreateRfcommSocketToServiceRecord then throws a NullReferenceException from

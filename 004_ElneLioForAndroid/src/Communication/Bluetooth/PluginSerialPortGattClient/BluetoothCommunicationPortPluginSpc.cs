@@ -294,21 +294,21 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
         {
             switch (parameterId)
             {
-                case ParameterId.Address:
+                case ParameterId.ADDRESS:
                     return Parameters.Address;
-                case ParameterId.BaudRate:
+                case ParameterId.BAUD_RATE:
                     return Parameters.MeterBaudRate.ToString();
-                case ParameterId.DataBits:
+                case ParameterId.DATA_BITS:
                     return Parameters.DataBits.ToString();
-                case ParameterId.StopBits:
+                case ParameterId.STOP_BITS:
                     return Parameters.StopBits.ToString();
-                case ParameterId.Parity:
+                case ParameterId.PARITY:
                     return Parameters.Parity.ToString();
-                case ParameterId.ReadTimeout:
+                case ParameterId.READ_TIMEOUT:
                     return Parameters.ReadTimeout.ToString();
-                case ParameterId.WriteTimeout:
+                case ParameterId.WRITE_TIMEOUT:
                     return Parameters.WriteTimeout.ToString();
-                case ParameterId.ReadIntervalTimeout:
+                case ParameterId.READ_INTERVAL_TIMEOUT:
                     return Parameters.ReadIntervalTimeout.ToString();
                 // Unknown identifiers give an empty string, not null.
                 default: return "";
@@ -324,7 +324,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
 
             switch (parameterId)
             {
-                case ParameterId.Address:
+                case ParameterId.ADDRESS:
                 {
                     string address = parameterValue;
 
@@ -339,7 +339,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     Parameters.Address = address;
                     break;
                 }
-                case ParameterId.BaudRate:
+                case ParameterId.BAUD_RATE:
                 {
                     int baudRate = int.Parse(parameterValue);
 
@@ -354,7 +354,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     Parameters.MeterBaudRate = baudRate;
                     break;
                 }
-                case ParameterId.Parity:
+                case ParameterId.PARITY:
                 {
                     Parity parity = (Parity)Enum.Parse(typeof(Parity), parameterValue);
 
@@ -369,7 +369,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     Parameters.Parity = parity;
                     break;
                 }
-                case ParameterId.StopBits:
+                case ParameterId.STOP_BITS:
                 {
                     StopBits stopBits = (StopBits)Enum.Parse(typeof(StopBits), parameterValue);
 
@@ -382,7 +382,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     Parameters.StopBits = stopBits;
                     break;
                 }
-                case ParameterId.DataBits:
+                case ParameterId.DATA_BITS:
                 {
                     int dataBits = int.Parse(parameterValue);
 
@@ -395,7 +395,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     Parameters.DataBits = dataBits;
                     break;
                 }
-                case ParameterId.ReadTimeout:
+                case ParameterId.READ_TIMEOUT:
                 {
                     int readTimeout = int.Parse(parameterValue);
                     // Passed to the client whether the port is open or not, since its queue reads
@@ -404,13 +404,13 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     Parameters.ReadTimeout = readTimeout;
                     break;
                 }
-                case ParameterId.WriteTimeout:
+                case ParameterId.WRITE_TIMEOUT:
                 {
                     int writeTimeout = int.Parse(parameterValue);
                     Parameters.WriteTimeout = writeTimeout;
                     break;
                 }
-                case ParameterId.ReadIntervalTimeout:
+                case ParameterId.READ_INTERVAL_TIMEOUT:
                 {
                     int readIntervalTimeout = int.Parse(parameterValue);
                     Parameters.ReadIntervalTimeout = readIntervalTimeout;
