@@ -19,20 +19,22 @@ namespace ElneLioForAndroid.Tests
 
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<byte> _received = new List<byte>();
+        private readonly List<TcpClient> _clients = new List<TcpClient>();
+        private readonly string _file;
 
         public FarEnd()
         {
             _listener.Start();
             int port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            string file = Path.Combine(Path.GetTempPath(), "elnelio-forandroid-tests-" + port + ".txt");
-            File.WriteAllLines(file, new[]
+            _file = Path.Combine(Path.GetTempPath(), "elnelio-forandroid-tests-" + port + ".txt");
+            File.WriteAllLines(_file, new[]
             {
                 "bt | Echo SPP | " + ClassicAddress + " | Uncategorized | Bonded | -60 | 127.0.0.1:" + port,
                 "bt | Echo probe | " + BleAddress + " | Uncategorized | None | -60 | 127.0.0.1:" + port,
                 "usb | " + UsbName + " | 127.0.0.1:" + port
             });
             // Read by the stand-in when it first looks for the devices near the phone.
-            Environment.SetEnvironmentVariable("ANDROID_DEVICES_FILE", file);
+            Environment.SetEnvironmentVariable("ANDROID_DEVICES_FILE", _file);
             new Thread(Accept) { IsBackground = true }.Start();
         }
 
@@ -56,6 +58,10 @@ namespace ElneLioForAndroid.Tests
                 while (true)
                 {
                     var client = _listener.AcceptTcpClient();
+                    lock (_clients)
+                    {
+                        _clients.Add(client);
+                    }
                     new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
@@ -89,10 +95,27 @@ namespace ElneLioForAndroid.Tests
             catch (IOException)
             {
             }
+            catch (ObjectDisposedException)
+            {
+            }
             client.Dispose();
         }
 
-        public void Dispose() => _listener.Stop();
+        /// <summary>Stops listening, closes the accepted connections and removes the devices file and its variable.</summary>
+        public void Dispose()
+        {
+            _listener.Stop();
+            lock (_clients)
+            {
+                foreach (var client in _clients)
+                {
+                    client.Dispose();
+                }
+                _clients.Clear();
+            }
+            File.Delete(_file);
+            Environment.SetEnvironmentVariable("ANDROID_DEVICES_FILE", null);
+        }
     }
 
     [CollectionDefinition("FarEnd")]

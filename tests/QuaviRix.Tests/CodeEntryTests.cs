@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using AndroidStandIn;
 
@@ -6,8 +7,10 @@ namespace QuaviRix.Tests
     /// <summary>
     /// Job 1: entering the 20-digit code on the main screen's keypad.
     /// </summary>
-    public class CodeEntryTests
+    public class CodeEntryTests : IDisposable
     {
+        public void Dispose() => PhoneRun.Clean();
+
         private static BlinkingCursorTextView CodeView => (BlinkingCursorTextView)Phone.View("codeView");
 
         private static void TypeDigits(string digits)

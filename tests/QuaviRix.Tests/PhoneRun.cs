@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Android.App;
 using AndroidStandIn;
@@ -9,15 +10,28 @@ namespace QuaviRix.Tests
 {
     /// <summary>
     /// Starts the app on the Android stand-in with the Bluetooth neighbours given as devices-file
-    /// lines, and reads the app's strings.
+    /// lines, and reads the app's strings. Clean ends the app and deletes the devices files.
     /// </summary>
     internal static class PhoneRun
     {
+        private static readonly List<string> Files = new List<string>();
+
         public static string DevicesFile(params string[] lines)
         {
             string path = Path.Combine(Path.GetTempPath(), "quavirix-devices-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllLines(path, lines);
+            Files.Add(path);
             return path;
+        }
+
+        public static void Clean()
+        {
+            Phone.Stop();
+            foreach (string path in Files)
+            {
+                File.Delete(path);
+            }
+            Files.Clear();
         }
 
         public static void Start(params string[] deviceLines)

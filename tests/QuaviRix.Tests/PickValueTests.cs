@@ -10,8 +10,10 @@ namespace QuaviRix.Tests
     /// <summary>
     /// Job 3: picking a value from the String, Int and Double picker dialogs.
     /// </summary>
-    public class PickValueTests
+    public class PickValueTests : System.IDisposable
     {
+        public void Dispose() => PhoneRun.Clean();
+
         private const string BondedA = "bt | Meter-A | 00:11:22:33:44:0A | Uncategorized | Bonded | -50 | 127.0.0.1:4059";
         private const string BondedB = "bt | Meter-B | 00:11:22:33:44:0B | Uncategorized | Bonded | -55 | 127.0.0.1:4059";
 

@@ -10,8 +10,10 @@ namespace QuaviRix.Tests
     /// <summary>
     /// Job 2: picking the Bluetooth device with the scanner, started from the main screen.
     /// </summary>
-    public class ScanForDeviceTests
+    public class ScanForDeviceTests : IDisposable
     {
+        public void Dispose() => PhoneRun.Clean();
+
         private const string Meter = "bt | Meter-17 | 00:11:22:33:44:55 | Uncategorized | None | -61 | 127.0.0.1:4059";
         private const string BondedMeter = "bt | Meter-02 | 00:11:22:33:44:66 | Uncategorized | Bonded | -50 | 127.0.0.1:4059";
         private const string Headset = "bt | Headset | 00:11:22:33:44:77 | AudioVideo | None | -40 | 127.0.0.1:4059";

@@ -26,8 +26,6 @@ namespace AndroidX.Fragment.App
 
         internal FragmentActivity Activity { get; }
 
-        public Fragment FindFragmentByTag(string tag) => _added.Find(f => f.Tag == tag);
-
         internal void Add(Fragment fragment, string tag)
         {
             fragment.Tag = tag;
@@ -56,14 +54,8 @@ namespace AndroidX.Fragment.App
 
         public Context Context => _context;
 
-        public Activity Activity => _context as Activity;
-
         public Android.Content.Res.Resources Resources =>
             _context?.Resources ?? throw new Java.Lang.IllegalStateException("Fragment " + GetType().Name + " not attached to a context.");
-
-        public bool IsAdded => _context != null;
-
-        public string GetString(int resId) => Resources.GetString(resId);
 
         public virtual void OnAttach(Context context) { }
 
@@ -90,8 +82,6 @@ namespace AndroidX.Fragment.App
     {
         private Dialog _dialog;
 
-        public Dialog Dialog => _dialog;
-
         public bool Cancelable { get; set; } = true;
 
         /// <summary>Attaches the fragment to the manager's activity, builds its dialog (OnCreateDialog) and shows it.</summary>
@@ -108,8 +98,6 @@ namespace AndroidX.Fragment.App
         }
 
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Context);
-
-        public virtual void Dismiss() => _dialog?.Dismiss();
     }
 }
 

@@ -22,15 +22,7 @@ namespace Android.App
         public bool MainLauncher { get; set; }
         public string Label { get; set; }
         public string Theme { get; set; }
-        public string Icon { get; set; }
-        public string RoundIcon { get; set; }
-        public string Name { get; set; }
-        public bool Exported { get; set; }
-        public bool NoHistory { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
     public partial class Application : ContextWrapper
@@ -63,7 +55,6 @@ namespace Android.App
         internal Intent ResultData;
         internal bool Stopped;
         internal bool Busy;
-        internal bool Destroyed;
 
         public virtual Intent Intent { get; set; }
 
@@ -74,10 +65,6 @@ namespace Android.App
         }
 
         public bool IsFinishing { get; private set; }
-
-        public bool IsDestroyed => Destroyed;
-
-        public Application Application => (Application)Android.App.Application.Context;
 
         public LayoutInflater LayoutInflater => _inflater ?? (_inflater = new LayoutInflater(this));
 
@@ -117,13 +104,9 @@ namespace Android.App
 
         public void RunOnUiThread(Action action) => Phone.RunOnUiThread(action);
 
-        public void RunOnUiThread(Java.Lang.IRunnable action) => Phone.RunOnUiThread(action.Run);
-
-        public override void StartActivity(Intent intent) => Phone.StartActivity(intent, this, -1);
+        public void StartActivity(Intent intent) => Phone.StartActivity(intent, this, -1);
 
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Phone.StartActivity(intent, this, requestCode);
-
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
 
         public virtual void OnBackPressed() => Finish();
 
@@ -165,8 +148,6 @@ namespace Android.App
 
         public event EventHandler CancelEvent;
 
-        public void SetTitle(string title) => Title = title;
-
         public void SetCancelable(bool flag) => Cancelable = flag;
 
         public virtual void Show()
@@ -201,14 +182,12 @@ namespace Android.App
             get => ListView.CheckedItemPosition;
             set => ListView.CheckedItemPosition = value;
         }
-        internal bool SingleChoice;
         internal EventHandler<DialogClickEventArgs> ItemHandler;
         internal readonly Dictionary<int, Tuple<string, EventHandler<DialogClickEventArgs>>> Buttons =
             new Dictionary<int, Tuple<string, EventHandler<DialogClickEventArgs>>>();
 
         public const int ButtonPositive = -1;
         public const int ButtonNegative = -2;
-        public const int ButtonNeutral = -3;
 
         protected AlertDialog(Context context) : base(context)
         {
@@ -218,8 +197,6 @@ namespace Android.App
         /// <summary>The dialog's list; CheckedItemPosition is the single-choice mark (-1 when none).</summary>
         public Android.Widget.ListView ListView { get; }
 
-        public void SetMessage(string message) => Message = message;
-
         /// <summary>A tap on list item <paramref name="which"/> (the phone's "choose").</summary>
         internal void ClickItem(int which)
         {
@@ -227,19 +204,11 @@ namespace Android.App
             {
                 throw new FingerException("The dialog has no item " + which + ".");
             }
-            if (SingleChoice)
-            {
-                CheckedItem = which;
-                ItemHandler?.Invoke(this, new DialogClickEventArgs(which));
-            }
-            else
-            {
-                ItemHandler?.Invoke(this, new DialogClickEventArgs(which));
-                Dismiss();
-            }
+            CheckedItem = which;
+            ItemHandler?.Invoke(this, new DialogClickEventArgs(which));
         }
 
-        /// <summary>A tap on a button (ButtonPositive, ButtonNegative, ButtonNeutral): its handler runs, then the dialog closes.</summary>
+        /// <summary>A tap on a button (ButtonPositive, ButtonNegative): its handler runs, then the dialog closes.</summary>
         internal void ClickButton(int which)
         {
             if (!Buttons.TryGetValue(which, out var button))
@@ -268,15 +237,11 @@ namespace Android.App
                 return this;
             }
 
-            public Builder SetTitle(int titleId) => SetTitle(Context.Resources.GetString(titleId));
-
             public Builder SetMessage(string message)
             {
                 _dialog.Message = message;
                 return this;
             }
-
-            public Builder SetMessage(int messageId) => SetMessage(Context.Resources.GetString(messageId));
 
             public Builder SetCancelable(bool cancelable)
             {
@@ -291,25 +256,12 @@ namespace Android.App
             }
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonPositive, text, handler);
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonPositive, Context.Resources.GetString(textId), handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonNegative, text, handler);
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonNegative, Context.Resources.GetString(textId), handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonNeutral, text, handler);
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonNeutral, Context.Resources.GetString(textId), handler);
 
             public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
             {
                 _dialog.Items = items;
                 _dialog.CheckedItem = checkedItem;
-                _dialog.SingleChoice = true;
-                _dialog.ItemHandler = handler;
-                return this;
-            }
-
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-            {
-                _dialog.Items = items;
-                _dialog.SingleChoice = false;
                 _dialog.ItemHandler = handler;
                 return this;
             }

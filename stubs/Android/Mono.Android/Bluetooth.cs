@@ -45,11 +45,9 @@ namespace Android.Bluetooth
     public sealed partial class BluetoothDevice : Java.Lang.Object, Android.OS.IParcelable
     {
         public const string ActionFound = "android.bluetooth.device.action.FOUND";
-        public const string ActionBondStateChanged = "android.bluetooth.device.action.BOND_STATE_CHANGED";
         public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
         public const string ExtraRssi = "android.bluetooth.device.extra.RSSI";
         public const string ExtraName = "android.bluetooth.device.extra.NAME";
-        public const string ExtraClass = "android.bluetooth.device.extra.CLASS";
 
         internal BluetoothDevice(string name, string address, MajorDeviceClass major, Bond bond, short rssi, string farEnd)
         {
@@ -86,7 +84,6 @@ namespace Android.Bluetooth
     {
         public const string ActionDiscoveryStarted = "android.bluetooth.adapter.action.DISCOVERY_STARTED";
         public const string ActionDiscoveryFinished = "android.bluetooth.adapter.action.DISCOVERY_FINISHED";
-        public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
 
         /// <summary>Spacing of ActionFound broadcasts in a classic discovery, and of LE advertising rounds.</summary>
         internal const int FoundIntervalMs = 200;
@@ -104,10 +101,6 @@ namespace Android.Bluetooth
         public static BluetoothAdapter DefaultAdapter => Phone.Bluetooth;
 
         public bool IsEnabled => true;
-
-        public string Name => "Stand-in phone";
-
-        public string Address => "02:00:00:00:00:00";
 
         public bool IsDiscovering
         {

@@ -11,8 +11,6 @@ namespace Android.Content
         public const string ClipboardService = "clipboard";
         public const string BluetoothService = "bluetooth";
         public const string UsbService = "usb";
-        public const string LocationService = "location";
-        public const string LayoutInflaterService = "layout_inflater";
 
         public virtual Res.Resources Resources => Phone.Resources;
 
@@ -22,8 +20,6 @@ namespace Android.Content
 
         public virtual Java.Lang.Object GetSystemService(string name) => Phone.GetSystemService(name);
 
-        public string GetString(int resId) => Resources.GetString(resId);
-
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             Phone.RegisterReceiver(receiver, filter, this);
@@ -31,12 +27,6 @@ namespace Android.Content
         }
 
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.UnregisterReceiver(receiver);
-
-        public virtual void SendBroadcast(Intent intent) => Phone.SendBroadcast(intent);
-
-        public virtual void StartActivity(Intent intent) => Phone.StartActivity(intent, null, -1);
-
-        public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));
     }
 
     public partial class ContextWrapper : Context
@@ -52,10 +42,6 @@ namespace Android.Content
     {
         private readonly List<string> _actions = new List<string>();
 
-        public IntentFilter()
-        {
-        }
-
         public IntentFilter(string action)
         {
             AddAction(action);
@@ -64,8 +50,6 @@ namespace Android.Content
         public void AddAction(string action) => _actions.Add(action);
 
         public bool HasAction(string action) => _actions.Contains(action);
-
-        public int CountActions() => _actions.Count;
     }
 
     public partial class Intent : Java.Lang.Object
@@ -101,18 +85,6 @@ namespace Android.Content
         /// <summary>The activity class the intent names (what a ComponentName would say).</summary>
         public Type ComponentType { get; set; }
 
-        public Intent SetClass(Context packageContext, Type type)
-        {
-            ComponentType = type;
-            return this;
-        }
-
-        public Intent SetAction(string action)
-        {
-            Action = action;
-            return this;
-        }
-
         private Intent Put(string name, object value)
         {
             _extras[name] = value;
@@ -121,12 +93,7 @@ namespace Android.Content
 
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
-        public Intent PutExtra(string name, int value) => Put(name, value);
         public Intent PutExtra(string name, short value) => Put(name, value);
-        public Intent PutExtra(string name, long value) => Put(name, value);
-        public Intent PutExtra(string name, double value) => Put(name, value);
-        public Intent PutExtra(string name, byte[] value) => Put(name, value);
-        public Intent PutExtra(string name, string[] value) => Put(name, value);
         public Intent PutExtra(string name, Android.OS.IParcelable value) => Put(name, value);
 
         public bool HasExtra(string name) => _extras.ContainsKey(name);
@@ -137,16 +104,11 @@ namespace Android.Content
         public bool GetBooleanExtra(string name, bool defaultValue) => Get(name, defaultValue);
         public int GetIntExtra(string name, int defaultValue) => Get(name, defaultValue);
         public short GetShortExtra(string name, short defaultValue) => Get(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => Get(name, defaultValue);
-        public double GetDoubleExtra(string name, double defaultValue) => Get(name, defaultValue);
-        public byte[] GetByteArrayExtra(string name) => Get<byte[]>(name, null);
-        public string[] GetStringArrayExtra(string name) => Get<string[]>(name, null);
         public Android.OS.IParcelable GetParcelableExtra(string name) => Get<Android.OS.IParcelable>(name, null);
     }
 
     public partial class ActivityNotFoundException : Java.Lang.RuntimeException
     {
-        public ActivityNotFoundException() { }
         public ActivityNotFoundException(string message) : base(message) { }
     }
 
@@ -176,8 +138,6 @@ namespace Android.Content
 
         public Item GetItemAt(int index) => _items[index];
 
-        public void AddItem(Item item) => _items.Add(item);
-
         public static ClipData NewPlainText(string label, string text) => new ClipData(label, new Item(text));
 
         public partial class Item : Java.Lang.Object
@@ -188,8 +148,6 @@ namespace Android.Content
             }
 
             public string Text { get; }
-
-            public string CoerceToText(Context context) => Text ?? "";
         }
     }
 
@@ -202,10 +160,6 @@ namespace Android.Content
             get { lock (this) { return _clip; } }
             set { lock (this) { _clip = value; } }
         }
-
-        public bool HasPrimaryClip => PrimaryClip != null;
-
-        public void ClearPrimaryClip() => PrimaryClip = null;
     }
 }
 
@@ -230,25 +184,6 @@ namespace Android.Content.PM
         LayoutDirection = 8192,
         FontScale = 1073741824
     }
-
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1,
-        User = 2,
-        Behind = 3,
-        Sensor = 4,
-        Nosensor = 5
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
-    }
 }
 
 namespace Android.Content.Res
@@ -266,8 +201,6 @@ namespace Android.Content.Res
 
         public string GetString(int id) => _package.GetString(id);
 
-        public string GetString(int id, params Java.Lang.Object[] formatArgs) => string.Format(ToNetFormat(_package.GetString(id)), formatArgs);
-
         public string GetText(int id) => _package.GetString(id);
 
         /// <summary>Resource id of a name, looked up in the app's Resource designer ("id" -> Resource.Id ...); 0 when absent.</summary>
@@ -282,57 +215,8 @@ namespace Android.Content.Res
             return kind == null ? 0 : _package.Id(kind, name);
         }
 
-        public string GetResourceEntryName(int resid) =>
-            _package.Name("Id", resid) ?? _package.Name("String", resid) ?? _package.Name("Layout", resid) ??
-            throw new NotFoundException("Resource ID #0x" + resid.ToString("x"));
-
-        private static string ToNetFormat(string javaFormat)
-        {
-            // %1$s / %s placeholders of Android strings become {0} .. of .NET.
-            var sb = new System.Text.StringBuilder();
-            int next = 0;
-            for (int i = 0; i < javaFormat.Length; i++)
-            {
-                char c = javaFormat[i];
-                if (c == '%' && i + 1 < javaFormat.Length)
-                {
-                    int j = i + 1;
-                    int index = -1;
-                    int k = j;
-                    while (k < javaFormat.Length && char.IsDigit(javaFormat[k]))
-                    {
-                        k++;
-                    }
-                    if (k > j && k < javaFormat.Length && javaFormat[k] == '$')
-                    {
-                        index = int.Parse(javaFormat.Substring(j, k - j)) - 1;
-                        j = k + 1;
-                    }
-                    if (j < javaFormat.Length && "sdf".IndexOf(javaFormat[j]) >= 0)
-                    {
-                        sb.Append('{').Append(index >= 0 ? index : next++).Append('}');
-                        i = j;
-                        continue;
-                    }
-                    if (javaFormat[j] == '%')
-                    {
-                        sb.Append('%');
-                        i = j;
-                        continue;
-                    }
-                }
-                if (c == '{' || c == '}')
-                {
-                    sb.Append(c);
-                }
-                sb.Append(c);
-            }
-            return sb.ToString();
-        }
-
         public partial class NotFoundException : Java.Lang.RuntimeException
         {
-            public NotFoundException() { }
             public NotFoundException(string message) : base(message) { }
         }
     }

@@ -432,8 +432,6 @@ namespace AndroidStandIn
                     return (id ?? "-") + kind + ": \"" + OneLine(text) + "\"" + hint + state;
                 case ImageButton _:
                     return "[" + (id ?? "-") + "]" + state;
-                case ProgressBar _:
-                    return (id ?? "-") + " (ProgressBar) working";
                 default:
                     return id == null ? null : id + " (" + view.GetType().Name + ")" + state;
             }
@@ -452,11 +450,7 @@ namespace AndroidStandIn
                 {
                     for (int i = 0; i < alert.Items.Length; i++)
                     {
-                        sb.Append("  ");
-                        if (alert.SingleChoice)
-                        {
-                            sb.Append(i == alert.CheckedItem ? "(*) " : "( ) ");
-                        }
+                        sb.Append("  ").Append(i == alert.CheckedItem ? "(*) " : "( ) ");
                         sb.Append(i).Append(": ").AppendLine(OneLine(alert.Items[i]));
                     }
                 }

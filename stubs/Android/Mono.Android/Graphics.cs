@@ -18,8 +18,6 @@ namespace Android.Graphics
             A = (byte)a;
         }
 
-        public Color(int argb) : this((argb >> 16) & 0xff, (argb >> 8) & 0xff, argb & 0xff, (argb >> 24) & 0xff) { }
-
         public byte A { get; set; }
         public byte R { get; set; }
         public byte G { get; set; }
@@ -28,13 +26,7 @@ namespace Android.Graphics
         public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
 
         public static Color Black => new Color(0, 0, 0);
-        public static Color White => new Color(255, 255, 255);
-        public static Color Red => new Color(255, 0, 0);
-        public static Color Green => new Color(0, 128, 0);
-        public static Color Blue => new Color(0, 0, 255);
-        public static Color Gray => new Color(128, 128, 128);
         public static Color Crimson => new Color(220, 20, 60);
-        public static Color Transparent => new Color(0, 0, 0, 0);
 
         public override string ToString() => "#" + ToArgb().ToString("x8");
     }
@@ -43,8 +35,6 @@ namespace Android.Graphics
     {
         public Color Color { get; set; } = Color.Black;
         public float StrokeWidth { get; set; }
-        public float TextSize { get; set; }
-        public bool AntiAlias { get; set; }
     }
 
     /// <summary>Records the lines drawn on it.</summary>
@@ -63,21 +53,14 @@ namespace Android.Util
 {
     public partial interface IAttributeSet : Android.Runtime.IJavaObject
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
         string GetAttributeValue(string namespaceURI, string name);
     }
 
     public partial class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 2.625f;
-        public int DensityDpi { get; set; } = 420;
         public float ScaledDensity { get; set; } = 2.625f;
-        public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 2280;
         public float Xdpi { get; set; } = 420f;
-        public float Ydpi { get; set; } = 420f;
     }
 
     public enum ComplexUnitType

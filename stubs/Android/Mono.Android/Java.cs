@@ -15,7 +15,6 @@ namespace Android.Runtime
 
     public partial interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 }
 
@@ -29,10 +28,7 @@ namespace Java.Lang
 
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
         {
-            Handle = handle;
         }
-
-        public IntPtr Handle { get; protected set; }
 
         public void Dispose()
         {
@@ -47,8 +43,6 @@ namespace Java.Lang
 
     public partial interface ICharSequence
     {
-        int Length();
-        char CharAt(int index);
     }
 
     public partial interface IRunnable : Android.Runtime.IJavaObject
@@ -65,10 +59,6 @@ namespace Java.Lang
             _value = value ?? "";
         }
 
-        public int Length() => _value.Length;
-
-        public char CharAt(int index) => _value[index];
-
         public override string ToString() => _value;
 
         public override bool Equals(object obj) => obj is String s && s._value == _value;
@@ -79,10 +69,6 @@ namespace Java.Lang
     public partial class Runnable : Object, IRunnable
     {
         private readonly Action _handler;
-
-        public Runnable()
-        {
-        }
 
         public Runnable(Action handler)
         {
@@ -97,47 +83,39 @@ namespace Java.Lang
 
     public partial class Throwable : System.Exception, Android.Runtime.IJavaObject
     {
-        public Throwable() { }
         public Throwable(string message) : base(message) { }
         public Throwable(string message, System.Exception inner) : base(message, inner) { }
-        public IntPtr Handle => IntPtr.Zero;
         public void Dispose() { }
     }
 
     public partial class Exception : Throwable
     {
-        public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(string message, System.Exception inner) : base(message, inner) { }
     }
 
     public partial class RuntimeException : Exception
     {
-        public RuntimeException() { }
         public RuntimeException(string message) : base(message) { }
     }
 
     public partial class ClassCastException : RuntimeException
     {
-        public ClassCastException() { }
         public ClassCastException(string message) : base(message) { }
     }
 
     public partial class IllegalArgumentException : RuntimeException
     {
-        public IllegalArgumentException() { }
         public IllegalArgumentException(string message) : base(message) { }
     }
 
     public partial class IllegalStateException : RuntimeException
     {
-        public IllegalStateException() { }
         public IllegalStateException(string message) : base(message) { }
     }
 
     public partial class SecurityException : RuntimeException
     {
-        public SecurityException() { }
         public SecurityException(string message) : base(message) { }
     }
 }
@@ -146,7 +124,6 @@ namespace Java.IO
 {
     public partial class IOException : Java.Lang.Exception
     {
-        public IOException() { }
         public IOException(string message) : base(message) { }
         public IOException(string message, System.Exception inner) : base(message, inner) { }
     }
@@ -182,14 +159,6 @@ namespace Java.Util
             long most = (p0 << 32) | (p1 << 16) | p2;
             long least = (p3 << 48) | p4;
             return new UUID(most, least);
-        }
-
-        public static UUID RandomUUID()
-        {
-            byte[] b = Guid.NewGuid().ToByteArray();
-            b[6] = (byte)((b[6] & 0x0f) | 0x40);
-            b[8] = (byte)((b[8] & 0x3f) | 0x80);
-            return new UUID(BitConverter.ToInt64(b, 0), BitConverter.ToInt64(b, 8));
         }
 
         public override string ToString()

@@ -1,7 +1,5 @@
 // Stand-in for Android.OS of Mono.Android: Looper.MainLooper and Handler over the stand-in phone's one UI thread
 // (Post runs later on it, PostDelayed really waits), Bundle, IParcelable and Build (the phone's API level).
-using System;
-using System.Collections.Generic;
 using AndroidStandIn;
 
 namespace Android.OS
@@ -12,17 +10,6 @@ namespace Android.OS
 
     public partial class Bundle : Java.Lang.Object
     {
-        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-
-        public void PutString(string key, string value) => _values[key] = value;
-
-        public string GetString(string key) => _values.TryGetValue(key, out object v) ? v as string : null;
-
-        public void PutInt(string key, int value) => _values[key] = value;
-
-        public int GetInt(string key) => _values.TryGetValue(key, out object v) && v is int i ? i : 0;
-
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
     }
 
     public sealed partial class Looper : Java.Lang.Object
@@ -35,36 +22,20 @@ namespace Android.OS
         }
 
         public static Looper MainLooper => Phone.Ui.Looper;
-
-        public static Looper MyLooper() => Phone.Ui.IsCurrent ? Phone.Ui.Looper : null;
-
-        public bool IsCurrentThread => Thread.IsCurrent;
     }
 
     public partial class Handler : Java.Lang.Object
     {
         private readonly Looper _looper;
 
-        public Handler() : this(Looper.MyLooper() ?? throw new Java.Lang.RuntimeException("Can't create handler inside thread that has not called Looper.prepare()"))
-        {
-        }
-
         public Handler(Looper looper)
         {
             _looper = looper;
         }
 
-        public Looper Looper => _looper;
-
         public bool Post(Java.Lang.IRunnable r)
         {
             _looper.Thread.Post(r.Run, 0, r);
-            return true;
-        }
-
-        public bool Post(Action action)
-        {
-            _looper.Thread.Post(action, 0, action);
             return true;
         }
 
@@ -74,15 +45,7 @@ namespace Android.OS
             return true;
         }
 
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            _looper.Thread.Post(action, delayMillis, action);
-            return true;
-        }
-
         public void RemoveCallbacks(Java.Lang.IRunnable r) => _looper.Thread.Remove(r);
-
-        public void RemoveCallbacks(Action action) => _looper.Thread.Remove(action);
     }
 
     public enum BuildVersionCodes
@@ -128,15 +91,11 @@ namespace Android.OS
     public static partial class Build
     {
         public static string Manufacturer => "StandIn";
-        public static string Model => "Stand-in phone";
-        public static string Device => "standin";
-        public static string Brand => "standin";
 
         public static partial class VERSION
         {
             /// <summary>The stand-in phone runs Android 13 (API 33).</summary>
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
-            public static string Release => "13";
         }
     }
 }

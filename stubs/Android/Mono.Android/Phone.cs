@@ -150,9 +150,6 @@ namespace AndroidStandIn
         /// <summary>The activity on top (what the screen shows), null before the start and after the last one finished.</summary>
         public static Activity Current => OnUi(() => Stack.LastOrDefault());
 
-        /// <summary>The activities from bottom to top.</summary>
-        public static IReadOnlyList<Activity> Activities => OnUi(() => Stack.ToList());
-
         /// <summary>True once the app was started and its last activity has finished.</summary>
         public static bool Closed => _launched && OnUi(() => Stack.Count == 0);
 
@@ -276,8 +273,6 @@ namespace AndroidStandIn
             }
         }
 
-        internal static void SendBroadcast(Intent intent) => Ui.Post(() => DeliverBroadcast(intent), 0, null, true);
-
         /// <summary>Calls OnReceive (on the UI thread) of each receiver registered for the intent's action.</summary>
         internal static void DeliverBroadcast(Intent intent)
         {
@@ -377,7 +372,6 @@ namespace AndroidStandIn
             }
             activity.PerformStop();
             activity.PerformDestroy();
-            activity.Destroyed = true;
         }
 
         // ---- what is on the screen besides the activity ----

@@ -17,24 +17,13 @@ namespace Android.Content
     public partial interface ISharedPreferences : Android.Runtime.IJavaObject
     {
         string GetString(string key, string defValue);
-        int GetInt(string key, int defValue);
-        bool GetBoolean(string key, bool defValue);
-        long GetLong(string key, long defValue);
-        bool Contains(string key);
-        IDictionary<string, object> All { get; }
         ISharedPreferencesEditor Edit();
     }
 
     public partial interface ISharedPreferencesEditor : Android.Runtime.IJavaObject
     {
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutLong(string key, long value);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         void Apply();
-        bool Commit();
     }
 
     public abstract partial class Context
@@ -58,38 +47,14 @@ namespace AndroidStandIn
         }
 
         public string GetString(string key, string defValue) => Get(key, defValue);
-        public int GetInt(string key, int defValue) => Get(key, defValue);
-        public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-        public long GetLong(string key, long defValue) => Get(key, defValue);
-
-        public bool Contains(string key)
-        {
-            lock (_values)
-            {
-                return _values.ContainsKey(key);
-            }
-        }
-
-        public IDictionary<string, object> All
-        {
-            get
-            {
-                lock (_values)
-                {
-                    return new Dictionary<string, object>(_values);
-                }
-            }
-        }
 
         public Android.Content.ISharedPreferencesEditor Edit() => new Editor(this);
 
-        /// <summary>Collects changes; Apply/Commit writes them all at once (removals and Clear first, as Android does).</summary>
+        /// <summary>Collects changes; Apply writes them all at once.</summary>
         private sealed class Editor : Java.Lang.Object, Android.Content.ISharedPreferencesEditor
         {
             private readonly SharedPreferences _owner;
             private readonly Dictionary<string, object> _puts = new Dictionary<string, object>();
-            private readonly List<string> _removes = new List<string>();
-            private bool _clear;
 
             public Editor(SharedPreferences owner)
             {
@@ -103,36 +68,11 @@ namespace AndroidStandIn
             }
 
             public Android.Content.ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-            public Android.Content.ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public Android.Content.ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public Android.Content.ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
 
-            public Android.Content.ISharedPreferencesEditor Remove(string key)
-            {
-                _removes.Add(key);
-                return this;
-            }
-
-            public Android.Content.ISharedPreferencesEditor Clear()
-            {
-                _clear = true;
-                return this;
-            }
-
-            public void Apply() => Commit();
-
-            public bool Commit()
+            public void Apply()
             {
                 lock (_owner._values)
                 {
-                    if (_clear)
-                    {
-                        _owner._values.Clear();
-                    }
-                    foreach (var k in _removes)
-                    {
-                        _owner._values.Remove(k);
-                    }
                     foreach (var p in _puts)
                     {
                         // A null string removes the key, as on Android.
@@ -146,7 +86,6 @@ namespace AndroidStandIn
                         }
                     }
                 }
-                return true;
             }
         }
     }

@@ -49,44 +49,8 @@ namespace Android.Runtime
         }
     }
 
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed partial class ResourceDesignerAttribute : Attribute
-    {
-        public ResourceDesignerAttribute(string fullName)
-        {
-            FullName = fullName;
-        }
-
-        public string FullName { get; }
-        public bool IsApplication { get; set; }
-    }
-
     [AttributeUsage(AttributeTargets.All)]
     public sealed partial class GeneratedEnumAttribute : Attribute
     {
-    }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed partial class RegisterAttribute : Attribute
-    {
-        public RegisterAttribute(string name)
-        {
-            Name = name;
-        }
-
-        public RegisterAttribute(string name, string signature, string connector)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-        public bool DoNotGenerateAcw { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Method | AttributeTargets.Property)]
-    public sealed partial class ExportAttribute : Attribute
-    {
-        public ExportAttribute() { }
-        public ExportAttribute(string name) { }
     }
 }

@@ -49,19 +49,6 @@ namespace Android.Views
         ActionBar = 8
     }
 
-    [Flags]
-    public enum SoftInput
-    {
-        StateUnspecified = 0,
-        StateUnchanged = 1,
-        StateHidden = 2,
-        StateAlwaysHidden = 3,
-        StateVisible = 4,
-        StateAlwaysVisible = 5,
-        AdjustResize = 16,
-        AdjustPan = 32
-    }
-
     public enum MotionEventActions
     {
         Down = 0,
@@ -89,14 +76,10 @@ namespace Android.Views
             new MotionEvent(downTime, eventTime, action, x, y);
 
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action;
         public long DownTime { get; }
         public long EventTime { get; }
         public float GetX() => _x;
         public float GetY() => _y;
-        public float RawX => _x;
-        public float RawY => _y;
-        public void Recycle() { }
     }
 
     public partial class View : Java.Lang.Object
@@ -165,8 +148,6 @@ namespace Android.Views
 
         public Android.Content.Res.Resources Resources => Context.Resources;
 
-        public object Tag { get; set; }
-
         public event EventHandler Click;
 
         public event EventHandler<LongClickEventArgs> LongClick;
@@ -182,14 +163,6 @@ namespace Android.Views
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public void Invalidate() { }
-
-        public void RequestLayout() { }
-
-        public bool Post(Action action)
-        {
-            Phone.Ui.Post(action);
-            return true;
-        }
 
         public virtual bool PerformClick()
         {
@@ -290,7 +263,6 @@ namespace Android.Views
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected ViewGroup(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int ChildCount => _children.Count;
 
@@ -300,19 +272,6 @@ namespace Android.Views
         {
             child.Parent = this;
             _children.Add(child);
-        }
-
-        public virtual void RemoveView(View child)
-        {
-            if (_children.Remove(child))
-            {
-                child.Parent = null;
-            }
-        }
-
-        public virtual void RemoveAllViews()
-        {
-            _children.Clear();
         }
 
         public override View FindViewById(int id)
@@ -346,8 +305,6 @@ namespace Android.Views
 
         public static LayoutInflater From(Context context) =>
             context is Android.App.Activity a ? a.LayoutInflater : new LayoutInflater(context);
-
-        public Context Context => _context;
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
@@ -476,12 +433,6 @@ namespace Android.Views
 
         public string IdName { get; }
 
-        public int AttributeCount => _attributes.Count;
-
-        public string GetAttributeName(int index) => _attributes[index].Name.LocalName;
-
-        public string GetAttributeValue(int index) => _attributes[index].Value;
-
         public string GetAttributeValue(string namespaceURI, string name)
         {
             var a = _attributes.FirstOrDefault(x => x.Name.LocalName == name && (namespaceURI == null || x.Name.NamespaceName == namespaceURI));
@@ -492,18 +443,12 @@ namespace Android.Views
     public partial interface IMenu : Android.Runtime.IJavaObject
     {
         IMenuItem Add(int groupId, int itemId, int order, Java.Lang.ICharSequence title);
-        IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem Add(string title);
         int Size();
         IMenuItem GetItem(int index);
-        void Clear();
     }
 
     public partial interface IMenuItem : Android.Runtime.IJavaObject
     {
-        int ItemId { get; }
-        int GroupId { get; }
-        int Order { get; }
         Java.Lang.ICharSequence TitleFormatted { get; }
     }
 }

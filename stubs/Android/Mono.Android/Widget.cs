@@ -43,72 +43,23 @@ namespace Android.Widget
 
         public void SetTextColor(Android.Graphics.Color color) => CurrentTextColor = color;
 
-        public void SetText(string text, BufferType type) => Text = text;
-
-        public void Append(string text) => Text += text;
-
         /// <summary>The text as laid out on the screen: one line per '\n', every character the same width.</summary>
         public Android.Text.Layout Layout => new Android.Text.Layout(this);
-
-        public enum BufferType
-        {
-            Normal = 0,
-            Spannable = 1,
-            Editable = 2
-        }
     }
 
     public partial class Button : TextView
     {
-        public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected Button(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-    }
-
-    public partial class EditText : TextView
-    {
-        public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-    }
-
-    public partial class CheckBox : Button
-    {
-        public CheckBox(Context context) : base(context) { }
-        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public bool Checked { get; set; }
-
-        public override bool PerformClick()
-        {
-            Checked = !Checked;
-            return base.PerformClick();
-        }
     }
 
     public partial class ImageView : View
     {
-        public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
     }
 
     public partial class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ImageButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-    }
-
-    public partial class ProgressBar : View
-    {
-        public ProgressBar(Context context) : base(context) { }
-        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public bool Indeterminate { get; set; } = true;
-
-        public int Progress { get; set; }
     }
 
     public enum Orientation
@@ -119,7 +70,6 @@ namespace Android.Widget
 
     public partial class LinearLayout : ViewGroup
     {
-        public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
 
         public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
@@ -134,82 +84,26 @@ namespace Android.Widget
         public Orientation Orientation { get; set; } = Orientation.Horizontal;
     }
 
-    public partial class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context) : base(context) { }
-        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public partial class FrameLayout : ViewGroup
-    {
-        public FrameLayout(Context context) : base(context) { }
-        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public partial class TableLayout : LinearLayout
-    {
-        public TableLayout(Context context) : base(context) { }
-        public TableLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public partial class TableRow : LinearLayout
-    {
-        public TableRow(Context context) : base(context) { }
-        public TableRow(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public partial class GridLayout : ViewGroup
-    {
-        public GridLayout(Context context) : base(context) { }
-        public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public partial class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public partial interface IAdapter : Android.Runtime.IJavaObject
     {
         int Count { get; }
-        Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
-        bool IsEmpty { get; }
     }
 
     public partial interface IListAdapter : IAdapter
     {
-        bool AreAllItemsEnabled();
-        bool IsEnabled(int position);
     }
 
     public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter
     {
         public abstract int Count { get; }
-        public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual bool IsEmpty => Count == 0;
-        public virtual bool AreAllItemsEnabled() => true;
-        public virtual bool IsEnabled(int position) => true;
-        public virtual void NotifyDataSetChanged() { }
-    }
-
-    public abstract partial class BaseAdapter<T> : BaseAdapter
-    {
-        public abstract T this[int position] { get; }
-
-        public override Java.Lang.Object GetItem(int position)
-        {
-            object item = this[position];
-            return item as Java.Lang.Object ?? new Java.Lang.String(item?.ToString());
-        }
     }
 
     /// <summary>A list of items shown through a row layout whose TextView gets item.ToString().</summary>
-    public partial class ArrayAdapter<T> : BaseAdapter<T>
+    public partial class ArrayAdapter<T> : BaseAdapter
     {
         private readonly List<T> _items = new List<T>();
         private readonly Context _context;
@@ -227,30 +121,15 @@ namespace Android.Widget
             _textViewResourceId = textViewResourceId;
         }
 
-        public ArrayAdapter(Context context, int resource, IList<T> objects) : this(context, resource, 0)
-        {
-            _items.AddRange(objects);
-        }
-
-        public Context Context => _context;
-
         public override int Count => _items.Count;
 
         public virtual void Add(T item) => _items.Add(item);
 
-        public virtual void AddAll(ICollection<T> items) => _items.AddRange(items);
-
-        public virtual void Insert(T item, int index) => _items.Insert(index, item);
-
         public virtual void Remove(T item) => _items.Remove(item);
-
-        public virtual void Clear() => _items.Clear();
 
         public virtual int GetPosition(T item) => _items.IndexOf(item);
 
-        public new virtual T GetItem(int position) => _items[position];
-
-        public override T this[int position] => _items[position];
+        public virtual T GetItem(int position) => _items[position];
 
         public override long GetItemId(int position) => position;
 
@@ -274,8 +153,6 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
-        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
-
         public abstract IAdapter RawAdapter { get; }
 
         public bool PerformItemClick(View view, int position, long id)
@@ -286,17 +163,6 @@ namespace Android.Widget
             }
             ItemClick(this, new ItemClickEventArgs(this, view, position, id));
             return true;
-        }
-
-        internal bool PerformItemLongClick(View view, int position, long id)
-        {
-            if (ItemLongClick == null)
-            {
-                return false;
-            }
-            var args = new ItemLongClickEventArgs(true, this, view, position, id);
-            ItemLongClick(this, args);
-            return args.Handled;
         }
 
         public partial class ItemClickEventArgs : EventArgs
@@ -314,24 +180,6 @@ namespace Android.Widget
             public int Position { get; }
             public long Id { get; }
         }
-
-        public partial class ItemLongClickEventArgs : EventArgs
-        {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
-            {
-                Handled = handled;
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public bool Handled { get; set; }
-            public AdapterView Parent { get; }
-            public View View { get; }
-            public int Position { get; }
-            public long Id { get; }
-        }
     }
 
     public partial class ListView : AdapterView
@@ -344,20 +192,6 @@ namespace Android.Widget
         public override IAdapter RawAdapter => Adapter;
 
         public int CheckedItemPosition { get; set; } = -1;
-    }
-
-    public partial class Spinner : AdapterView
-    {
-        public Spinner(Context context) : base(context) { }
-        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public ISpinnerAdapter Adapter { get; set; }
-
-        public override IAdapter RawAdapter => Adapter;
-    }
-
-    public partial interface ISpinnerAdapter : IAdapter
-    {
     }
 
     public enum ToastLength
@@ -378,10 +212,6 @@ namespace Android.Widget
         }
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
-
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.Resources.GetString(resId), duration);
-
-        public ToastLength Duration => _duration;
 
         public void Show() => Phone.ShowToast(_text, _duration);
     }
@@ -467,15 +297,9 @@ namespace Android.Widget
                 return item;
             }
 
-            public IMenuItem Add(int groupId, int itemId, int order, string title) => Add(groupId, itemId, order, new Java.Lang.String(title));
-
-            public IMenuItem Add(string title) => Add(0, 0, 0, title);
-
             public int Size() => _items.Count;
 
             public IMenuItem GetItem(int index) => _items[index];
-
-            public void Clear() => _items.Clear();
         }
 
         private sealed class MenuItem : Java.Lang.Object, IMenuItem

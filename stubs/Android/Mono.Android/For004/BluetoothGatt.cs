@@ -95,6 +95,7 @@ namespace Android.Bluetooth
                 return false;
             }
             BondState = Bond.None;
+            AndroidStandIn.Neighbourhood.Unbond(Address);
             return true;
         }
 
@@ -188,8 +189,6 @@ namespace Android.Bluetooth
         public static IList<byte> EnableNotificationValue => new byte[] { 0x01, 0x00 };
 
         public static IList<byte> EnableIndicationValue => new byte[] { 0x02, 0x00 };
-
-        public static IList<byte> DisableNotificationValue => new byte[] { 0x00, 0x00 };
 
         public UUID Uuid { get; }
 
@@ -613,14 +612,6 @@ namespace Android.Bluetooth
                 _values[uuid.ToString()] = (byte[])value.Clone();
             }
             return GattStatus.Success;
-        }
-
-        internal void SetFirmwareVersion(byte[] version)
-        {
-            lock (_sync)
-            {
-                _values[FirmwareVersion.ToString()] = version;
-            }
         }
 
         /// <summary>Notifies every connected client (each one delivers only if it enabled the notification).</summary>

@@ -10,15 +10,12 @@ namespace Android.Content
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryOpenable = "android.intent.category.OPENABLE";
-        public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
         private readonly List<string> _categories = new List<string>();
 
         /// <summary>MIME type of the data asked for or handed over.</summary>
         public string Type { get; private set; }
-
-        public ICollection<string> Categories => _categories;
 
         /// <summary>The intent a chooser offers to pick a handler for (null for other intents).</summary>
         internal Intent Target { get; private set; }

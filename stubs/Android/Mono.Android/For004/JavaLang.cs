@@ -22,8 +22,6 @@ namespace Java.Lang
 
         internal Type Type { get; }
 
-        public string Name => Type.FullName;
-
         /// <summary>The public or non-public instance method of that Java name and those parameter classes.</summary>
         public Reflect.Method GetMethod(string name, params Class[] parameterTypes)
         {

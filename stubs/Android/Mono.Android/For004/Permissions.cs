@@ -127,6 +127,15 @@ namespace AndroidStandIn
             activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(Check).ToArray());
         }
     }
+
+    public static partial class Phone
+    {
+        /// <summary>A new phone run starts with no permission answers.</summary>
+        static partial void ResetMore()
+        {
+            Permissions.Reset();
+        }
+    }
 }
 
 namespace Android.Content

@@ -176,10 +176,8 @@ namespace Android.Provider
     {
         public partial class MediaColumns
         {
-            public const string Data = "_data";
             public const string DisplayName = "_display_name";
             public const string Size = "_size";
-            public const string DateModified = "date_modified";
         }
     }
 
@@ -247,8 +245,6 @@ namespace Java.Nio.FileNio.Attributes
         }
 
         public static FileTime FromMillis(long value) => new FileTime(value);
-
-        public long ToMillis() => _millis;
 
         /// <summary>ISO 8601 in UTC as Java writes it: 2020-01-31T10:15:30Z, fractions of a second only when present.</summary>
         public override string ToString()
