@@ -9,10 +9,6 @@ namespace DlmsAPI
     public enum PDU : byte
     {
         none = 0x00,
-        /// <summary>
-        /// No valid PDU; the same value as none.
-        /// </summary>
-        INVALID_PDU = none,
         initiateRequest = 0x01,
         readRequest = 0x05,
         writeRequest = 0x06,

@@ -40,7 +40,7 @@ namespace DlmsAPI.Structures
                 return;
             }
             string message = string.Format(RequestMember.IsAttribute() ? Messages.msgAttributeAccessError : Messages.msgMethodAccessError, RequestMember.Id, RequestMember.Obis, nameof(CheckResponseStatus));
-            string pdu = (ResponsePduType == PDU.INVALID_PDU) ? "" : ResponsePduType.ToString().ToUpperInvariant();
+            string pdu = (ResponsePduType == PDU.none) ? "" : ResponsePduType.ToString().ToUpperInvariant();
             throw new CosemDataAccessResultException((string.IsNullOrEmpty(pdu) ? pdu : pdu + " ") + message, (byte)ResponseStatus.Value);
         }
 

@@ -140,19 +140,19 @@ namespace CosemDlmsUtilities.CosemTypes
             byteBuffer.Add(0x04);
 
             // from_entry parameter.
-            byteBuffer.Add((byte)CosemDataType.DoubleLongUnsigned);
+            byteBuffer.Add((byte)CosemDataTypes.Types.DOUBLE_LONG_UNSIGNED);
             byteBuffer.AddUInt32(_fromEntry);
 
             // to_entry parameter.
-            byteBuffer.Add((byte)CosemDataType.DoubleLongUnsigned);
+            byteBuffer.Add((byte)CosemDataTypes.Types.DOUBLE_LONG_UNSIGNED);
             byteBuffer.AddUInt32(_toEntry);
 
             // from_column parameter.
-            byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+            byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
             byteBuffer.AddUInt16(_fromColumn);
 
             // to_column parameter.
-            byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+            byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
             byteBuffer.AddUInt16(_toColumn);
 
             return byteBuffer;
@@ -176,25 +176,25 @@ namespace CosemDlmsUtilities.CosemTypes
             byteBuffer.Add((byte)(_profileClassVersion == 1 ? 0x04 : 0x03));
 
             // Class id.
-            byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+            byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
             byteBuffer.AddClassId(_rangeObject.ClassId);
 
             // Octet string.
-            byteBuffer.Add((byte)CosemDataType.OctetString);
+            byteBuffer.Add((byte)CosemDataTypes.Types.OCTET_STRING);
             // Length of next field.
             byteBuffer.Add(0x06);
             // Logical name in bytes.
             byteBuffer.AddObis(new CosemObisCode(_rangeObject.Obis, false));
 
             // Int8.
-            byteBuffer.Add((byte)CosemDataType.Integer);
+            byteBuffer.Add((byte)CosemDataTypes.Types.INTEGER);
             // Attribute id.
             byteBuffer.AddAttributeId(_rangeObject.Id);
 
             // long-unsigned.
             if (_profileClassVersion == 1)
             {
-                byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+                byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
                 byteBuffer.AddClassId(0x00);
             }
 
@@ -215,24 +215,24 @@ namespace CosemDlmsUtilities.CosemTypes
                 // 0x04 or 0x03 - number of elements.
                 byteBuffer.Add((byte)(_profileClassVersion == 1 ? 0x04 : 0x03));
 
-                byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+                byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
                 byteBuffer.AddClassId(cosemMember.ClassId);
 
-                byteBuffer.Add((byte)CosemDataType.OctetString);
+                byteBuffer.Add((byte)CosemDataTypes.Types.OCTET_STRING);
                 // Length of next field.
                 byteBuffer.Add(0x06);
                 // Logical name in bytes.
                 byteBuffer.AddObis(new CosemObisCode(cosemMember.Obis, false));
 
                 // Int8.
-                byteBuffer.Add((byte)CosemDataType.Integer);
+                byteBuffer.Add((byte)CosemDataTypes.Types.INTEGER);
                 // Attribute id.
                 byteBuffer.AddAttributeId(cosemMember.Id);
 
                 // long-unsigned.
                 if (_profileClassVersion == 1)
                 {
-                    byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+                    byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
                     byteBuffer.AddClassId(0x00);
                 }
             }
@@ -269,7 +269,7 @@ namespace CosemDlmsUtilities.CosemTypes
 
             foreach (var classId in _classIds)
             {
-                byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+                byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
                 byteBuffer.AddUInt16(classId);
             }
 
@@ -288,10 +288,10 @@ namespace CosemDlmsUtilities.CosemTypes
 
             // The count byte for this two-element structure comes right after this tag.
             byteBuffer.Add(0x02); // Structure - 2 elements (class id, logical name).
-            byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+            byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
             byteBuffer.AddUInt16(_objectId.ClassId);
 
-            byteBuffer.Add((byte)CosemDataType.OctetString);
+            byteBuffer.Add((byte)CosemDataTypes.Types.OCTET_STRING);
             byteBuffer.Add(0x06);
             byteBuffer.AddObis(_objectId.LogicalName);
 
@@ -318,10 +318,10 @@ namespace CosemDlmsUtilities.CosemTypes
                 byteBuffer.AddUInt8(0x02);
                 byteBuffer.Add(0x02);
            
-                byteBuffer.Add((byte)CosemDataType.LongUnsigned);
+                byteBuffer.Add((byte)CosemDataTypes.Types.LONG_UNSIGNED);
                 byteBuffer.AddUInt16(objectId.ClassId);
 
-                byteBuffer.Add((byte)CosemDataType.OctetString);
+                byteBuffer.Add((byte)CosemDataTypes.Types.OCTET_STRING);
                 byteBuffer.Add(0x06);
                 byteBuffer.AddObis(objectId.LogicalName);
             }
