@@ -7,7 +7,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Android.Bluetooth;
 
 namespace Plugin.BluetoothLE
@@ -115,45 +118,30 @@ namespace Plugin.BluetoothLE
         /// <summary>Connects and emits the device once it is connected (its services discovered).</summary>
         public static IObservable<IDevice> ConnectWait(this IDevice device)
         {
-            return new StandInObservable<IDevice>(observer =>
+            return Observable.Create<IDevice>(observer =>
             {
-                IDisposable subscription = null;
-                int done = 0;
-                subscription = device.WhenStatusChanged().Subscribe(new StandInObserver<ConnectionStatus>(status =>
-                {
-                    if (status == ConnectionStatus.Connected && Interlocked.Exchange(ref done, 1) == 0)
-                    {
-                        observer.OnNext(device);
-                        observer.OnCompleted();
-                    }
-                }));
+                var alreadyConnected = new Subject<IDevice>();
+                var subscription = device.WhenStatusChanged()
+                    .Where(status => status == ConnectionStatus.Connected)
+                    .Select(status => device)
+                    .Merge(alreadyConnected)
+                    .Take(1)
+                    .Subscribe(observer);
                 if (device.Status != ConnectionStatus.Connected)
                 {
                     device.Connect();
                 }
-                else if (Interlocked.Exchange(ref done, 1) == 0)
+                else
                 {
-                    StandInObservable<IDevice>.Later(() =>
-                    {
-                        observer.OnNext(device);
-                        observer.OnCompleted();
-                    });
+                    StandInRx.Later.Schedule(() => alreadyConnected.OnNext(device));
                 }
                 return subscription;
             });
         }
 
         /// <summary>Emits the device each time it becomes disconnected.</summary>
-        public static IObservable<IDevice> WhenDisconnected(this IDevice device)
-        {
-            return new StandInObservable<IDevice>(observer => device.WhenStatusChanged().Subscribe(new StandInObserver<ConnectionStatus>(status =>
-            {
-                if (status == ConnectionStatus.Disconnected)
-                {
-                    observer.OnNext(device);
-                }
-            })));
-        }
+        public static IObservable<IDevice> WhenDisconnected(this IDevice device) =>
+            device.WhenStatusChanged().Where(status => status == ConnectionStatus.Disconnected).Select(status => device);
 
         /// <summary>Android 5 and later can request a larger MTU.</summary>
         public static bool IsMtuRequestAvailable(this IDevice device) => true;
@@ -168,150 +156,16 @@ namespace Plugin.BluetoothLE
             (characteristic.Properties & CharacteristicProperties.WriteWithoutResponse) != 0;
     }
 
-    /// <summary>An observable whose subscription runs the given body; Later runs work on a thread of its own.</summary>
-    internal sealed class StandInObservable<T> : IObservable<T>
+    /// <summary>Each answer is emitted on a thread of its own, as the plugin's come from Android's binder threads.</summary>
+    internal static class StandInRx
     {
-        private readonly Func<IObserver<T>, IDisposable> _subscribe;
+        public static readonly IScheduler Later = NewThreadScheduler.Default;
 
-        public StandInObservable(Func<IObserver<T>, IDisposable> subscribe)
-        {
-            _subscribe = subscribe;
-        }
+        /// <summary>Subscribing runs the body on another thread; what it throws goes to OnError.</summary>
+        public static IObservable<T> Async<T>(Func<IObservable<T>> body) => Observable.Defer(body).SubscribeOn(Later);
 
-        public IDisposable Subscribe(IObserver<T> observer)
-        {
-            var guarded = new GuardedObserver(observer);
-            IDisposable inner = _subscribe(guarded);
-            return new Unsubscriber(() =>
-            {
-                guarded.Stop();
-                inner?.Dispose();
-            });
-        }
-
-        /// <summary>Subscribing starts the body on another thread; what it throws goes to OnError.</summary>
-        public static IObservable<T> Async(Action<IObserver<T>> body)
-        {
-            return new StandInObservable<T>(observer =>
-            {
-                Later(() =>
-                {
-                    try
-                    {
-                        body(observer);
-                    }
-                    catch (Exception e)
-                    {
-                        observer.OnError(e);
-                    }
-                });
-                return null;
-            });
-        }
-
-        public static void Later(Action work)
-        {
-            new Thread(() => work()) { IsBackground = true, Name = "BLE plugin" }.Start();
-        }
-
-        private sealed class GuardedObserver : IObserver<T>
-        {
-            private readonly IObserver<T> _observer;
-            private volatile bool _stopped;
-
-            public GuardedObserver(IObserver<T> observer)
-            {
-                _observer = observer;
-            }
-
-            public void Stop() => _stopped = true;
-
-            public void OnNext(T value)
-            {
-                if (!_stopped)
-                {
-                    _observer.OnNext(value);
-                }
-            }
-
-            public void OnError(Exception error)
-            {
-                if (!_stopped)
-                {
-                    _stopped = true;
-                    _observer.OnError(error);
-                }
-            }
-
-            public void OnCompleted()
-            {
-                if (!_stopped)
-                {
-                    _stopped = true;
-                    _observer.OnCompleted();
-                }
-            }
-        }
-    }
-
-    internal sealed class StandInObserver<T> : IObserver<T>
-    {
-        private readonly Action<T> _next;
-
-        public StandInObserver(Action<T> next)
-        {
-            _next = next;
-        }
-
-        public void OnNext(T value) => _next(value);
-        public void OnError(Exception error) { }
-        public void OnCompleted() { }
-    }
-
-    internal sealed class Unsubscriber : IDisposable
-    {
-        private Action _dispose;
-
-        public Unsubscriber(Action dispose)
-        {
-            _dispose = dispose;
-        }
-
-        public void Dispose() => Interlocked.Exchange(ref _dispose, null)?.Invoke();
-    }
-
-    /// <summary>Hot events: every subscriber hears what is published after it subscribed.</summary>
-    internal sealed class StandInSubject<T> : IObservable<T>
-    {
-        private readonly List<IObserver<T>> _observers = new List<IObserver<T>>();
-
-        public IDisposable Subscribe(IObserver<T> observer)
-        {
-            lock (_observers)
-            {
-                _observers.Add(observer);
-            }
-            return new Unsubscriber(() =>
-            {
-                lock (_observers)
-                {
-                    _observers.Remove(observer);
-                }
-            });
-        }
-
-        public void Publish(T value)
-        {
-            IObserver<T>[] observers;
-            lock (_observers)
-            {
-                observers = _observers.ToArray();
-            }
-            foreach (var observer in observers)
-            {
-                observer.OnNext(value);
-            }
-        }
+        public static IDisposable FailLater<T>(this IObserver<T> observer, string message) =>
+            Observable.Throw<T>(new InvalidOperationException(message), Later).Subscribe(observer);
     }
 
     internal sealed class StandInAdapter : IAdapter
@@ -320,7 +174,7 @@ namespace Plugin.BluetoothLE
 
         public IObservable<IDevice> GetKnownDevice(Guid deviceId)
         {
-            return StandInObservable<IDevice>.Async(observer =>
+            return StandInRx.Async(() =>
             {
                 string hex = deviceId.ToString("N").Substring(20).ToUpperInvariant();
                 string address = string.Join(":", Enumerable.Range(0, 6).Select(i => hex.Substring(i * 2, 2)));
@@ -340,9 +194,9 @@ namespace Plugin.BluetoothLE
                             _devices[address] = known;
                         }
                     }
-                    observer.OnNext(known);
+                    return Observable.Return<IDevice>(known);
                 }
-                observer.OnCompleted();
+                return Observable.Empty<IDevice>();
             });
         }
     }
@@ -351,9 +205,8 @@ namespace Plugin.BluetoothLE
     {
         private readonly BluetoothDevice _device;
         private readonly object _sync = new object();
-        private readonly StandInSubject<ConnectionStatus> _status = new StandInSubject<ConnectionStatus>();
-        private readonly StandInSubject<int> _mtuChanged = new StandInSubject<int>();
-        private readonly List<IObserver<int>> _mtuRequests = new List<IObserver<int>>();
+        private readonly Subject<ConnectionStatus> _status = new Subject<ConnectionStatus>();
+        private readonly Subject<int> _mtuChanged = new Subject<int>();
         private readonly Dictionary<BluetoothGattCharacteristic, StandInCharacteristic> _characteristics =
             new Dictionary<BluetoothGattCharacteristic, StandInCharacteristic>();
         private BluetoothGatt _gatt;
@@ -390,7 +243,7 @@ namespace Plugin.BluetoothLE
             {
                 _state = status;
             }
-            _status.Publish(status);
+            _status.OnNext(status);
         }
 
         public void Connect()
@@ -404,7 +257,7 @@ namespace Plugin.BluetoothLE
                 _state = ConnectionStatus.Connecting;
                 _gatt = _device.ConnectGatt(Android.App.Application.Context, false, this);
             }
-            _status.Publish(ConnectionStatus.Connecting);
+            _status.OnNext(ConnectionStatus.Connecting);
         }
 
         public void CancelConnection()
@@ -422,44 +275,32 @@ namespace Plugin.BluetoothLE
             gatt.Disconnect();
         }
 
-        public IObservable<ConnectionStatus> WhenStatusChanged() => _status;
+        public IObservable<ConnectionStatus> WhenStatusChanged() => _status.AsObservable();
 
-        public IObservable<int> WhenMtuChanged() => _mtuChanged;
+        public IObservable<int> WhenMtuChanged() => _mtuChanged.AsObservable();
 
         public IObservable<int> RequestMtu(int size)
         {
-            return new StandInObservable<int>(observer =>
+            return Observable.Create<int>(observer =>
             {
-                lock (_mtuRequests)
-                {
-                    _mtuRequests.Add(observer);
-                }
+                var answer = _mtuChanged.Take(1).Subscribe(observer);
                 if (Gatt == null || !Gatt.RequestMtu(size))
                 {
-                    lock (_mtuRequests)
-                    {
-                        _mtuRequests.Remove(observer);
-                    }
-                    StandInObservable<int>.Later(() => observer.OnError(new InvalidOperationException("MTU request failed")));
+                    answer.Dispose();
+                    return observer.FailLater("MTU request failed");
                 }
-                return null;
+                return answer;
             });
         }
 
         public IObservable<IGattCharacteristic> GetCharacteristicsForService(Guid serviceUuid)
         {
-            return StandInObservable<IGattCharacteristic>.Async(observer =>
+            return StandInRx.Async(() =>
             {
                 var gatt = Gatt ?? throw new InvalidOperationException("Not connected");
                 var service = gatt.Services.FirstOrDefault(s => Guid.Parse(s.Uuid.ToString()) == serviceUuid);
-                if (service != null)
-                {
-                    foreach (var c in service.Characteristics)
-                    {
-                        observer.OnNext(Wrap(c));
-                    }
-                }
-                observer.OnCompleted();
+                var characteristics = service?.Characteristics ?? Enumerable.Empty<BluetoothGattCharacteristic>();
+                return characteristics.Select(c => (IGattCharacteristic)Wrap(c)).ToObservable();
             });
         }
 
@@ -506,18 +347,7 @@ namespace Plugin.BluetoothLE
 
         public override void OnMtuChanged(BluetoothGatt gatt, int mtu, GattStatus status)
         {
-            IObserver<int>[] requests;
-            lock (_mtuRequests)
-            {
-                requests = _mtuRequests.ToArray();
-                _mtuRequests.Clear();
-            }
-            foreach (var r in requests)
-            {
-                r.OnNext(mtu);
-                r.OnCompleted();
-            }
-            _mtuChanged.Publish(mtu);
+            _mtuChanged.OnNext(mtu);
         }
 
         public override void OnCharacteristicWrite(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, GattStatus status)
@@ -540,7 +370,7 @@ namespace Plugin.BluetoothLE
     {
         private readonly StandInDevice _device;
         private readonly BluetoothGattCharacteristic _characteristic;
-        private readonly StandInSubject<CharacteristicGattResult> _notifications = new StandInSubject<CharacteristicGattResult>();
+        private readonly Subject<CharacteristicGattResult> _notifications = new Subject<CharacteristicGattResult>();
         private readonly Queue<Tuple<IObserver<CharacteristicGattResult>, byte[]>> _writes = new Queue<Tuple<IObserver<CharacteristicGattResult>, byte[]>>();
         private readonly Queue<IObserver<CharacteristicGattResult>> _enables = new Queue<IObserver<CharacteristicGattResult>>();
         private byte[] _value;
@@ -562,26 +392,18 @@ namespace Plugin.BluetoothLE
 
         public IObservable<IGattDescriptor> DiscoverDescriptors()
         {
-            return StandInObservable<IGattDescriptor>.Async(observer =>
-            {
-                foreach (var d in _characteristic.Descriptors)
-                {
-                    observer.OnNext(new StandInDescriptor(d));
-                }
-                observer.OnCompleted();
-            });
+            return StandInRx.Async(() => _characteristic.Descriptors.Select(d => (IGattDescriptor)new StandInDescriptor(d)).ToObservable());
         }
 
         public IObservable<CharacteristicGattResult> EnableNotifications(bool useIndicationsIfAvailable = false)
         {
-            return new StandInObservable<CharacteristicGattResult>(observer =>
+            return Observable.Create<CharacteristicGattResult>(observer =>
             {
                 var gatt = _device.Gatt;
                 var cccd = _characteristic.Descriptors.FirstOrDefault(d => d.Uuid.Equals(GattProbe.Cccd));
                 if (gatt == null || cccd == null)
                 {
-                    StandInObservable<CharacteristicGattResult>.Later(() => observer.OnError(new InvalidOperationException("Notifications cannot be enabled")));
-                    return null;
+                    return observer.FailLater("Notifications cannot be enabled");
                 }
                 bool indicate = useIndicationsIfAvailable && this.CanIndicate();
                 cccd.SetValue((indicate ? BluetoothGattDescriptor.EnableIndicationValue : BluetoothGattDescriptor.EnableNotificationValue).ToArray());
@@ -591,7 +413,7 @@ namespace Plugin.BluetoothLE
                 }
                 gatt.SetCharacteristicNotification(_characteristic, true);
                 gatt.WriteDescriptor(cccd);
-                return null;
+                return Disposable.Empty;
             });
         }
 
@@ -616,12 +438,12 @@ namespace Plugin.BluetoothLE
             observer.OnCompleted();
         }
 
-        public IObservable<CharacteristicGattResult> WhenNotificationReceived() => _notifications;
+        public IObservable<CharacteristicGattResult> WhenNotificationReceived() => _notifications.AsObservable();
 
         internal void Notified(byte[] value)
         {
             _value = value;
-            _notifications.Publish(new CharacteristicGattResult(this, value));
+            _notifications.OnNext(new CharacteristicGattResult(this, value));
         }
 
         public IObservable<CharacteristicGattResult> Write(byte[] value) => WriteAs(value, GattWriteType.Default);
@@ -630,7 +452,7 @@ namespace Plugin.BluetoothLE
 
         private IObservable<CharacteristicGattResult> WriteAs(byte[] value, GattWriteType type)
         {
-            return new StandInObservable<CharacteristicGattResult>(observer =>
+            return Observable.Create<CharacteristicGattResult>(observer =>
             {
                 var gatt = _device.Gatt;
                 lock (_writes)
@@ -640,12 +462,11 @@ namespace Plugin.BluetoothLE
                     _characteristic.SetValue(value);
                     if (gatt != null && gatt.WriteCharacteristic(_characteristic))
                     {
-                        return null;
+                        return Disposable.Empty;
                     }
                     _writes.Dequeue();
                 }
-                StandInObservable<CharacteristicGattResult>.Later(() => observer.OnError(new InvalidOperationException("Write failed")));
-                return null;
+                return observer.FailLater("Write failed");
             });
         }
 
@@ -694,12 +515,7 @@ namespace Plugin.BluetoothLE
         /// <summary>The configuration a new connection starts with is 00 00 (nothing enabled).</summary>
         public IObservable<DescriptorGattResult> Read()
         {
-            return StandInObservable<DescriptorGattResult>.Async(observer =>
-            {
-                byte[] value = _descriptor.GetValue() ?? new byte[] { 0, 0 };
-                observer.OnNext(new DescriptorGattResult(this, value));
-                observer.OnCompleted();
-            });
+            return StandInRx.Async(() => Observable.Return(new DescriptorGattResult(this, _descriptor.GetValue() ?? new byte[] { 0, 0 })));
         }
     }
 }
