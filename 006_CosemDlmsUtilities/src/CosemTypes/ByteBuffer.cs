@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using ElneLio;
 using CosemDlmsUtilities.Properties;
 
 namespace CosemDlmsUtilities.CosemTypes
@@ -101,20 +102,7 @@ namespace CosemDlmsUtilities.CosemTypes
             {
                 throw new ArgumentOutOfRangeException(nameof(length), length, Messages.msgValueOutOfRange);
             }
-            if (length < 0x80)
-            {
-                Add((byte)length);
-            }
-            else if (length <= 0xFF)
-            {
-                Add(0x81);
-                Add((byte)length);
-            }
-            else
-            {
-                Add(0x82);
-                AddUInt16((UInt16)length);
-            }
+            AddRange(CosemDataTypesConverter.ConvertComplexTypeSizeToDlms(length));
         }
 
         /// <summary>
@@ -449,7 +437,7 @@ namespace CosemDlmsUtilities.CosemTypes
             {
                 throw new FormatException(Messages.msgWrongNumberOfCharsInHexString);
             }
-            byte[] bytes = Convert.FromHexString(digits);
+            byte[] bytes = TypeConverter.ConvertHexStringToBytes(digits);
             Clear();
             AddRange(bytes);
             _position = 0;
@@ -470,7 +458,7 @@ namespace CosemDlmsUtilities.CosemTypes
         /// </summary>
         public override string ToString()
         {
-            return Convert.ToHexString(ToArray());
+            return TypeConverter.ConvertBytesToHexString(ToArray());
         }
 
         #endregion
