@@ -97,6 +97,19 @@ namespace CosemDlmsUtilities.Tests
             int offset = 0;
             Assert.Equal(size, CosemDataTypesConverter.GetCosemComplexTypeSize(dlms, ref offset));
             Assert.Equal(dlms.Length, offset);
+            Assert.Equal(size, new ByteBuffer(dlms).ParseLength8182());
+        }
+
+        [Fact]
+        public void OneAxdrElementIsReadWhole()
+        {
+            // structure { long-unsigned 1, array [ octet-string AA BB, bit-string 10 bits ] }, then a trailing byte.
+            ByteBuffer buffer = new ByteBuffer("0202" + "120001" + "0102" + "0902AABB" + "040AFFC0" + "11");
+
+            Assert.Equal("0202120001" + "01020902AABB040AFFC0", buffer.ParseMultipleData().ToString());
+            Assert.Equal(0x11, buffer.ParseUInt8());
+
+            Assert.ThrowsAny<Exception>(() => new ByteBuffer("020212000109").ParseMultipleData());
         }
 
         [Theory]
