@@ -34,7 +34,8 @@ namespace MeterSession.Tests
             client.Disconnect();
 
             Assert.False(client.IsConnected());
-            Assert.Equal("DISC -> UA", _line.Meter.Journal.Last(l => l.Contains("->")));
+            var last = (FrameHDLC)client.Protocol.TransportProtocol.GetFrames().Last();
+            Assert.Equal((HDLC_CONTROL.DISC, HDLC_CONTROL.UA), (last.GetSendControl(), last.GetRecvControl()));
             Assert.Equal(client.Protocol.GetInvocationCounterSendActualValue(), client.InvocationCounterValue);
         }
 

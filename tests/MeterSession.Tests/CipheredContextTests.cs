@@ -89,8 +89,9 @@ namespace MeterSession.Tests
             var client = Ciphered(unicastKey, authenticationKey);
             try
             {
-                Assert.Throws<ConfirmedServiceErrorException>(() => client.Connect());
-                Assert.Equal("AARQ glo-initiate-request not deciphered -> AARE refused", _line.Meter.Journal.Last(l => l.Contains("->")));
+                var refused = Assert.Throws<ConfirmedServiceErrorException>(() => client.Connect());
+                Assert.Equal(ConfirmedServiceError.InitiateError, refused.ConfirmedServiceError);
+                Assert.EndsWith("Unable to decode a received message, probably wrong keys!", refused.Message);
             }
             finally
             {

@@ -28,7 +28,8 @@ namespace MeterSession.Tests
             {
                 CosemResult buffer = client.ReadCosemAttribute("1.0.99.1.0.255", 7, 2);
 
-                Assert.Contains("SNRM -> UA (transmit 64, receive 256)", _line.Meter.Journal);
+                var ua = ((FrameHDLC)transport.GetFrames()[0]).GetNegotiatedParameters();
+                Assert.Equal((64, 256), (ua.MaxInfoFieldSizeToReceive, ua.MaxInfoFieldSizeToTransmit));
                 Assert.True(buffer.MemberValue.Length > 64);
                 Assert.Equal(8, Axdr.Read(buffer.MemberValue).Items.Count);
             }
