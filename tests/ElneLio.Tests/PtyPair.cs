@@ -36,6 +36,7 @@ namespace ElneLio.Tests
             }
             if (!File.Exists(PortName) || !File.Exists(PeerName))
             {
+                Dispose();
                 throw new InvalidOperationException("socat did not create the pty links");
             }
         }

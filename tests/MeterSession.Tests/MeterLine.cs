@@ -35,6 +35,7 @@ namespace MeterSession.Tests
             }
             if (!File.Exists(PortName))
             {
+                Dispose();
                 throw new InvalidOperationException("socat did not make " + PortName);
             }
         }
