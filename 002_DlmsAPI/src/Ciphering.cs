@@ -124,16 +124,7 @@ namespace DlmsAPI
         /// <returns>Security control, invocation counter, ciphered pdu and tag</returns>
         public virtual ByteBuffer Encrypt(ByteBuffer data)
         {
-            ByteBuffer iv = new ByteBuffer();
-            iv.AddRange(ApplicationName);
-            iv.AddUInt32(InvocationCounterSend);
-
-            ByteBuffer aad = new ByteBuffer();
-            aad.AddUInt8(SecurityControl);
-            aad.AddRange(AuthenticationKey);
-
-            ByteBuffer cipheredData;
-            GcmMemory(out cipheredData, iv, UnicastKey, aad, data, GCM_DIRECTION.GCM_ENCRYPT, false, 3);
+            ByteBuffer cipheredData = GcmWithTitle(data, InvocationCounterSend, ApplicationName, GCM_DIRECTION.GCM_ENCRYPT);
 
             ByteBuffer returned = new ByteBuffer();
             returned.AddUInt8(SecurityControl);
@@ -151,7 +142,7 @@ namespace DlmsAPI
         /// <returns>Plain pdu</returns>
         public virtual ByteBuffer Decrypt(ByteBuffer data)
         {
-            return (DecryptWithTitle(data, InvocationCounterReceived, MeterName));
+            return (GcmWithTitle(data, InvocationCounterReceived, MeterName, GCM_DIRECTION.GCM_DECRYPT));
         }
 
         /// <summary>
@@ -159,7 +150,7 @@ namespace DlmsAPI
         /// </summary>
         public virtual ByteBuffer DecryptSendWithSystemTitle(ByteBuffer data, uint invocationCounter)
         {
-            return (DecryptWithTitle(data, invocationCounter, ApplicationName));
+            return (GcmWithTitle(data, invocationCounter, ApplicationName, GCM_DIRECTION.GCM_DECRYPT));
         }
 
         internal virtual ByteBuffer EncryptWithAuthenticationAndEncryption(ByteBuffer data)
@@ -172,7 +163,11 @@ namespace DlmsAPI
             return (Decrypt(cipheredData));
         }
 
-        private ByteBuffer DecryptWithTitle(ByteBuffer data, uint invocationCounter, ByteBuffer title)
+        /// <summary>
+        /// AES-GCM under the unicast key with the nonce title || counter and the security control
+        /// and authentication key as additional authenticated data.
+        /// </summary>
+        private ByteBuffer GcmWithTitle(ByteBuffer data, uint invocationCounter, ByteBuffer title, GCM_DIRECTION direction)
         {
             ByteBuffer iv = new ByteBuffer();
             iv.AddRange(title);
@@ -182,9 +177,9 @@ namespace DlmsAPI
             aad.AddUInt8(SecurityControl);
             aad.AddRange(AuthenticationKey);
 
-            ByteBuffer plainData;
-            GcmMemory(out plainData, iv, UnicastKey, aad, data, GCM_DIRECTION.GCM_DECRYPT, false, 3);
-            return (plainData);
+            ByteBuffer output;
+            GcmMemory(out output, iv, UnicastKey, aad, data, direction, false, 3);
+            return (output);
         }
 
         /// <summary>
