@@ -3,7 +3,8 @@
 // ciphered context), GET normal and with list (with selective access), SET, ACTION and RLRQ,
 // using the project's own APDU classes to read requests and to write most replies. In the
 // ciphered context requests come as glo- APDUs under the client's system title and replies go
-// back as glo- APDUs under the meter's own, AES-128-GCM done here with AesGcm.
+// back as glo- APDUs under the meter's own (or both as general-glo-ciphering), AES-128-GCM done
+// here with AesGcm. Pre-established clients talk ciphered with no AARQ.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,8 @@ namespace Meter
         private enum Level { None, Public, LowLevel, HighLevelPending, HighLevel }
 
         private const byte PublicClient = 0x10;
+        /// <summary>Clients whose association is pre-established (COSEM_CLIENT PRE_ESTABLISHED, PREPAID_1_PRE_ESTABLISHED).</summary>
+        private static readonly byte[] PreEstablishedClients = { 0x66, 0x29 };
         private const ushort ServerMaxReceivePduSize = 0x0400;
         private const CONFORMANCE_BLOCK ServerConformance = CONFORMANCE_BLOCK.Get | CONFORMANCE_BLOCK.Set
             | CONFORMANCE_BLOCK.Action | CONFORMANCE_BLOCK.SelectiveAccess | CONFORMANCE_BLOCK.MultipleReferences;
@@ -68,6 +71,15 @@ namespace Meter
                     case PDU.glo_getRequest:
                     case PDU.glo_setRequest:
                     case PDU.glo_actionRequest:
+                    case PDU.general_glo_ciphering:
+                        if (_level == Level.None && PreEstablishedClients.Contains(clientAddress))
+                        {
+                            // No AARQ: the association is there from the start, ciphered under the
+                            // meter's own system title, which such a client takes as its own too.
+                            _level = Level.HighLevel;
+                            _ciphered = true;
+                            _clientTitle = _model.Options.SystemTitle;
+                        }
                         if (_level == Level.None || _ciphered != (apdu[0] >= (byte)PDU.glo_getRequest))
                         {
                             _log(((PDU)apdu[0]) + (_level == Level.None ? " without association" : " out of the association's context") + " -> exception-response");
@@ -99,20 +111,36 @@ namespace Meter
             return apdu[0] == (byte)PDU.getRequest ? Get(apdu) : apdu[0] == (byte)PDU.setRequest ? Set(apdu) : Act(apdu);
         }
 
-        /// <summary>A glo- request deciphered and served; the reply goes back ciphered, an exception-response plain.</summary>
+        /// <summary>
+        /// A glo- or general-glo-ciphering request deciphered and served; the reply goes back
+        /// ciphered the same way, an exception-response plain.
+        /// </summary>
         private byte[] ServeCiphered(byte[] apdu)
         {
-            int pos = 1;
-            int length = Axdr.ReadLength(apdu, ref pos);
-            byte[] plain = Decipher(apdu.Skip(pos).Take(length).ToArray(), out ExceptionServiceError error);
-            if (plain == null || plain.Length == 0 || plain[0] != apdu[0] - 8)
+            bool general = apdu[0] == (byte)PDU.general_glo_ciphering;
+            byte[] content;
+            if (general)
+            {
+                // The client's system title is the association's; the envelope may leave it empty.
+                var envelope = new GeneralGloCiphering();
+                envelope.Parse(new ByteBuffer(apdu));
+                content = envelope.CipheredService;
+            }
+            else
+            {
+                int pos = 1;
+                int length = Axdr.ReadLength(apdu, ref pos);
+                content = apdu.Skip(pos).Take(length).ToArray();
+            }
+            byte[] plain = Decipher(content, out ExceptionServiceError error);
+            if (plain == null || plain.Length == 0 || (general ? plain[0] < (byte)PDU.getRequest || plain[0] > (byte)PDU.actionRequest || plain[0] == (byte)PDU.eventNotificationRequest : plain[0] != apdu[0] - 8))
             {
                 _log((PDU)apdu[0] + " not deciphered -> exception-response " + error);
                 return Exception(ExceptionStateError.ServiceNotAllowed, error);
             }
             _log((PDU)apdu[0] + " deciphered");
             byte[] reply = Serve(plain);
-            return reply[0] == (byte)PDU.exceptionResponse ? reply : Encipher(reply, (byte)(reply[0] + 8));
+            return reply[0] == (byte)PDU.exceptionResponse ? reply : Encipher(reply, general ? apdu[0] : (byte)(reply[0] + 8));
         }
 
         #region Association
@@ -331,6 +359,11 @@ namespace Meter
                 gcm.Encrypt(_model.Options.SystemTitle.Concat(counter).ToArray(), plain, ciphered, mac, new byte[] { 0x30 }.Concat(_model.Options.AuthenticationKey).ToArray());
             }
             var apdu = new List<byte> { tag };
+            if (tag == (byte)PDU.general_glo_ciphering)
+            {
+                apdu.Add(8);
+                apdu.AddRange(_model.Options.SystemTitle);
+            }
             Axdr.Length(apdu, 5 + ciphered.Length + mac.Length);
             apdu.Add(0x30);
             apdu.AddRange(counter);

@@ -4,6 +4,11 @@ using System.Linq;
 using DlmsAPI;
 using DlmsAPI.Client;
 using DlmsAPI.Exceptions;
+using DlmsAPI.Frames;
+using DlmsAPI.TransportProtocol;
+using CosemDlmsUtilities.CosemTypes;
+using ElneLio.Communication;
+using ElneLio.Communication.Serial;
 using Meter;
 
 namespace MeterSession.Tests
@@ -14,6 +19,7 @@ namespace MeterSession.Tests
         private const string ClientTitle = "444E563031323335";
         private const string Clock = "0.0.1.0.0.255";
         private const string Energy = "1.0.1.8.0.255";
+        private const string Credit = "0.0.19.10.2.255";
         private readonly MeterLine _line;
 
         public CipheredContextTests(MeterLine line)
@@ -76,6 +82,63 @@ namespace MeterSession.Tests
             }
         }
 
+        [Fact]
+        public void GeneralGloSessionReadsWritesInvokes()
+        {
+            var client = Ciphered();
+            client.Protocol.OnlyGeneralGloCipheringMode = true;
+            client.Connect();
+            try
+            {
+                byte[] time = Axdr.Octets(Axdr.DateTimeBytes(new DateTime(2032, 3, 4, 5, 6, 7, DateTimeKind.Utc)));
+
+                Assert.Equal(COSEM_DATA_ACCESS_RESULT.DATA_ACCESS_RESULT_SUCCESS, client.WriteCosemAttribute(Clock, 8, 2, time).AccessResult);
+                Assert.Equal(COSEM_DATA_ACCESS_RESULT.DATA_ACCESS_RESULT_SUCCESS, client.InvokeCosemMethod(Credit, 3, 1, new byte[] { 0x0F, 0x00 }).AccessResult);
+                Assert.Equal(Axdr.U32(0), client.ReadCosemAttribute(Credit, 3, 2).MemberValue);
+                // HLS pass 3 and the three requests.
+                Assert.Equal(4, _line.Meter.Journal.Count(l => l == "general_glo_ciphering deciphered"));
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        [Theory]
+        [InlineData(COSEM_CLIENT.PRE_ESTABLISHED)]
+        [InlineData(COSEM_CLIENT.PREPAID_1_PRE_ESTABLISHED)]
+        public void PreEstablishedClientTalksWithoutAssociation(COSEM_CLIENT preEstablished)
+        {
+            byte[] meterTitle = _line.Meter.Options.SystemTitle;
+            var parameters = new CosemProtocolParameters
+            {
+                Client = preEstablished,
+                PasswordType = PASSWORD_TYPE.NONE,
+                ContexType = COSEM_CONTEXT.LN_CIPHERING,
+                UnicastKey = MeterLine.UnicastKey,
+                AuthenticationKey = MeterLine.AuthenticationKey
+            };
+            var client = _line.Client(parameters);
+            client.Protocol.SetMeterTitle(meterTitle);
+            client.Protocol.SetSystemTitle(meterTitle);
+            lock (_line.Meter.Model.Sync)
+            {
+                client.InvocationCounterValue = _line.Meter.Model.InvocationCountersReceived.GetValueOrDefault(Convert.ToHexString(meterTitle)) + 1;
+            }
+            int aarqs = _line.Meter.Journal.Count(l => l.StartsWith("AARQ"));
+            client.Connect();
+            try
+            {
+                Assert.Equal(0x09, client.ReadCosemAttribute(Clock, 8, 2).MemberValue[0]);
+                Assert.Equal(COSEM_DATA_ACCESS_RESULT.DATA_ACCESS_RESULT_SUCCESS, client.InvokeCosemMethod(Credit, 3, 1, new byte[] { 0x0F, 0x00 }).AccessResult);
+                Assert.Equal(aarqs, _line.Meter.Journal.Count(l => l.StartsWith("AARQ")));
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
         public static TheoryData<byte[], byte[]> WrongKeys => new TheoryData<byte[], byte[]>
         {
             { new byte[16], MeterLine.AuthenticationKey },
@@ -120,6 +183,55 @@ namespace MeterSession.Tests
             {
                 replaying.Disconnect();
                 client.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void TamperedReplyIsRefused()
+        {
+            var parameters = MeterLine.HighLevel();
+            parameters.ContexType = COSEM_CONTEXT.LN_CIPHERING;
+            var transport = new TamperingTransport(new TransportProtocolHdlc(new SerialCommunicationPort(_line.SerialParameters()), 1, 17));
+            var client = new DlmsClient(new CosemProtocol(parameters, transport)) { InvocationCounterValue = LastCounterTaken() + 1 };
+            client.Connect();
+            try
+            {
+                transport.Tamper = true;
+
+                Assert.Throws<CipheringMessageAuthenticationCodeCheckingException>(() => client.ReadCosemAttribute(Clock, 8, 2));
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        /// <summary>The HDLC transport with the last byte of each reply flipped once asked to.</summary>
+        private sealed class TamperingTransport : ITransportProtocol
+        {
+            private readonly ITransportProtocol _inner;
+            public bool Tamper;
+
+            public TamperingTransport(ITransportProtocol inner)
+            {
+                _inner = inner;
+            }
+
+            public TransportMode Mode => _inner.Mode;
+            public ICommunicationPort Port => _inner.Port;
+            public void Connect(COSEM_CLIENT client) => _inner.Connect(client);
+            public void Disconnect(bool withTransactionDisconnect) => _inner.Disconnect(withTransactionDisconnect);
+            public bool IsPortOpen() => _inner.IsPortOpen();
+            public List<IFrame> GetFrames() => _inner.GetFrames();
+
+            public ByteBuffer DoTransaction(ByteBuffer dataToSend)
+            {
+                ByteBuffer reply = _inner.DoTransaction(dataToSend);
+                if (Tamper)
+                {
+                    reply[reply.Count - 1] ^= 1;
+                }
+                return reply;
             }
         }
 

@@ -50,6 +50,8 @@ namespace DlmsAPI.DlmsAPDU
                 case PDU.glo_setResponse:
                 case PDU.glo_actionResponse:
                     return new GloCiphering();
+                case PDU.general_glo_ciphering:
+                    return new GeneralGloCiphering();
 
                 default:
                     // Any tag not listed here cannot be parsed; a new message type must be added
@@ -118,6 +120,9 @@ namespace DlmsAPI.DlmsAPDU
 
                 if (type == typeof(GloCiphering))
                     return XmlHelper.Serialize((GloCiphering)pdu);
+
+                if (type == typeof(GeneralGloCiphering))
+                    return XmlHelper.Serialize((GeneralGloCiphering)pdu);
 
                 throw new NotImplementedException(type.FullName);
             }

@@ -163,6 +163,7 @@ namespace DlmsAPI.Frames
                 recv[0] == (byte)PDU.glo_setResponse ||
                 recv[0] == (byte)PDU.glo_getResponse ||
                 recv[0] == (byte)PDU.glo_readResponse ||
+                recv[0] == (byte)PDU.general_glo_ciphering ||
                 recv[0] == (byte)PDU.ge_dedMessage ||
                 recv[0] == (byte)PDU.glo_get_or_read_dedicatedResponse)
             {
@@ -178,6 +179,10 @@ namespace DlmsAPI.Frames
                     if (ciphering != null)
                         ciphering.SetMeterName(clientSystemTitle);
                 }
+
+                // general-glo-ciphering gives the sender's system title ahead of the ciphered content.
+                if (recv[0] == (byte)PDU.general_glo_ciphering)
+                    ciphering.SetMeterName(recv.ParseData(true));
 
                 recv.ParseLength8182();
                 recv.ParseUInt8();
