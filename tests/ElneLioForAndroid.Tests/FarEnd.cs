@@ -4,18 +4,23 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Meter;
 
 namespace ElneLioForAndroid.Tests
 {
     /// <summary>
     /// The far end of the stand-in phone's devices for these tests: a TCP listener on 127.0.0.1 that echoes what it
-    /// gets and records it, and the devices file naming it (a bonded classic device, a BLE probe, a USB adapter).
+    /// gets and records it, the meter stand-in on another loopback port, and the devices file naming both (for each a
+    /// bonded classic device, a BLE probe and a USB adapter).
     /// </summary>
     public sealed class FarEnd : IDisposable
     {
         public const string ClassicAddress = "98:D3:31:F5:2C:07";
         public const string BleAddress = "00:1A:7D:DA:71:13";
         public const string UsbName = "ftdi0";
+        public const string MeterClassicAddress = "98:D3:31:F5:2C:08";
+        public const string MeterBleAddress = "00:1A:7D:DA:71:15";
+        public const string MeterUsbName = "ftdi1";
 
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<byte> _received = new List<byte>();
@@ -26,17 +31,25 @@ namespace ElneLioForAndroid.Tests
         {
             _listener.Start();
             int port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+            Meter = new MeterServer(new MeterOptions { Port = 0 });
+            Meter.Start();
             _file = Path.Combine(Path.GetTempPath(), "elnelio-forandroid-tests-" + port + ".txt");
             File.WriteAllLines(_file, new[]
             {
                 "bt | Echo SPP | " + ClassicAddress + " | Uncategorized | Bonded | -60 | 127.0.0.1:" + port,
                 "bt | Echo probe | " + BleAddress + " | Uncategorized | None | -60 | 127.0.0.1:" + port,
-                "usb | " + UsbName + " | 127.0.0.1:" + port
+                "usb | " + UsbName + " | 127.0.0.1:" + port,
+                "bt | Meter SPP | " + MeterClassicAddress + " | Uncategorized | Bonded | -60 | 127.0.0.1:" + Meter.Port,
+                "bt | Meter probe | " + MeterBleAddress + " | Uncategorized | None | -60 | 127.0.0.1:" + Meter.Port,
+                "usb | " + MeterUsbName + " | 127.0.0.1:" + Meter.Port
             });
             // Read by the stand-in when it first looks for the devices near the phone.
             Environment.SetEnvironmentVariable("ANDROID_DEVICES_FILE", _file);
             new Thread(Accept) { IsBackground = true }.Start();
         }
+
+        /// <summary>The meter stand-in (default options: password, keys and title of MeterOptions).</summary>
+        public MeterServer Meter { get; }
 
         /// <summary>Whether the far end echoes what it gets (else it only records it).</summary>
         public volatile bool Echo = true;
@@ -113,6 +126,7 @@ namespace ElneLioForAndroid.Tests
                 }
                 _clients.Clear();
             }
+            Meter.Dispose();
             File.Delete(_file);
             Environment.SetEnvironmentVariable("ANDROID_DEVICES_FILE", null);
         }
