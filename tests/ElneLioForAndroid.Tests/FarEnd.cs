@@ -4,6 +4,10 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using DlmsAPI;
+using DlmsAPI.Client;
+using DlmsAPI.TransportProtocol;
+using ElneLio.Communication;
 using Meter;
 
 namespace ElneLioForAndroid.Tests
@@ -21,6 +25,8 @@ namespace ElneLioForAndroid.Tests
         public const string MeterClassicAddress = "98:D3:31:F5:2C:08";
         public const string MeterBleAddress = "00:1A:7D:DA:71:15";
         public const string MeterUsbName = "ftdi1";
+        /// <summary>Bonded, but out of reach (no far end).</summary>
+        public const string GoneClassicAddress = "98:D3:31:F5:2C:09";
 
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<byte> _received = new List<byte>();
@@ -41,7 +47,8 @@ namespace ElneLioForAndroid.Tests
                 "usb | " + UsbName + " | 127.0.0.1:" + port,
                 "bt | Meter SPP | " + MeterClassicAddress + " | Uncategorized | Bonded | -60 | 127.0.0.1:" + Meter.Port,
                 "bt | Meter probe | " + MeterBleAddress + " | Uncategorized | None | -60 | 127.0.0.1:" + Meter.Port,
-                "usb | " + MeterUsbName + " | 127.0.0.1:" + Meter.Port
+                "usb | " + MeterUsbName + " | 127.0.0.1:" + Meter.Port,
+                "bt | Gone SPP | " + GoneClassicAddress + " | Uncategorized | Bonded | -95 | -"
             });
             // Read by the stand-in when it first looks for the devices near the phone.
             Environment.SetEnvironmentVariable("ANDROID_DEVICES_FILE", _file);
@@ -50,6 +57,43 @@ namespace ElneLioForAndroid.Tests
 
         /// <summary>The meter stand-in (default options: password, keys and title of MeterOptions).</summary>
         public MeterServer Meter { get; }
+
+        /// <summary>
+        /// The meter's clock (0.0.1.0.0.255, class 8, attribute 2) read as a caller joins the chain: DLMS client, COSEM
+        /// protocol with the low-level password, HDLC (client 1, server 17) over the port.
+        /// </summary>
+        public static DateTime ReadMeterClock(ICommunicationPort port)
+        {
+            var parameters = new CosemProtocolParameters
+            {
+                Client = COSEM_CLIENT.MANAGED,
+                PasswordType = PASSWORD_TYPE.LOW_LEVEL_SECURITY,
+                Password = System.Text.Encoding.ASCII.GetBytes("12345678"),
+                ContexType = COSEM_CONTEXT.LN
+            };
+            var client = new DlmsClient(new CosemProtocol(parameters, new TransportProtocolHdlc(port, 1, 17)));
+            client.Connect();
+            try
+            {
+                var clock = client.ReadCosemAttribute("0.0.1.0.0.255", 8, 2);
+                Assert.Equal(COSEM_DATA_ACCESS_RESULT.DATA_ACCESS_RESULT_SUCCESS, clock.AccessResult);
+                return Axdr.ParseDateTime(Axdr.Read(clock.MemberValue).Bytes).Value;
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        /// <summary>Waits up to two seconds for what a far end does with bytes that get no answer.</summary>
+        public static bool Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
 
         /// <summary>Whether the far end echoes what it gets (else it only records it).</summary>
         public volatile bool Echo = true;
