@@ -1,9 +1,10 @@
 // Stand-in for the phone's storage and content side as ElneLio.ForAndroid uses it: shared storage is a folder on the
-// host (env ANDROID_STORAGE, else <temp>/android-stand-in/storage) holding emulated/0, the internal shared volume;
-// the phone has no removable card. Java.IO.File, Context.GetExternalFilesDir(s), Android.OS.Environment,
-// Android.Net.Uri parts, DocumentsContract, MediaStore column names, ContentResolver (the phone has no content
-// provider an app could query, so queries answer null as Android does for an unknown authority), ICursor,
-// Settings.Secure (ANDROID_ID), Build.Serial/GetSerial, PackageManager.HasSystemFeature, Java.Nio FileTime.
+// host (env ANDROID_STORAGE, else <temp>/android-stand-in/storage) holding emulated/0, the internal shared volume,
+// and a folder XXXX-XXXX (hex) for each memory card in the slot, as Android mounts one at /storage/XXXX-XXXX.
+// Java.IO.File, Context.GetExternalFilesDir(s), Android.OS.Environment, Android.Net.Uri parts, DocumentsContract,
+// MediaStore column names, ContentResolver (the phone has no content provider an app could query, so queries answer
+// null as Android does for an unknown authority), ICursor, Settings.Secure (ANDROID_ID), Build.Serial/GetSerial,
+// PackageManager.HasSystemFeature, Java.Nio FileTime.
 using System;
 using System.IO;
 using System.Linq;
@@ -33,6 +34,18 @@ namespace AndroidStandIn
 
         /// <summary>The internal shared volume (/storage/emulated/0).</summary>
         public static string Emulated => System.IO.Path.Combine(Root, "emulated", "0");
+
+        /// <summary>The memory cards in the slot: folders under the root named like a FAT volume id (1A2B-3C4D).</summary>
+        internal static string[] Cards()
+        {
+            if (!Directory.Exists(Root))
+            {
+                return new string[0];
+            }
+            return Directory.GetDirectories(Root)
+                .Where(d => System.Text.RegularExpressions.Regex.IsMatch(System.IO.Path.GetFileName(d), "^[0-9A-F]{4}-[0-9A-F]{4}$"))
+                .OrderBy(d => d, StringComparer.Ordinal).ToArray();
+        }
 
         internal static bool IsUnder(string path, string folder)
         {
@@ -69,9 +82,15 @@ namespace Android.Content
         public virtual Android.Content.PM.PackageManager PackageManager => new Android.Content.PM.PackageManager();
 
         /// <summary>The app's folder on the internal shared volume: Android/data/&lt;package&gt;/files[/type], created when missing.</summary>
-        public virtual Java.IO.File GetExternalFilesDir(string type)
+        public virtual Java.IO.File GetExternalFilesDir(string type) => FilesDir(Storage.Emulated, type);
+
+        /// <summary>One entry per shared volume: the internal one first, then each memory card.</summary>
+        public virtual Java.IO.File[] GetExternalFilesDirs(string type) =>
+            new[] { GetExternalFilesDir(type) }.Concat(Storage.Cards().Select(card => FilesDir(card, type))).ToArray();
+
+        private Java.IO.File FilesDir(string volume, string type)
         {
-            string dir = System.IO.Path.Combine(Storage.Emulated, "Android", "data", PackageName, "files");
+            string dir = System.IO.Path.Combine(volume, "Android", "data", PackageName, "files");
             if (!string.IsNullOrEmpty(type))
             {
                 dir = System.IO.Path.Combine(dir, type);
@@ -79,9 +98,6 @@ namespace Android.Content
             Directory.CreateDirectory(dir);
             return new Java.IO.File(dir);
         }
-
-        /// <summary>One entry per shared volume; the stand-in phone has only the internal one.</summary>
-        public virtual Java.IO.File[] GetExternalFilesDirs(string type) => new[] { GetExternalFilesDir(type) };
     }
 
     public partial class ContentResolver : Java.Lang.Object
@@ -142,6 +158,11 @@ namespace Android.Net
 
         /// <summary>The decoded path ("/document/primary:Download/a.csv").</summary>
         public string Path => Parsed == null ? null : System.Uri.UnescapeDataString(Parsed.AbsolutePath);
+
+        /// <summary>The decoded segments of the path as written: an escaped '/' stays inside its segment.</summary>
+        public System.Collections.Generic.IList<string> PathSegments => Parsed == null
+            ? new string[0]
+            : Parsed.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(System.Uri.UnescapeDataString).ToArray();
     }
 }
 
@@ -152,19 +173,19 @@ namespace Android.Provider
         /// <summary>A content uri of the form content://authority/document/id (or .../tree/x/document/id).</summary>
         public static bool IsDocumentUri(Android.Content.Context context, Android.Net.Uri uri)
         {
-            if (uri == null || !"content".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase) || uri.Path == null)
+            if (uri == null || !"content".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
-            string[] segments = uri.Path.Trim('/').Split('/');
-            return (segments.Length == 2 && segments[0] == "document") || (segments.Length == 4 && segments[0] == "tree" && segments[2] == "document");
+            var segments = uri.PathSegments;
+            return (segments.Count == 2 && segments[0] == "document") || (segments.Count == 4 && segments[0] == "tree" && segments[2] == "document");
         }
 
         public static string GetDocumentId(Android.Net.Uri uri)
         {
-            string[] segments = uri.Path.Trim('/').Split('/');
-            int i = Array.IndexOf(segments, "document");
-            if (i < 0 || i + 1 >= segments.Length)
+            var segments = uri.PathSegments;
+            int i = segments.IndexOf("document");
+            if (i < 0 || i + 1 >= segments.Count)
             {
                 throw new Java.Lang.IllegalArgumentException("Invalid URI: " + uri);
             }
@@ -227,7 +248,7 @@ namespace Android.OS
 
         public static bool InvokeIsExternalStorageEmulated(Java.IO.File path) => Storage.IsUnder(path.Path, System.IO.Path.Combine(Storage.Root, "emulated"));
 
-        /// <summary>Removable volumes would be /storage/XXXX-XXXX; the stand-in phone has none, so only paths there count.</summary>
+        /// <summary>Removable volumes are the memory cards (/storage/XXXX-XXXX).</summary>
         public static bool InvokeIsExternalStorageRemovable(Java.IO.File path) =>
             Storage.IsUnder(path.Path, Storage.Root) && !InvokeIsExternalStorageEmulated(path);
     }
