@@ -21,6 +21,9 @@
 // 0.1 kWh), charge 2 (4 bytes, 0.1 kWh), check byte (sum of the first ten bytes, modulo 256).
 // Types: 1 one rate (charge 1 into the given rate), 2 both rates, 3 reset credit, 4 unlock
 // communication. A token number accepted before is refused as used.
+// A 20-digit code (its ASCII digits, as the app's keypad sends it) is the same token in decimal:
+// number (3 digits), type (1), rate (1), charge 1 (6), charge 2 (6), check byte (3);
+// e.g. 00111000500000000007 is token 1, one rate into rate 1, 50.0 kWh.
 // The code record: status (0 OK, 1 not OK, 3 used), type<<4 | rate, charge 1, charge 2.
 using System;
 using System.Collections.Generic;
@@ -247,6 +250,7 @@ namespace Meter
         {
             _token = token;
             _tokenTime = _model.Clock.Now;
+            if (token.Length == 20 && token.All(b => b >= '0' && b <= '9')) token = FromDigits(token);
             if (token.Length != 11)
             {
                 Status(4, new byte[0]);                                  // token format failure
@@ -297,6 +301,17 @@ namespace Meter
             return new[] { status, typeAndRate,
                 (byte)(charge1 >> 24), (byte)(charge1 >> 16), (byte)(charge1 >> 8), (byte)charge1,
                 (byte)(charge2 >> 24), (byte)(charge2 >> 16), (byte)(charge2 >> 8), (byte)charge2 };
+        }
+
+        /// <summary>The 11-byte form of a 20-digit code; a number or check byte over 255 leaves the digits (a format failure).</summary>
+        private static byte[] FromDigits(byte[] digits)
+        {
+            string d = System.Text.Encoding.ASCII.GetString(digits);
+            int number = int.Parse(d.Substring(0, 3)), check = int.Parse(d.Substring(17, 3));
+            if (number > 255 || check > 255) return digits;
+            uint charge1 = uint.Parse(d.Substring(5, 6)), charge2 = uint.Parse(d.Substring(11, 6));
+            byte[] token = Record((byte)number, (byte)((d[3] - '0') << 4 | (d[4] - '0')), charge1, charge2);
+            return token.Append((byte)check).ToArray();
         }
 
         private static uint BigEndian(byte[] b, int at) => (uint)(b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]);
