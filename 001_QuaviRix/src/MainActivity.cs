@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Bluetooth;
 using Android.Content;
@@ -7,18 +9,36 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
+using CosemAPI;
+using CosemAPI.Structures;
+using CosemDlmsUtilities;
+using CosemDlmsUtilities.CosemTypes;
+using DlmsAPI;
+using DlmsAPI.Client;
+using DlmsAPI.TransportProtocol;
+using ElneLio.Communication;
+using ElneLio.Communication.Bluetooth;
+using ElneLio.ForAndroid.Bluetooth;
+using ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService;
 using QuaviRix.Dialogs;
 
 namespace QuaviRix
 {
     /// <summary>
-    /// Launcher screen: the code keypad and the choice of the Bluetooth device, by scanning or
-    /// among the bonded devices.
+    /// Launcher screen: the code keypad, the choice of the Bluetooth device, by scanning or
+    /// among the bonded devices, and sending the code to that device's meter as a token.
     /// </summary>
     [Activity(Label = "@string/app_name", MainLauncher = true)]
     public class MainActivity : AppCompatActivity, IValuePickerDialogListener
     {
+        private const int CodeLength = 20;
+        // The meter's low-level password for the managed client, which may enter tokens.
+        private const string MeterPassword = "12345678";
+
         private CodeKeyboardHandler _codeKeyboardHandler;
+        private BlinkingCursorTextView _codeView;
+        private Button _sendButton;
+        private TextView _resultView;
         private TextView _deviceView;
         private List<BluetoothDevice> _bondedDevices;
 
@@ -27,8 +47,11 @@ namespace QuaviRix
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.activity_main);
 
-            var codeView = FindViewById<BlinkingCursorTextView>(Resource.Id.codeView);
-            _codeKeyboardHandler = new CodeKeyboardHandler(this, codeView, codeView);
+            _codeView = FindViewById<BlinkingCursorTextView>(Resource.Id.codeView);
+            _codeKeyboardHandler = new CodeKeyboardHandler(this, _codeView, _codeView);
+            _resultView = FindViewById<TextView>(Resource.Id.resultView);
+            _sendButton = FindViewById<Button>(Resource.Id.buttonSend);
+            _sendButton.Click += (sender, e) => SendCode();
 
             _deviceView = FindViewById<TextView>(Resource.Id.deviceView);
             EventBus.VisibilityChanged += EventBus_VisibilityChanged;
@@ -88,6 +111,88 @@ namespace QuaviRix
             SettingsManager.SetBluetoothDevice(device.Name, device.Address);
             ShowDevice(device.Name, device.Address);
             EventBus.ChangeVisibility(true);
+        }
+
+        private void SendCode()
+        {
+            // The display groups the digits by four.
+            string code = _codeView.Text.Replace(" ", "");
+            string address = SettingsManager.GetBluetoothDeviceAddress();
+            if (code.Length < CodeLength)
+            {
+                _resultView.Text = Resources.GetString(Resource.String.CodeTooShort);
+                return;
+            }
+            if (address == "")
+            {
+                _resultView.Text = Resources.GetString(Resource.String.NoDeviceChosen);
+                return;
+            }
+            _resultView.Text = Resources.GetString(Resource.String.SendingCode);
+            _sendButton.Enabled = false;
+            Task.Run(() =>
+            {
+                string result = EnterToken(address, code);
+                RunOnUiThread(() =>
+                {
+                    _resultView.Text = result;
+                    _sendButton.Enabled = true;
+                });
+            });
+        }
+
+        /// <summary>
+        /// Enters the code at the meter's token gateway over the BLE probe and describes the token
+        /// status and the last accepted code read back.
+        /// </summary>
+        private string EnterToken(string address, string code)
+        {
+            var port = new NonPairedBluetoothCommunicationPortXamarin(
+                new BluetoothCommunicationPortParameters { Address = address, MeterBaudRate = 9600, MtuSize = 247 },
+                BluetoothManagerHelper.GetBluetoothManager(this));
+            var parameters = new CosemProtocolParameters
+            {
+                Client = COSEM_CLIENT.MANAGED,
+                PasswordType = PASSWORD_TYPE.LOW_LEVEL_SECURITY,
+                Password = Encoding.ASCII.GetBytes(MeterPassword),
+                ContexType = COSEM_CONTEXT.LN
+            };
+            var client = new DlmsClient(new CosemProtocol(parameters, new TransportProtocolHdlcOverBle(port, true, 1, 17)));
+            try
+            {
+                client.Connect();
+                try
+                {
+                    string gatewayObis = CosemObisHelper.TokenGatewayObis;
+                    CosemClass gateway = CosemClassFactory.CreateCosemClass(115, 0, new CosemObisCode(gatewayObis));
+                    gateway.SetMethodValue(1, new OctetString(Encoding.ASCII.GetBytes(code)));
+                    CosemResult entered = client.InvokeCosemMethod(gatewayObis, 115, 1, gateway.GetMethodById(1).ConvertToDLMSRepresentation());
+                    if (entered.AccessResult != COSEM_DATA_ACCESS_RESULT.DATA_ACCESS_RESULT_SUCCESS)
+                    {
+                        return Resources.GetString(Resource.String.CodeNotSent) + " " + entered.AccessResult;
+                    }
+                    gateway.SetAttrValueFromDLMSRepresentation(6, client.ReadCosemAttribute(gatewayObis, 115, 6).MemberValue);
+                    // The last accepted code is a Data object holding the record as an octet-string.
+                    int offset = 1;
+                    var lastCode = (OctetString)CosemDataTypesConverter.ConvertValueFromDlmsToSimpleType(
+                        client.ReadCosemAttribute(CosemObisHelper.LastAcceptedCodeDescription, 1, 2).MemberValue,
+                        ref offset, CosemDataTypes.Types.OCTET_STRING, typeof(OctetString));
+                    return ((TokenDeliveryStatus)gateway.GetAttributeValue(6)).GetDescription() + "\n"
+                        + Resources.GetString(Resource.String.LastAcceptedCode) + " " + new TokenDescriptor(lastCode.Value).GetCodeDescription();
+                }
+                finally
+                {
+                    client.Disconnect();
+                }
+            }
+            catch (CommunicationPortException)
+            {
+                return Resources.GetString(Resource.String.DeviceUnreachable);
+            }
+            catch (System.Exception ex)
+            {
+                return Resources.GetString(Resource.String.CodeNotSent) + " " + ex.Message;
+            }
         }
 
         private void ShowDevice(string name, string address)

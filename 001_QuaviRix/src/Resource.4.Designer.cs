@@ -54,6 +54,10 @@ namespace QuaviRix
 			
 			public const int buttonBondedDevices = 2131230954;
 			
+			public const int buttonSend = 2131230955;
+			
+			public const int resultView = 2131230956;
+			
 			private Id()
 			{
 			}
@@ -113,6 +117,18 @@ namespace QuaviRix
 			public const int EnterCode = 2131689593;
 			
 			public const int Backspace = 2131689594;
+			
+			public const int SendCode = 2131689595;
+			
+			public const int SendingCode = 2131689596;
+			
+			public const int NoDeviceChosen = 2131689597;
+			
+			public const int DeviceUnreachable = 2131689598;
+			
+			public const int CodeNotSent = 2131689599;
+			
+			public const int LastAcceptedCode = 2131689600;
 			
 			private String()
 			{

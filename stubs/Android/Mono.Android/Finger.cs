@@ -341,7 +341,7 @@ namespace AndroidStandIn
             });
         }
 
-        private static string OneLine(string s) => (s ?? "").Replace("\n", " / ");
+        private static string OneLine(string s) => (s ?? "").Replace("\r\n", "\n").Replace("\n", " / ");
 
         /// <summary>The view's text with '|' where it drew a vertical line (a text cursor).</summary>
         private static string Drawn(TextView view)
