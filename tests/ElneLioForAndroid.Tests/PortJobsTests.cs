@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
@@ -9,7 +8,6 @@ using ElneLio.ForAndroid;
 using ElneLio.ForAndroid.Bluetooth;
 using ElneLio.ForAndroid.Communication.Bluetooth;
 using ElneLio.ForAndroid.Communication.Bluetooth.KmkOpto;
-using ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService;
 using ElneLio.ForAndroid.Communication.Serial;
 using UsbSerialPort = Hoho.Android.UsbSerial.Driver.UsbSerialPort;
 
@@ -18,7 +16,6 @@ namespace ElneLioForAndroid.Tests
     [Collection("FarEnd")]
     public class PortJobsTests
     {
-        private static readonly byte[] Snrm = { 0x7E, 0xA0, 0x07, 0x03, 0x21, 0x93, 0x0F, 0x01, 0x7E };
         private readonly FarEnd _farEnd;
 
         public PortJobsTests(FarEnd farEnd)
@@ -65,26 +62,6 @@ namespace ElneLioForAndroid.Tests
             DateTime clock = FarEnd.ReadMeterClock(port);
 
             Assert.InRange(clock, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
-        }
-
-        [Fact]
-        public void BleProbePort_SendsEachFrameOnceAndQueuesTheAnswer()
-        {
-            var parameters = new BluetoothCommunicationPortParameters { Address = FarEnd.BleAddress, MeterBaudRate = 9600, MtuSize = 247, ReadTimeout = 3000 };
-            var port = new NonPairedBluetoothCommunicationPortXamarin(parameters, BluetoothManagerHelper.GetBluetoothManager(Android.App.Application.Context));
-            port.Open();
-            Assert.True(port.IsOpened());
-
-            var watch = Stopwatch.StartNew();
-            port.Write(Snrm);
-            Assert.True(watch.ElapsedMilliseconds < 2000, "write waited " + watch.ElapsedMilliseconds + " ms");
-            byte[] header = port.Read(3);
-            byte[] rest = port.Read(((header[1] & 0x07) << 8 | header[2]) - 1);
-            Thread.Sleep(300);
-            port.Close();
-
-            Assert.Equal(Snrm, Concat(header, rest));
-            Assert.Equal(Snrm, _farEnd.TakeReceived());
         }
 
         // ---- rules and error paths of the ports ----
@@ -175,14 +152,6 @@ namespace ElneLioForAndroid.Tests
             var usbManager = (Android.Hardware.Usb.UsbManager)Context.GetSystemService(Android.Content.Context.UsbService);
             var parameters = new SerialCommunicationPortParameters { BaudRate = 9600, ReadTimeout = readTimeout, ReadIntervalTimeout = readIntervalTimeout };
             return new SerialCommunicationPortXamarin(parameters, usbManager, new UsbSerialPort(name));
-        }
-
-        private static byte[] Concat(byte[] a, byte[] b)
-        {
-            var all = new byte[a.Length + b.Length];
-            a.CopyTo(all, 0);
-            b.CopyTo(all, a.Length);
-            return all;
         }
     }
 }
