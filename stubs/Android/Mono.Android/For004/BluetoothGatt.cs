@@ -2,7 +2,12 @@
 // descriptors) as ElneLio.ForAndroid uses it, and for the BLE optical probe on the other side of the link
 // (GattProbe). A GATT connection goes to a device of the devices file; the probe forwards what is written to its TX
 // characteristic to the device's far end (the meter stand-in on loopback host:port) and notifies what comes back
-// on its RX characteristic. Callbacks arrive asynchronously, each on its own thread, as the code relies on;
+// on its RX characteristic; a change of its line settings (baud rate or slow mode, data bits, parity, stop bits) is
+// passed to the far end as the optical probe's speed and framing command frames. Firmware version, battery, sleep
+// delay and the TI OAD firmware download (GattOad) are the probe's own: it answers them from its state. Written
+// to its OAD reset characteristic, it restarts into its download mode (only the OAD service) once the link is
+// down, and back into its serial mode when the link of a download goes down (running the new image if it was
+// received whole and enabled, else its old one). Callbacks arrive asynchronously, each on its own thread, as the code relies on;
 // notifications come in order from the thread that reads the far end.
 using System;
 using System.Collections.Generic;
@@ -458,9 +463,9 @@ namespace Android.Bluetooth
     }
 
     /// <summary>
-    /// The BLE optical probe a device of the devices file stands for: its GATT table (serial port service with TX, RX,
-    /// line settings, sleep delay and firmware version; battery service; TI OAD firmware download service), the values
-    /// written to it, and its optical side, a TCP connection to the device's far end.
+    /// The BLE optical probe a device of the devices file stands for: its GATT table (serial mode: serial port service
+    /// with TX, RX, line settings, sleep delay and firmware version, battery service, OAD reset service; download
+    /// mode: TI OAD service), the values written to it, and its optical side, a TCP connection to the device's far end.
     /// </summary>
     internal sealed class GattProbe
     {
@@ -493,11 +498,19 @@ namespace Android.Bluetooth
         private readonly GattOad _oad;
         private string _farEnd;
         private TcpClient _optical;
+        private bool _downloadMode;
+        private bool? _restartIntoDownloadMode;
+        /// <summary>Optical speed and framing last passed to the far end on the current optical connection (null: not yet).</summary>
+        private int? _toldSpeed;
+        private string _toldFraming;
+
+        /// <summary>The image the probe runs since its last download, or null.</summary>
+        public byte[] Image { get; private set; }
 
         private GattProbe()
         {
-            // What a new probe holds: fast mode (19200), 8N1, a sleep delay of 60 s, firmware 1.0.0, full battery.
-            _values[Baud.ToString()] = new byte[] { 0 };
+            // What a new probe holds: slow mode (9600), 8N1, a sleep delay of 60 s, firmware 1.0.0, full battery.
+            _values[Baud.ToString()] = new byte[] { 1 };
             _values[DataBits.ToString()] = new byte[] { 8 };
             _values[ParityBit.ToString()] = new byte[] { 0 };
             _values[StopBits.ToString()] = new byte[] { 1 };
@@ -505,6 +518,14 @@ namespace Android.Bluetooth
             _values[FirmwareVersion.ToString()] = new byte[] { 1, 0, 0 };
             _values[BatteryLevel.ToString()] = new byte[] { 100 };
             _oad = new GattOad(this);
+        }
+
+        public static GattProbe For(string address)
+        {
+            lock (Probes)
+            {
+                return Probes.TryGetValue(address, out GattProbe probe) ? probe : null;
+            }
         }
 
         public static GattProbe For(BluetoothDevice device)
@@ -524,6 +545,13 @@ namespace Android.Bluetooth
         /// <summary>Each connection discovers its own copies of the probe's services.</summary>
         public List<BluetoothGattService> BuildServices()
         {
+            lock (_sync)
+            {
+                if (_downloadMode)
+                {
+                    return new List<BluetoothGattService> { OadServiceTable() };
+                }
+            }
             var serial = Service(SerialService,
                 Characteristic(Tx, GattProperty.Write | GattProperty.WriteNoResponse),
                 Characteristic(Rx, GattProperty.Notify, Cccd),
@@ -534,12 +562,29 @@ namespace Android.Bluetooth
                 Characteristic(SleepDelay, GattProperty.Read | GattProperty.Write, UserDescription),
                 Characteristic(FirmwareVersion, GattProperty.Read, UserDescription));
             var battery = Service(BatteryService, Characteristic(BatteryLevel, GattProperty.Read | GattProperty.Notify, Cccd));
-            var oad = Service(OadService,
+            var reset = Service(OadResetService, Characteristic(OadStartOrReset, GattProperty.Write | GattProperty.WriteNoResponse));
+            return new List<BluetoothGattService> { serial, battery, reset };
+        }
+
+        private static BluetoothGattService OadServiceTable()
+        {
+            return Service(OadService,
                 Characteristic(OadImageIdentify, GattProperty.Write | GattProperty.WriteNoResponse | GattProperty.Notify, Cccd),
                 Characteristic(OadImageBlock, GattProperty.Write | GattProperty.WriteNoResponse | GattProperty.Notify, Cccd),
                 Characteristic(OadExtendedControl, GattProperty.Write | GattProperty.WriteNoResponse | GattProperty.Notify, Cccd));
-            var reset = Service(OadResetService, Characteristic(OadStartOrReset, GattProperty.Write | GattProperty.WriteNoResponse));
-            return new List<BluetoothGattService> { serial, battery, oad, reset };
+        }
+
+        /// <summary>Asked by the OAD reset characteristic (true) or by an enabled image (false): the mode after the link is down.</summary>
+        public void RestartWhenDisconnected(bool intoDownloadMode, byte[] image = null)
+        {
+            lock (_sync)
+            {
+                _restartIntoDownloadMode = intoDownloadMode;
+                if (image != null)
+                {
+                    Image = image;
+                }
+            }
         }
 
         private static BluetoothGattService Service(UUID uuid, params BluetoothGattCharacteristic[] characteristics)
@@ -573,16 +618,37 @@ namespace Android.Bluetooth
         public void Detach(BluetoothGatt gatt)
         {
             TcpClient optical = null;
+            bool last;
             lock (_sync)
             {
                 _clients.Remove(gatt);
-                if (_clients.Count == 0)
+                last = _clients.Count == 0;
+                if (last)
                 {
                     optical = _optical;
                     _optical = null;
                 }
             }
             optical?.Close();
+            if (!last)
+            {
+                return;
+            }
+            // With the link down a download in progress is dropped and a restart asked for takes place; a download
+            // cut off sends the probe back to the image it runs.
+            bool downloadStarted = _oad.Abort();
+            lock (_sync)
+            {
+                if (_restartIntoDownloadMode != null)
+                {
+                    _downloadMode = _restartIntoDownloadMode.Value;
+                    _restartIntoDownloadMode = null;
+                }
+                else if (downloadStarted)
+                {
+                    _downloadMode = false;
+                }
+            }
         }
 
         public byte[] Read(UUID uuid)
@@ -611,8 +677,39 @@ namespace Android.Bluetooth
                 }
                 _values[uuid.ToString()] = (byte[])value.Clone();
             }
-            return GattStatus.Success;
+            bool lineSetting = uuid.Equals(Baud) || uuid.Equals(DataBits) || uuid.Equals(ParityBit) || uuid.Equals(StopBits);
+            return !lineSetting || SendToFarEnd(new byte[0]) ? GattStatus.Success : GattStatus.Failure;
         }
+
+        /// <summary>
+        /// The optical probe's command frames (FE FE 42 4C 55 45 30 38 4E 31 cmd FF) for the line settings not yet passed
+        /// on over the current optical connection: speed 0x30..0x36 for 300..19200 baud, framing 0x40..0x44 for 7E1, 8N1, 8E1,
+        /// 8O1, 8N2. The baud characteristic holds one byte of slow mode (1: 9600, 0: 19200) or the baud rate in four
+        /// bytes; parity is 0 none, 1 odd, 2 even, 3 mark, 4 space; stop bits 1 or 2. Settings the optical side has no command for are kept only.
+        /// </summary>
+        private byte[] LineSettingCommands()
+        {
+            byte[] baud = _values[Baud.ToString()];
+            int speed = baud.Length >= 4 ? BitConverter.ToInt32(baud, 0) : baud.Length == 1 ? (baud[0] != 0 ? 9600 : 19200) : 0;
+            string framing = _values[DataBits.ToString()][0].ToString() + (_values[ParityBit.ToString()][0] < 5 ? "NOEMS"[_values[ParityBit.ToString()][0]] : '?') + _values[StopBits.ToString()][0];
+            var commands = new List<byte>();
+            // Called under _sync.
+            int speedCode = Array.IndexOf(new[] { 300, 600, 1200, 2400, 4800, 9600, 19200 }, speed);
+            if (speed != _toldSpeed && speedCode >= 0)
+            {
+                commands.AddRange(ProbeCommand((byte)(0x30 + speedCode)));
+                _toldSpeed = speed;
+            }
+            int framingCode = Array.IndexOf(new[] { "7E1", "8N1", "8E1", "8O1", "8N2" }, framing);
+            if (framing != _toldFraming && framingCode >= 0)
+            {
+                commands.AddRange(ProbeCommand((byte)(0x40 + framingCode)));
+                _toldFraming = framing;
+            }
+            return commands.ToArray();
+        }
+
+        private static byte[] ProbeCommand(byte code) => new byte[] { 0xFE, 0xFE, 0x42, 0x4C, 0x55, 0x45, 0x30, 0x38, 0x4E, 0x31, code, 0xFF };
 
         /// <summary>Notifies every connected client (each one delivers only if it enabled the notification).</summary>
         public void Notify(UUID uuid, byte[] value)
@@ -633,7 +730,10 @@ namespace Android.Bluetooth
             }
         }
 
-        /// <summary>The optical side: bytes go to the far end; a reader thread notifies RX with what comes back.</summary>
+        /// <summary>
+        /// The optical side: bytes go to the far end, after the line settings it has not been told yet; a reader thread
+        /// notifies RX with what comes back.
+        /// </summary>
         private bool SendToFarEnd(byte[] data)
         {
             TcpClient optical;
@@ -661,8 +761,15 @@ namespace Android.Bluetooth
                     var started = _optical;
                     var reader = new Thread(() => ReadFarEnd(started)) { IsBackground = true, Name = "GATT probe optical reader" };
                     reader.Start();
+                    _toldSpeed = null;
+                    _toldFraming = null;
                 }
                 optical = _optical;
+                data = LineSettingCommands().Concat(data).ToArray();
+            }
+            if (data.Length == 0)
+            {
+                return true;
             }
             try
             {

@@ -1,6 +1,7 @@
 // Stand-in for the firmware download target of the BLE optical probe (TI OAD over GATT, as ElneLio.ForAndroid
 // drives it): extended control commands (block size, start, image status, enable), image identify with the image
-// header, and numbered image blocks, each answered by a notification on the characteristic written.
+// header, and numbered image blocks, each answered by a notification on the characteristic written. An image
+// received whole and enabled becomes the one the probe runs (AndroidStandIn.BleProbes.Image tells which).
 using System;
 using System.Collections.Generic;
 using Java.Util;
@@ -31,6 +32,8 @@ namespace Android.Bluetooth
         private bool _identified;
         private bool _started;
         private uint _nextBlock;
+        /// <summary>The image just enabled, for Write to hand to the probe.</summary>
+        private byte[] _enabled;
 
         public GattOad(GattProbe probe)
         {
@@ -40,19 +43,20 @@ namespace Android.Bluetooth
         public GattStatus Write(UUID uuid, byte[] value)
         {
             byte[] answer;
+            byte[] enabled;
             lock (_sync)
             {
                 if (uuid.Equals(GattProbe.OadStartOrReset))
                 {
                     // The target restarts into its download mode: a download in progress is dropped.
                     Reset();
-                    return GattStatus.Success;
+                    answer = null;
                 }
-                if (value.Length == 0)
+                else if (value.Length == 0)
                 {
                     return GattStatus.Failure;
                 }
-                if (uuid.Equals(GattProbe.OadImageIdentify))
+                else if (uuid.Equals(GattProbe.OadImageIdentify))
                 {
                     answer = Identify(value);
                 }
@@ -64,9 +68,32 @@ namespace Android.Bluetooth
                 {
                     answer = Control(value[0]);
                 }
+                enabled = _enabled;
+                _enabled = null;
+            }
+            if (answer == null)
+            {
+                _probe.RestartWhenDisconnected(true);
+                return GattStatus.Success;
+            }
+            if (enabled != null)
+            {
+                // The target restarts into the new image once the link is down.
+                _probe.RestartWhenDisconnected(false, enabled);
             }
             _probe.Notify(uuid, answer);
             return GattStatus.Success;
+        }
+
+        /// <summary>The link went down: a download not enabled yet is dropped. Tells whether one had started.</summary>
+        public bool Abort()
+        {
+            lock (_sync)
+            {
+                bool started = _started;
+                Reset();
+                return started;
+            }
         }
 
         private void Reset()
@@ -112,7 +139,12 @@ namespace Android.Bluetooth
                 case GetImageStatus:
                     return new[] { command, Complete ? Success : DownloadNotComplete };
                 case EnableImage:
-                    return new[] { command, Complete ? Success : DownloadNotComplete };
+                    if (!Complete)
+                    {
+                        return new[] { command, DownloadNotComplete };
+                    }
+                    _enabled = _image.ToArray();
+                    return new[] { command, Success };
                 default:
                     // OAD_EXT_NOT_SUPPORTED
                     return new[] { command, (byte)13 };
@@ -151,5 +183,15 @@ namespace Android.Bluetooth
             answer.AddRange(BitConverter.GetBytes(block));
             return answer.ToArray();
         }
+    }
+}
+
+namespace AndroidStandIn
+{
+    /// <summary>What tests can ask the stand-in's BLE optical probes.</summary>
+    public static class BleProbes
+    {
+        /// <summary>The firmware image the probe at that address runs since its last download (null if none).</summary>
+        public static byte[] Image(string address) => Android.Bluetooth.GattProbe.For(address)?.Image;
     }
 }

@@ -687,8 +687,12 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 
 					Report(iByte, (int) imageLength);
 
+					// A requested cancellation ends the download; the finally block drops the link.
 					if (IsCancellationRequested())
+					{
 						Cancel();
+						return false;
+					}
 					// The block index goes first, in machine byte order, followed by the payload
 					// slice.
 					var listforblock = BitConverter.GetBytes(blockIndex).ToList();
