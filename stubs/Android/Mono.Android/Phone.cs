@@ -235,6 +235,9 @@ namespace AndroidStandIn
 
         static partial void MoreSystemService(string name, ref Java.Lang.Object service);
 
+        /// <summary>Lets other stand-in files name the activity of an implicit intent (system screens).</summary>
+        static partial void ResolveActivity(Intent intent, ref Type type);
+
         internal static Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
@@ -298,6 +301,10 @@ namespace AndroidStandIn
         internal static void StartActivity(Intent intent, Activity caller, int requestCode)
         {
             Type type = intent.ComponentType;
+            if (type == null)
+            {
+                ResolveActivity(intent, ref type);
+            }
             if (type == null)
             {
                 throw new ActivityNotFoundException("No Activity found to handle Intent { act=" + intent.Action + " }");
