@@ -366,8 +366,10 @@ namespace Android.Bluetooth
             byte[] value = characteristic.GetValue() ?? new byte[0];
             Callback(callback =>
             {
-                GattStatus status = _probe.Write(this, characteristic.Uuid, value);
+                GattStatus status = _probe.Write(this, characteristic.Uuid, value, out Action answer);
                 callback.OnCharacteristicWrite(this, characteristic, status);
+                // What the probe answers by notification comes after the write is confirmed.
+                answer?.Invoke();
             });
             return true;
         }
@@ -659,15 +661,17 @@ namespace Android.Bluetooth
             }
         }
 
-        public GattStatus Write(BluetoothGatt from, UUID uuid, byte[] value)
+        /// <summary>Takes a written value; an answer the probe notifies is left in <paramref name="answer"/>.</summary>
+        public GattStatus Write(BluetoothGatt from, UUID uuid, byte[] value, out Action answer)
         {
+            answer = null;
             if (uuid.Equals(Tx))
             {
                 return SendToFarEnd(value) ? GattStatus.Success : GattStatus.Failure;
             }
             if (uuid.Equals(OadImageIdentify) || uuid.Equals(OadImageBlock) || uuid.Equals(OadExtendedControl) || uuid.Equals(OadStartOrReset))
             {
-                return _oad.Write(uuid, value);
+                return _oad.Write(uuid, value, out answer);
             }
             lock (_sync)
             {

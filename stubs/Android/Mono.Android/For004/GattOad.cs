@@ -40,8 +40,9 @@ namespace Android.Bluetooth
             _probe = probe;
         }
 
-        public GattStatus Write(UUID uuid, byte[] value)
+        public GattStatus Write(UUID uuid, byte[] value, out Action notify)
         {
+            notify = null;
             byte[] answer;
             byte[] enabled;
             lock (_sync)
@@ -81,7 +82,7 @@ namespace Android.Bluetooth
                 // The target restarts into the new image once the link is down.
                 _probe.RestartWhenDisconnected(false, enabled);
             }
-            _probe.Notify(uuid, answer);
+            notify = () => _probe.Notify(uuid, answer);
             return GattStatus.Success;
         }
 
