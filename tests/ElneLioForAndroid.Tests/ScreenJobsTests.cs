@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using AndroidStandIn;
@@ -86,6 +87,30 @@ namespace ElneLioForAndroid.Tests
 
             Assert.Equal(new[] { "denied" }, _heard);
             Assert.Contains(toast, Phone.Toasts);
+        }
+
+        [Theory]
+        [InlineData(PermissionRequest.ExternalStorage, true, "granted", "Access to all files granted.")]
+        [InlineData(PermissionRequest.ExternalStorage, false, "denied", "Reading all files is not possible.")]
+        [InlineData(PermissionRequest.Localization, true, "granted", null)]
+        [InlineData(PermissionRequest.Localization, false, "denied", "Searching for Bluetooth devices is not possible.")]
+        public void Permissions_RefusedGoesToTheSettingsAndBackWithWhatTheUserSwitched(PermissionRequest request, bool switchOn, string heard, string toast)
+        {
+            Request(request);
+            if (request == PermissionRequest.Localization)
+            {
+                Phone.Cancel(); // the phone's "Don't allow"
+            }
+            Phone.Ok(); // "Go to application settings"
+            Assert.Contains("[SettingsActivity]", Phone.Screen());
+            if (switchOn)
+            {
+                Phone.Choose(0); // all-files access, or location on the app info screen
+            }
+            Phone.Back();
+
+            Assert.Equal(new[] { heard }, _heard);
+            Assert.Equal(toast != null, Phone.Toasts.Contains(toast));
         }
 
         [Fact]

@@ -35,17 +35,10 @@ namespace Android.Content
             return this;
         }
 
-        /// <summary>
-        /// ACTION_CHOOSER around the target intent, titled for the user. The phone resolves it to its own chooser at once:
-        /// for ACTION_GET_CONTENT that is the document picker (AndroidStandIn.DocumentsActivity), for others none.
-        /// </summary>
+        /// <summary>ACTION_CHOOSER around the target intent, titled for the user.</summary>
         public static Intent CreateChooser(Intent target, string title)
         {
             var chooser = new Intent(ActionChooser) { Target = target };
-            if (target?.Action == ActionGetContent)
-            {
-                chooser.ComponentType = typeof(AndroidStandIn.DocumentsActivity);
-            }
             chooser.PutExtra(ExtraTitle, title);
             return chooser;
         }

@@ -74,6 +74,23 @@ namespace AndroidStandIn
             }
         }
 
+        /// <summary>The user's switch for the permission on the app's settings screen.</summary>
+        internal static void Set(string permission, bool granted)
+        {
+            lock (Granted)
+            {
+                if (granted)
+                {
+                    Granted.Add(permission);
+                    Refused.Remove(permission);
+                }
+                else
+                {
+                    Granted.Remove(permission);
+                }
+            }
+        }
+
         internal static bool WasRefused(string permission)
         {
             lock (Granted)
