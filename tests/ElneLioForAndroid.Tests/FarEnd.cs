@@ -15,7 +15,7 @@ namespace ElneLioForAndroid.Tests
     /// <summary>
     /// The far end of the stand-in phone's devices for these tests: a TCP listener on 127.0.0.1 that echoes what it
     /// gets and records it, the meter stand-in on another loopback port, and the devices file naming both (for each a
-    /// bonded classic device, a BLE probe and a USB adapter).
+    /// bonded classic device, a BLE probe and a USB adapter) and a bonded classic device out of reach.
     /// </summary>
     public sealed class FarEnd : IDisposable
     {
