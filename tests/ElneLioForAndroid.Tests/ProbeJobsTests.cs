@@ -115,6 +115,31 @@ namespace ElneLioForAndroid.Tests
         }
 
         [Fact]
+        public void ProbePort_SilentFarEnd_ResendsTheFirstFrameOnceThenTimesOut()
+        {
+            byte[] snrm = { 0x7E, 0xA0, 0x07, 0x03, 0x21, 0x93, 0x0F, 0x01, 0x7E };
+            var parameters = new BluetoothCommunicationPortParameters { Address = FarEnd.BleAddress, MeterBaudRate = 9600, MtuSize = 247, ReadTimeout = 500 };
+            var port = new NonPairedBluetoothCommunicationPortXamarin(parameters, BluetoothManagerHelper.GetBluetoothManager(Android.App.Application.Context));
+            _farEnd.Echo = false;
+            _farEnd.TakeReceived();
+            try
+            {
+                port.Open();
+                port.Write(snrm);
+
+                Assert.Throws<TimeoutException>(() => port.Read(3));
+                port.Close();
+            }
+            finally
+            {
+                _farEnd.Echo = true;
+            }
+
+            // After the probe's line setting commands (no flag byte in them).
+            Assert.Equal(snrm.Concat(snrm), _farEnd.TakeReceived().SkipWhile(b => b != 0x7E));
+        }
+
+        [Fact]
         public void ProbeCommands_TellFirmwareAndBattery_KeepTheSleepDelay()
         {
             var port = ProbePort(FarEnd.MeterBleAddress, 9600);
