@@ -223,6 +223,21 @@ namespace ElneLioForAndroid.Tests
         }
 
         [Fact]
+        public void FirmwareUpdate_ImageLargerThanTheProbeTakes_IsRefusedAndTheProbeKeepsItsImage()
+        {
+            byte[] running = BleProbes.Image(FarEnd.BleAddress);
+            var progress = new Progress();
+            var port = ProbePort(FarEnd.BleAddress, 9600);
+
+            var refused = Assert.Throws<System.IO.InvalidDataException>(() => port.UpdateFirmware(Image(60 * 1024, 3), progress, progress));
+
+            Assert.Equal("OAD_AUTH_FAIL", refused.Message);
+            Assert.Empty(progress.Reports);
+            Assert.Equal(running, BleProbes.Image(FarEnd.BleAddress));
+            Assert.Equal("01.00.00", port.CheckFirmware());
+        }
+
+        [Fact]
         public void Dlms_ThroughPluginBluetoothLE_SetsTheLineOnTheProbeAndReadsTheClock()
         {
             var port = new BluetoothCommunicationPortPluginSpc(new BluetoothCommunicationPortParameters

@@ -6,9 +6,9 @@
 // passed to the far end as the optical probe's speed and framing command frames. Firmware version, battery, sleep
 // delay and the TI OAD firmware download (GattOad) are the probe's own: it answers them from its state. Written
 // to its OAD reset characteristic, it restarts into its download mode (only the OAD service) once the link is
-// down, and back into its serial mode when the link of a download goes down (running the new image if it was
-// received whole and enabled, else its old one). Callbacks arrive asynchronously, each on its own thread, as the code relies on;
-// notifications come in order from the thread that reads the far end.
+// down, and back into its serial mode when the next link goes down (running the new image if it was received
+// whole and enabled, else its old one). Callbacks arrive asynchronously, each on its own thread, as the code
+// relies on; notifications come in order from the thread that reads the far end.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -636,20 +636,13 @@ namespace Android.Bluetooth
             {
                 return;
             }
-            // With the link down a download in progress is dropped and a restart asked for takes place; a download
-            // cut off sends the probe back to the image it runs.
-            bool downloadStarted = _oad.Abort();
+            // With the link down a download not finished is dropped and the probe restarts: into its download mode if
+            // that was asked for, else into its serial mode (on the image it runs).
+            _oad.Abort();
             lock (_sync)
             {
-                if (_restartIntoDownloadMode != null)
-                {
-                    _downloadMode = _restartIntoDownloadMode.Value;
-                    _restartIntoDownloadMode = null;
-                }
-                else if (downloadStarted)
-                {
-                    _downloadMode = false;
-                }
+                _downloadMode = _restartIntoDownloadMode ?? false;
+                _restartIntoDownloadMode = null;
             }
         }
 

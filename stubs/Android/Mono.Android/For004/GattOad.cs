@@ -1,7 +1,8 @@
 // Stand-in for the firmware download target of the BLE optical probe (TI OAD over GATT, as ElneLio.ForAndroid
 // drives it): extended control commands (block size, start, image status, enable), image identify with the image
-// header, and numbered image blocks, each answered by a notification on the characteristic written. An image
-// received whole and enabled becomes the one the probe runs (AndroidStandIn.BleProbes.Image tells which).
+// header (an image larger than its image slot is refused), and numbered image blocks, each answered by a
+// notification on the characteristic written. An image received whole and enabled becomes the one the probe runs
+// (AndroidStandIn.BleProbes.Image tells which).
 using System;
 using System.Collections.Generic;
 using Java.Util;
@@ -18,12 +19,16 @@ namespace Android.Bluetooth
 
         private const byte Success = 0;
         private const byte NotStarted = 5;
+        private const byte ImageTooBig = 8;
         private const byte DownloadNotComplete = 6;
         private const byte InvalidFile = 10;
         private const byte DownloadComplete = 14;
 
         /// <summary>Block size the target offers: 4 bytes of block number and 240 of image.</summary>
         private const ushort BlockSize = 244;
+
+        /// <summary>Flash the probe keeps for a downloaded image.</summary>
+        private const uint ImageSlotSize = 56 * 1024;
 
         private readonly GattProbe _probe;
         private readonly object _sync = new object();
@@ -86,14 +91,12 @@ namespace Android.Bluetooth
             return GattStatus.Success;
         }
 
-        /// <summary>The link went down: a download not enabled yet is dropped. Tells whether one had started.</summary>
-        public bool Abort()
+        /// <summary>The link went down: a download not enabled yet is dropped.</summary>
+        public void Abort()
         {
             lock (_sync)
             {
-                bool started = _started;
                 Reset();
-                return started;
             }
         }
 
@@ -117,6 +120,10 @@ namespace Android.Bluetooth
             if (_imageLength < 32)
             {
                 return new[] { InvalidFile };
+            }
+            if (_imageLength > ImageSlotSize)
+            {
+                return new[] { ImageTooBig };
             }
             _identified = true;
             return new[] { Success };
