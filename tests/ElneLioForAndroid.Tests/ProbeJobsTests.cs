@@ -31,9 +31,9 @@ namespace ElneLioForAndroid.Tests
             _farEnd = farEnd;
         }
 
-        private static NonPairedBluetoothCommunicationPortXamarin ProbePort(string address, int meterBaudRate)
+        private static NonPairedBluetoothCommunicationPortXamarin ProbePort(string address, int meterBaudRate, int readTimeout = 3000)
         {
-            var parameters = new BluetoothCommunicationPortParameters { Address = address, MeterBaudRate = meterBaudRate, MtuSize = 247, ReadTimeout = 3000 };
+            var parameters = new BluetoothCommunicationPortParameters { Address = address, MeterBaudRate = meterBaudRate, MtuSize = 247, ReadTimeout = readTimeout };
             return new NonPairedBluetoothCommunicationPortXamarin(parameters, BluetoothManagerHelper.GetBluetoothManager(Android.App.Application.Context));
         }
 
@@ -118,8 +118,7 @@ namespace ElneLioForAndroid.Tests
         public void ProbePort_SilentFarEnd_ResendsTheFirstFrameOnceThenTimesOut()
         {
             byte[] snrm = { 0x7E, 0xA0, 0x07, 0x03, 0x21, 0x93, 0x0F, 0x01, 0x7E };
-            var parameters = new BluetoothCommunicationPortParameters { Address = FarEnd.BleAddress, MeterBaudRate = 9600, MtuSize = 247, ReadTimeout = 500 };
-            var port = new NonPairedBluetoothCommunicationPortXamarin(parameters, BluetoothManagerHelper.GetBluetoothManager(Android.App.Application.Context));
+            var port = ProbePort(FarEnd.BleAddress, 9600, readTimeout: 500);
             _farEnd.Echo = false;
             _farEnd.TakeReceived();
             try
