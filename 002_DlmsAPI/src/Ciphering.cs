@@ -1,9 +1,12 @@
 using System;
-using System.Security.Cryptography;
 using System.Text;
 using CosemDlmsUtilities.CosemTypes;
 using DlmsAPI.Exceptions;
 using DlmsAPI.Properties;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Modes;
+using Org.BouncyCastle.Crypto.Parameters;
 
 namespace DlmsAPI
 {
@@ -188,7 +191,7 @@ namespace DlmsAPI
         /// the tag does not match. With withoutTag no tag is written or checked.
         /// </summary>
         /// <param name="output">Result</param>
-        /// <param name="iv">Nonce: system title and invocation counter (12 bytes)</param>
+        /// <param name="iv">Nonce: system title and invocation counter (any length)</param>
         /// <param name="key">Block cipher key</param>
         /// <param name="aad">Data authenticated but not encrypted</param>
         /// <param name="input">Data to encrypt or decrypt</param>
@@ -202,46 +205,42 @@ namespace DlmsAPI
                 throw new ArgumentNullException(nameof(key), string.Format(Messages.CanTBeNull, "key"));
             }
             int tagSize = tagSizeInWords * 4;
-            byte[] nonce = iv.ToArray();
-            byte[] associatedData = aad == null ? new byte[0] : aad.ToArray();
             byte[] source = input.ToArray();
+            // GCM takes an IV of any length: a title of 9 bytes (from a logical device name)
+            // and the counter give 13.
+            GcmBlockCipher gcm = new GcmBlockCipher(new AesEngine());
+            gcm.Init(direction == GCM_DIRECTION.GCM_ENCRYPT || withoutTag, new AeadParameters(new KeyParameter(key.ToArray()), tagSize * 8, iv.ToArray(), aad?.ToArray()));
 
-            using (AesGcm aes = new AesGcm(key.ToArray(), tagSize))
+            if (direction == GCM_DIRECTION.GCM_ENCRYPT || withoutTag)
             {
-                if (direction == GCM_DIRECTION.GCM_ENCRYPT || withoutTag)
+                // The counter-mode keystream is the same both ways, so without a tag to check
+                // decrypting is encrypting again.
+                byte[] result = new byte[gcm.GetOutputSize(source.Length)];
+                int length = gcm.ProcessBytes(source, 0, source.Length, result, 0);
+                gcm.DoFinal(result, length);
+                output = new ByteBuffer(result);
+                if (withoutTag)
                 {
-                    // The counter-mode keystream is the same both ways, so without a tag to check
-                    // decrypting is encrypting again.
-                    byte[] result = new byte[source.Length];
-                    byte[] tag = new byte[tagSize];
-                    aes.Encrypt(nonce, source, result, tag, associatedData);
-                    output = new ByteBuffer(result);
-                    if (!withoutTag)
-                    {
-                        output.AddRange(tag);
-                    }
-                    return;
+                    output.RemoveRange(source.Length, tagSize);
                 }
-
-                if (source.Length < tagSize)
-                {
-                    throw new CipheringMessageAuthenticationCodeCheckingException(Messages.msgAuthenticationFailure);
-                }
-                byte[] ciphered = new byte[source.Length - tagSize];
-                byte[] receivedTag = new byte[tagSize];
-                Array.Copy(source, 0, ciphered, 0, ciphered.Length);
-                Array.Copy(source, ciphered.Length, receivedTag, 0, tagSize);
-                byte[] plain = new byte[ciphered.Length];
-                try
-                {
-                    aes.Decrypt(nonce, ciphered, receivedTag, plain, associatedData);
-                }
-                catch (CryptographicException)
-                {
-                    throw new CipheringMessageAuthenticationCodeCheckingException(Messages.msgAuthenticationFailure);
-                }
-                output = new ByteBuffer(plain);
+                return;
             }
+
+            if (source.Length < tagSize)
+            {
+                throw new CipheringMessageAuthenticationCodeCheckingException(Messages.msgAuthenticationFailure);
+            }
+            byte[] plain = new byte[gcm.GetOutputSize(source.Length)];
+            try
+            {
+                int length = gcm.ProcessBytes(source, 0, source.Length, plain, 0);
+                gcm.DoFinal(plain, length);
+            }
+            catch (InvalidCipherTextException)
+            {
+                throw new CipheringMessageAuthenticationCodeCheckingException(Messages.msgAuthenticationFailure);
+            }
+            output = new ByteBuffer(plain);
         }
     }
 }

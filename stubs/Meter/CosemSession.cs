@@ -4,7 +4,8 @@
 // using the project's own APDU classes to read requests and to write most replies. In the
 // ciphered context requests come as glo- APDUs under the client's system title and replies go
 // back as glo- APDUs under the meter's own (or both as general-glo-ciphering), AES-128-GCM done
-// here with AesGcm. Pre-established clients talk ciphered with no AARQ.
+// here with BouncyCastle's GCM (the title may be 9 bytes, as a client derives it from an LDN).
+// Pre-established clients talk ciphered with no AARQ.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,10 @@ using System.Security.Cryptography;
 using CosemDlmsUtilities.CosemTypes;
 using DlmsAPI;
 using DlmsAPI.DlmsAPDU;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Modes;
+using Org.BouncyCastle.Crypto.Parameters;
 
 namespace Meter
 {
@@ -247,7 +252,7 @@ namespace Meter
             body.AddRange(new byte[] { 0xA3, 0x05, 0xA1, 0x03, 0x02, 0x01, diagnostic });
             if (challenge != null || _ciphered)
             {
-                body.AddRange(new byte[] { 0xA4, 0x0A, 0x04, 0x08 });
+                body.AddRange(new byte[] { 0xA4, (byte)(_model.Options.SystemTitle.Length + 2), 0x04, (byte)_model.Options.SystemTitle.Length });
                 body.AddRange(_model.Options.SystemTitle);
             }
             if (challenge != null)
@@ -329,16 +334,9 @@ namespace Meter
                 error = ExceptionServiceError.InvocationCounterError;
                 return null;
             }
-            byte[] plain = new byte[content.Length - 17];
-            try
-            {
-                using (var gcm = new AesGcm(_model.Options.UnicastKey, 12))
-                {
-                    gcm.Decrypt(_clientTitle.Concat(content.Skip(1).Take(4)).ToArray(), content.Skip(5).Take(plain.Length).ToArray(),
-                        content.Skip(5 + plain.Length).ToArray(), plain, new byte[] { 0x30 }.Concat(_model.Options.AuthenticationKey).ToArray());
-                }
-            }
-            catch (CryptographicException)
+            byte[] plain = Gcm(false, _clientTitle.Concat(content.Skip(1).Take(4)).ToArray(), content.Skip(5).ToArray(),
+                new byte[] { 0x30 }.Concat(_model.Options.AuthenticationKey).ToArray());
+            if (plain == null)
             {
                 _log("glo- content from " + client + " counter " + ic + " fails its tag -> refused");
                 return null;
@@ -352,23 +350,17 @@ namespace Meter
         {
             uint ic = ++_model.InvocationCounter;
             byte[] counter = { (byte)(ic >> 24), (byte)(ic >> 16), (byte)(ic >> 8), (byte)ic };
-            byte[] ciphered = new byte[plain.Length];
-            byte[] mac = new byte[12];
-            using (var gcm = new AesGcm(_model.Options.UnicastKey, 12))
-            {
-                gcm.Encrypt(_model.Options.SystemTitle.Concat(counter).ToArray(), plain, ciphered, mac, new byte[] { 0x30 }.Concat(_model.Options.AuthenticationKey).ToArray());
-            }
+            byte[] ciphered = Gcm(true, _model.Options.SystemTitle.Concat(counter).ToArray(), plain, new byte[] { 0x30 }.Concat(_model.Options.AuthenticationKey).ToArray());
             var apdu = new List<byte> { tag };
             if (tag == (byte)PDU.general_glo_ciphering)
             {
-                apdu.Add(8);
+                apdu.Add((byte)_model.Options.SystemTitle.Length);
                 apdu.AddRange(_model.Options.SystemTitle);
             }
-            Axdr.Length(apdu, 5 + ciphered.Length + mac.Length);
+            Axdr.Length(apdu, 5 + ciphered.Length);
             apdu.Add(0x30);
             apdu.AddRange(counter);
             apdu.AddRange(ciphered);
-            apdu.AddRange(mac);
             return apdu.ToArray();
         }
 
@@ -376,12 +368,28 @@ namespace Meter
         private byte[] Gmac(byte[] iv, byte securityControl, byte[] data)
         {
             byte[] aad = new[] { securityControl }.Concat(_model.Options.AuthenticationKey).Concat(data).ToArray();
-            byte[] tag = new byte[12];
-            using (var gcm = new AesGcm(_model.Options.UnicastKey, 12))
+            return Gcm(true, iv, Array.Empty<byte>(), aad);
+        }
+
+        /// <summary>
+        /// AES-128-GCM under the unicast key with a 12-byte tag and an IV of any length (a title of
+        /// 8 or 9 bytes and the counter): ciphertext || tag, or the plaintext of ciphertext || tag;
+        /// null when the tag does not match.
+        /// </summary>
+        private byte[] Gcm(bool encrypt, byte[] iv, byte[] input, byte[] aad)
+        {
+            var gcm = new GcmBlockCipher(new AesEngine());
+            gcm.Init(encrypt, new AeadParameters(new KeyParameter(_model.Options.UnicastKey), 96, iv, aad));
+            byte[] output = new byte[gcm.GetOutputSize(input.Length)];
+            try
             {
-                gcm.Encrypt(iv, Array.Empty<byte>(), Array.Empty<byte>(), tag, aad);
+                gcm.DoFinal(output, gcm.ProcessBytes(input, 0, input.Length, output, 0));
             }
-            return tag;
+            catch (InvalidCipherTextException)
+            {
+                return null;
+            }
+            return output;
         }
 
         #endregion

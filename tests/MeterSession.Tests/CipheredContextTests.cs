@@ -139,6 +139,34 @@ namespace MeterSession.Tests
             }
         }
 
+        [Fact]
+        public void PreEstablishedClientSetUpByLogicalDeviceNameReadsAndWrites()
+        {
+            // From a 16-character LDN the client derives the 9-byte title "024681357": the
+            // character at index 6 and the last 8.
+            const string ldn = "QVX0000024681357";
+            using (var line = new MeterLine(MeterOptions.Parse(new[] { "0", "--ldn", ldn, "--title", "303234363831333537" })))
+            {
+                var client = line.Client(new CosemProtocolParameters { Client = COSEM_CLIENT.PRE_ESTABLISHED, ContexType = COSEM_CONTEXT.LN_CIPHERING });
+                client.Protocol.SetConnectionParameters(null, PASSWORD_TYPE.NONE, null, COSEM_CONTEXT.LN_CIPHERING, MeterLine.UnicastKey, MeterLine.AuthenticationKey, ldn);
+                client.Connect();
+                try
+                {
+                    byte[] time = Axdr.Octets(Axdr.DateTimeBytes(new DateTime(2033, 4, 5, 6, 7, 8, DateTimeKind.Utc)));
+
+                    Assert.Equal(COSEM_DATA_ACCESS_RESULT.DATA_ACCESS_RESULT_SUCCESS, client.WriteCosemAttribute(Clock, 8, 2, time).AccessResult);
+                    DateTime meterTime = Axdr.ParseDateTime(Axdr.Read(client.ReadCosemAttribute(Clock, 8, 2).MemberValue).Bytes).Value;
+
+                    Assert.InRange(meterTime, new DateTime(2033, 4, 5, 6, 7, 8), new DateTime(2033, 4, 5, 6, 8, 8));
+                    Assert.Contains(line.Meter.Journal, l => l == "glo_getRequest deciphered");
+                }
+                finally
+                {
+                    client.Disconnect();
+                }
+            }
+        }
+
         public static TheoryData<byte[], byte[]> WrongKeys => new TheoryData<byte[], byte[]>
         {
             { new byte[16], MeterLine.AuthenticationKey },

@@ -23,9 +23,14 @@ namespace MeterSession.Tests
 
         private readonly Process _socat;
 
-        public MeterLine()
+        public MeterLine() : this(new MeterOptions { Port = 0, Password = System.Text.Encoding.ASCII.GetBytes(Password), AuthenticationKey = AuthenticationKey, UnicastKey = UnicastKey })
         {
-            Meter = new MeterServer(new MeterOptions { Port = 0, Password = System.Text.Encoding.ASCII.GetBytes(Password), AuthenticationKey = AuthenticationKey, UnicastKey = UnicastKey });
+        }
+
+        /// <summary>The meter started with these options (their port 0 takes a free one).</summary>
+        internal MeterLine(MeterOptions options)
+        {
+            Meter = new MeterServer(options);
             Meter.Start();
             PortName = Path.Combine(Path.GetTempPath(), "meter-line-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             _socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={PortName} tcp:127.0.0.1:{Meter.Port}") { UseShellExecute = false });
