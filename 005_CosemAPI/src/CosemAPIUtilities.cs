@@ -32,7 +32,7 @@ namespace CosemAPI
                 var position = 0;
 
                 // The body runs at least once, so an empty buffer still reaches the decoder; the
-                // loop stops when position reaches the last byte, not past it.
+                // loop runs to the end of the data.
                 do
                 {
                     var dlmsDataElement = DecodeTagLengthValue(dataBuffer, ref position, xmlDoc);
@@ -42,7 +42,7 @@ namespace CosemAPI
                     // single "data" element.
                     xmlDoc.AppendChild(xmlElement);
 
-                } while (position < dataBuffer.Length - 1);
+                } while (position < dataBuffer.Length);
 
                 return xmlDoc;
             }

@@ -328,7 +328,7 @@ namespace CosemAPI
                 case Units.HOUR:
                     return "hour";
                 case Units.MINUTE:
-                    return "hundredths";
+                    return "minute";
                 case Units.SECOND:
                     return "second";
                 case Units.DEGREE:

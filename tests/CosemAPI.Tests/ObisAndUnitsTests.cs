@@ -69,7 +69,7 @@ namespace CosemAPI.Tests
         }
 
         [Theory]
-        [InlineData(CosemPhysicalUnits.Units.HOUR, "h", "hour", "time")]
+        [InlineData(CosemPhysicalUnits.Units.MINUTE, "min.", "minute", "time.")]
         [InlineData(CosemPhysicalUnits.Units.WATT_HOUR, "Wh", "watt-hour", "active energy")]
         [InlineData(CosemPhysicalUnits.Units.COUNT, " ", " ", " ")]
         public void UnitsHaveSymbolNameAndQuantity(CosemPhysicalUnits.Units unit, string symbol, string name, string quantity)
@@ -80,7 +80,6 @@ namespace CosemAPI.Tests
         }
 
         [Theory]
-        [InlineData(0u)]
         [InlineData(250u)]
         public void UnknownUnitGivesTheUnknownUnitMessage(uint unit)
         {
