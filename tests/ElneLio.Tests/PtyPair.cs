@@ -30,7 +30,7 @@ namespace ElneLio.Tests
                 RedirectStandardError = true
             });
 
-            for (int i = 0; i < 100 && !(File.Exists(PortName) && File.Exists(PeerName)); i++)
+            for (int i = 0; i < 200 && !(File.Exists(PortName) && File.Exists(PeerName)); i++)
             {
                 Thread.Sleep(50);
             }

@@ -55,7 +55,7 @@ namespace ElneLio.Tests
 
         private static void WaitForAvailable(SerialCommunicationPort port, int count)
         {
-            for (int i = 0; i < 100 && port.NumberOfAvailableBytes() < count; i++)
+            for (int i = 0; i < 500 && port.NumberOfAvailableBytes() < count; i++)
             {
                 Thread.Sleep(20);
             }

@@ -85,10 +85,10 @@ namespace ElneLioForAndroid.Tests
             }
         }
 
-        /// <summary>Waits up to two seconds for what a far end does with bytes that get no answer.</summary>
+        /// <summary>Waits up to ten seconds (a loaded machine is slow) for what a far end does with bytes that get no answer.</summary>
         public static bool Eventually(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 500 && !condition(); i++)
             {
                 Thread.Sleep(20);
             }

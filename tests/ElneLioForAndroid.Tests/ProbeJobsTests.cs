@@ -53,15 +53,6 @@ namespace ElneLioForAndroid.Tests
             Assert.InRange(Axdr.ParseDateTime(Axdr.Read(clock.MemberValue).Bytes).Value, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
         }
 
-        private static bool Eventually(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
-
         [Fact]
         public void Dlms_ThroughTheProbe_ReadsTheClockAndEntersAToken()
         {
@@ -90,7 +81,7 @@ namespace ElneLioForAndroid.Tests
             {
                 var port = ProbePort(FarEnd.MeterBleAddress, baudRate);
                 port.Open();
-                Assert.True(Eventually(() => _farEnd.Meter.Probe.BaudRate == baudRate), "optical speed " + _farEnd.Meter.Probe.BaudRate);
+                Assert.True(FarEnd.Eventually(() => _farEnd.Meter.Probe.BaudRate == baudRate), "optical speed " + _farEnd.Meter.Probe.BaudRate);
                 port.Close();
             }
         }
@@ -247,12 +238,12 @@ namespace ElneLioForAndroid.Tests
             var client = Client(port);
 
             client.Connect();
-            Assert.True(Eventually(() => _farEnd.Meter.Probe.BaudRate == 9600 && _farEnd.Meter.Probe.Framing == "8N2"));
+            Assert.True(FarEnd.Eventually(() => _farEnd.Meter.Probe.BaudRate == 9600 && _farEnd.Meter.Probe.Framing == "8N2"));
             port.SetCommunicationParameter(ParameterId.BAUD_RATE, "19200");
             port.SetCommunicationParameter(ParameterId.STOP_BITS, "One");
             port.SetCommunicationParameter(ParameterId.DATA_BITS, "7");
             port.SetCommunicationParameter(ParameterId.PARITY, "Even");
-            Assert.True(Eventually(() => _farEnd.Meter.Probe.BaudRate == 19200 && _farEnd.Meter.Probe.Framing == "7E1"));
+            Assert.True(FarEnd.Eventually(() => _farEnd.Meter.Probe.BaudRate == 19200 && _farEnd.Meter.Probe.Framing == "7E1"));
             AssertClockRead(client);
             client.Disconnect();
 

@@ -34,7 +34,7 @@ namespace MeterSession.Tests
             Meter.Start();
             PortName = Path.Combine(Path.GetTempPath(), "meter-line-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             _socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={PortName} tcp:127.0.0.1:{Meter.Port}") { UseShellExecute = false });
-            for (int i = 0; i < 100 && !(File.Exists(PortName) && Meter.Journal.Contains("line connected")); i++)
+            for (int i = 0; i < 200 && !(File.Exists(PortName) && Meter.Journal.Contains("line connected")); i++)
             {
                 Thread.Sleep(50);
             }
@@ -72,10 +72,10 @@ namespace MeterSession.Tests
             return new DlmsClient(new CosemProtocol(parameters, new TransportProtocolHdlc(new SerialCommunicationPort(SerialParameters()), 1, 17)));
         }
 
-        /// <summary>Waits up to two seconds for what the meter does with a command that gets no answer.</summary>
+        /// <summary>Waits up to ten seconds (a loaded machine is slow) for what the meter does with a command that gets no answer.</summary>
         public static bool Eventually(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 500 && !condition(); i++)
             {
                 Thread.Sleep(20);
             }

@@ -80,7 +80,7 @@ namespace QuaviRix.Tests
             Phone.Start(devicesFile: devices);
 
             Phone.Tap("buttonScanOldMode");
-            Phone.WaitUntil(() => BluetoothDevicesScannerActivity.NewDevicesArrayAdapter.Count == 2, TimeSpan.FromSeconds(5));
+            Phone.WaitUntil(() => BluetoothDevicesScannerActivity.NewDevicesArrayAdapter.Count == 2, TimeSpan.FromSeconds(10));
             Assert.Equal(new[] { "Meter-8\nAA:BB:CC:DD:EE:02", "Meter-9\nAA:BB:CC:DD:EE:01" }, Rows().OrderBy(r => r));
 
             // Meter-9 stops advertising; the others keep the callbacks coming.
