@@ -35,7 +35,6 @@ namespace Meter
     /// <summary>What a client may do in its association.</summary>
     public interface IAccessContext
     {
-        bool Authenticated { get; }
         byte AssociationStatus { get; }
     }
 

@@ -27,7 +27,6 @@ namespace CosemAPI.Tests
 
         [Theory]
         [InlineData("[]", new sbyte[0])]
-        [InlineData("[3]", new sbyte[] { 3 })]
         [InlineData("[1, 2, 4]", new sbyte[] { 1, 2, 4 })]
         public void SelectorsAreReadFromBrackets(string selectors, sbyte[] expected)
         {

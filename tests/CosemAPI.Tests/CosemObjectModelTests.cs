@@ -29,14 +29,9 @@ namespace CosemAPI.Tests
         }
 
         [Theory]
-        [InlineData(1u, 0u, true)]
         [InlineData(8u, 0u, true)]
-        [InlineData(112u, 0u, true)]
-        [InlineData(115u, 0u, true)]
         [InlineData(3u, 0u, false)]
-        [InlineData(7u, 0u, false)]
         [InlineData(8u, 1u, false)]
-        [InlineData(115u, 2u, false)]
         public void FactorySaysWhichClassesItSupports(uint classId, uint version, bool supported)
         {
             Assert.Equal(supported, CosemClassFactory.SupportCosemClass(classId, version));

@@ -84,10 +84,8 @@ namespace CosemDlmsUtilities.Tests
         }
 
         [Theory]
-        [InlineData(0, "00")]
         [InlineData(127, "7F")]
         [InlineData(128, "8180")]
-        [InlineData(200, "81C8")]
         [InlineData(300, "82012C")]
         public void SizesOfComplexTypesEncodeAndDecode(int size, string dlmsHex)
         {

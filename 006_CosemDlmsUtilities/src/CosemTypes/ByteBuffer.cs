@@ -92,16 +92,12 @@ namespace CosemDlmsUtilities.CosemTypes
         }
 
         /// <summary>
-        /// Adds a length in the BER form: below 0x80 one byte, up to 0xFF 0x81 and one byte,
-        /// up to 0xFFFF 0x82 and two bytes (high byte first).
+        /// Adds a length in the BER form as ConvertComplexTypeSizeToDlms writes it: below 0x80 one
+        /// byte, up to 0xFF 0x81 and one byte, above 0x82 and two bytes (high byte first).
         /// </summary>
         /// <param name="length">Length to write.</param>
         public void AddLength8182(int length)
         {
-            if (length < 0 || length > 0xFFFF)
-            {
-                throw new ArgumentOutOfRangeException(nameof(length), length, Messages.msgValueOutOfRange);
-            }
             AddRange(CosemDataTypesConverter.ConvertComplexTypeSizeToDlms(length));
         }
 

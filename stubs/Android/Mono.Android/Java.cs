@@ -7,10 +7,6 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2,
-        DoNotRegister = 16
     }
 
     public partial interface IJavaObject : IDisposable

@@ -22,31 +22,13 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        CenterHorizontal = 1,
-        Left = 3,
-        Right = 5,
-        CenterVertical = 16,
-        Center = 17,
         Top = 48,
-        Bottom = 80,
-        FillVertical = 112,
-        Fill = 119,
-        Start = 8388611,
-        End = 8388613
+        Start = 8388611
     }
 
     public enum WindowFeatures
     {
-        OptionsPanel = 0,
-        NoTitle = 1,
-        Progress = 2,
-        LeftIcon = 3,
-        RightIcon = 4,
-        IndeterminateProgress = 5,
-        ContextMenu = 6,
-        CustomTitle = 7,
-        ActionBar = 8
+        IndeterminateProgress = 5
     }
 
     public enum MotionEventActions

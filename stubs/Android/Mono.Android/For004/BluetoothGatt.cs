@@ -31,14 +31,11 @@ namespace Android.Bluetooth
     [Flags]
     public enum GattProperty
     {
-        Broadcast = 1,
         Read = 2,
         WriteNoResponse = 4,
         Write = 8,
         Notify = 16,
-        Indicate = 32,
-        SignedWrite = 64,
-        ExtendedProps = 128
+        Indicate = 32
     }
 
     public enum GattWriteType
@@ -58,11 +55,7 @@ namespace Android.Bluetooth
 
     public enum ProfileType
     {
-        Headset = 1,
-        A2dp = 2,
-        Health = 3,
-        Gatt = 7,
-        GattServer = 8
+        Gatt = 7
     }
 
     public enum State
@@ -72,9 +65,7 @@ namespace Android.Bluetooth
         Connected = 2,
         Disconnecting = 3,
         Off = 10,
-        TurningOn = 11,
-        On = 12,
-        TurningOff = 13
+        On = 12
     }
 
     public enum ScanMode

@@ -43,8 +43,6 @@ namespace Plugin.BluetoothLE
 
     public interface IDevice
     {
-        Guid Uuid { get; }
-        string Name { get; }
         ConnectionStatus Status { get; }
         int MtuSize { get; }
         void Connect();
@@ -85,7 +83,6 @@ namespace Plugin.BluetoothLE
     {
         Guid Uuid { get; }
         string Description { get; }
-        byte[] Value { get; }
         IObservable<DescriptorGattResult> Read();
     }
 
@@ -190,7 +187,7 @@ namespace Plugin.BluetoothLE
                     {
                         if (!_devices.TryGetValue(address, out known))
                         {
-                            known = new StandInDevice(deviceId, device);
+                            known = new StandInDevice(device);
                             _devices[address] = known;
                         }
                     }
@@ -212,15 +209,10 @@ namespace Plugin.BluetoothLE
         private BluetoothGatt _gatt;
         private ConnectionStatus _state = ConnectionStatus.Disconnected;
 
-        public StandInDevice(Guid uuid, BluetoothDevice device)
+        public StandInDevice(BluetoothDevice device)
         {
-            Uuid = uuid;
             _device = device;
         }
-
-        public Guid Uuid { get; }
-
-        public string Name => _device.Name;
 
         public ConnectionStatus Status
         {
@@ -509,8 +501,6 @@ namespace Plugin.BluetoothLE
             Uuid == Guid.Parse("00002902-0000-1000-8000-00805f9b34fb") ? "Client Characteristic Configuration"
             : Uuid == Guid.Parse("00002901-0000-1000-8000-00805f9b34fb") ? "Characteristic User Description"
             : null;
-
-        public byte[] Value => _descriptor.GetValue();
 
         /// <summary>The configuration a new connection starts with is 00 00 (nothing enabled).</summary>
         public IObservable<DescriptorGattResult> Read()
