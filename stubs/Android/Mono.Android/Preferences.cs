@@ -7,11 +7,7 @@ namespace Android.Content
 {
     public enum FileCreationMode
     {
-        Private = 0,
-        WorldReadable = 1,
-        WorldWriteable = 2,
-        Append = 32768,
-        MultiProcess = 4
+        Private = 0
     }
 
     public partial interface ISharedPreferences : Android.Runtime.IJavaObject

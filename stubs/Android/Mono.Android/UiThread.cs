@@ -11,7 +11,6 @@ namespace AndroidStandIn
     {
         private sealed class Entry
         {
-            public long Seq;
             public long DueMs;
             public Action Work;
             public object Token;
@@ -22,7 +21,6 @@ namespace AndroidStandIn
         private readonly List<Entry> _queue = new List<Entry>();
         private readonly Stopwatch _clock = Stopwatch.StartNew();
         private readonly Thread _thread;
-        private long _seq;
         private bool _running;
         private bool _stopped;
 
@@ -48,7 +46,7 @@ namespace AndroidStandIn
                 {
                     return;
                 }
-                var e = new Entry { Seq = _seq++, DueMs = NowMs + Math.Max(0, delayMs), Work = work, Token = token, System = system };
+                var e = new Entry { DueMs = NowMs + Math.Max(0, delayMs), Work = work, Token = token, System = system };
                 int i = _queue.Count;
                 while (i > 0 && _queue[i - 1].DueMs > e.DueMs)
                 {

@@ -35,9 +35,7 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Move = 2,
-        Cancel = 3,
-        Outside = 4
+        Move = 2
     }
 
     public sealed partial class MotionEvent : Java.Lang.Object

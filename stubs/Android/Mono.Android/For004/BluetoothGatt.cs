@@ -24,7 +24,6 @@ namespace Android.Bluetooth
         Success = 0,
         ReadNotPermitted = 2,
         WriteNotPermitted = 3,
-        RequestNotSupported = 6,
         Failure = 257
     }
 
@@ -41,16 +40,13 @@ namespace Android.Bluetooth
     public enum GattWriteType
     {
         NoResponse = 1,
-        Default = 2,
-        Signed = 4
+        Default = 2
     }
 
     public enum ProfileState
     {
         Disconnected = 0,
-        Connecting = 1,
-        Connected = 2,
-        Disconnecting = 3
+        Connected = 2
     }
 
     public enum ProfileType
@@ -70,7 +66,6 @@ namespace Android.Bluetooth
 
     public enum ScanMode
     {
-        None = 20,
         Connectable = 21,
         ConnectableDiscoverable = 23
     }

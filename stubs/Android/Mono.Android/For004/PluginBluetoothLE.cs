@@ -56,14 +56,9 @@ namespace Plugin.BluetoothLE
     [Flags]
     public enum CharacteristicProperties
     {
-        Broadcast = 1,
-        Read = 2,
         WriteWithoutResponse = 4,
         Write = 8,
-        Notify = 16,
-        Indicate = 32,
-        AuthenticatedSignedWrites = 64,
-        ExtendedProperties = 128
+        Indicate = 32
     }
 
     public interface IGattCharacteristic
