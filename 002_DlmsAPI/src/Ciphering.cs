@@ -226,10 +226,7 @@ namespace DlmsAPI
                 return;
             }
 
-            if (source.Length < tagSize)
-            {
-                throw new CipheringMessageAuthenticationCodeCheckingException(Messages.msgAuthenticationFailure);
-            }
+            // Input shorter than the tag fails in DoFinal like a wrong tag.
             byte[] plain = new byte[gcm.GetOutputSize(source.Length)];
             try
             {
