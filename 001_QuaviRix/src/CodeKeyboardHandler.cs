@@ -237,7 +237,7 @@ namespace QuaviRix
                     {
                         // Spaces are stripped first, so pasted codes in groups of four are
                         // accepted; other characters are not filtered.
-                        string textToPaste = clip.GetItemAt(0).Text.ToString().Replace(" ", ""); // remove whitespaces
+                        string textToPaste = (clip.GetItemAt(0).Text?.ToString() ?? "").Replace(" ", ""); // remove whitespaces
                         // Only codes of exactly 20 characters are accepted; anything else leaves
                         // the current code unchanged.
                         if (textToPaste.Length != maxCharacters)
