@@ -16,6 +16,10 @@ namespace QuaviRix.Dialogs
         private readonly List<double> _availableValues;
         public double SelectedValue { get; private set; }
 
+        public DoubleValuePickerDialogFragment()
+        {
+        }
+
         public DoubleValuePickerDialogFragment(Activity activity, List<double> availableValues, ValueType valueType, string valueUnit, int selectedValueIndex)
         {
             ParentActivity = activity;

@@ -15,6 +15,10 @@ namespace QuaviRix.Dialogs
         private readonly List<int> _availableValues;
         public int SelectedValue { get; private set; }
 
+        public IntValuePickerDialogFragment()
+        {
+        }
+
         public IntValuePickerDialogFragment(Activity activity, List<int> availableValues, ValueType valueType, string valueUnit, int selectedValueIndex)
         {
             ParentActivity = activity;

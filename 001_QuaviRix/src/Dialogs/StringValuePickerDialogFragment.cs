@@ -17,6 +17,10 @@ namespace QuaviRix.Dialogs
 
         public String SelectedValue { get; private set; }
 
+        public StringValuePickerDialogFragment()
+        {
+        }
+
         public StringValuePickerDialogFragment(Activity activity, List<String> availableValues, ValueType valueType, int selectedValueIndex)
         {
             ParentActivity = activity;
