@@ -99,8 +99,7 @@ namespace QuaviRix
 
         public void Notify(ValueType valueType, ValuePickerDialogFragment dialogFragment)
         {
-            // SelectedValue is set only by a tap, so OK on the untouched preselection keeps the
-            // stored device.
+            // SelectedValue is null when no item was preselected or tapped.
             if (valueType != ValueType.BLUETOOTH_DEVICE || ((StringValuePickerDialogFragment)dialogFragment).SelectedValue == null)
             {
                 return;

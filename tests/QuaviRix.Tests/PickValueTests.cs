@@ -107,6 +107,17 @@ namespace QuaviRix.Tests
         }
 
         [Fact]
+        public void PickValue_OkOnThePreselectionNotifiesIt()
+        {
+            PhoneRun.Start();
+            var host = ShowPicker("int");
+
+            Phone.Ok();
+
+            Assert.Equal(new object[] { 38400 }, host.Notified);
+        }
+
+        [Fact]
         public void PickValue_CancelNotifiesNothing()
         {
             PhoneRun.Start();

@@ -43,7 +43,7 @@ namespace QuaviRix.Dialogs
 
         protected override void SetSelectedValue(int valueIndex)
         {
-            // The index comes from a tap in the dialog list, so it is within _availableValues.
+            // The index is a tapped or preselected item of the dialog list, so it is within _availableValues.
             SelectedValue = _availableValues[valueIndex];
         }
     }

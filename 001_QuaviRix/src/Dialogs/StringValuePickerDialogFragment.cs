@@ -39,7 +39,7 @@ namespace QuaviRix.Dialogs
         }
         protected override void SetSelectedValue(int valueIndex)
         {
-            // This runs only after an item is tapped, so with an empty list it is never reached.
+            // This runs only for a tapped or preselected item, so with an empty list it is never reached.
             SelectedValue = _availableValues[valueIndex];
         }
     }

@@ -75,9 +75,14 @@ namespace QuaviRix.Dialogs
             builder.SetPositiveButton(Resources.GetString(Resource.String.button_ok), buttonOk_Clicked);
             builder.SetNegativeButton(Resources.GetString(Resource.String.button_cancel), buttonCancel_Clicked);
 
-            // SelectedValueIndex preselects an item. SelectedValue is set only when an item is
-            // tapped, so OK on an untouched preselection leaves it at its default.
-            builder.SetSingleChoiceItems(GetValues(), SelectedValueIndex, dialogItem_Selected);
+            // SelectedValueIndex preselects an item. SelectedValue is set from the preselection
+            // here and again whenever an item is tapped.
+            var values = GetValues();
+            if (SelectedValueIndex >= 0 && SelectedValueIndex < values.Length)
+            {
+                SetSelectedValue(SelectedValueIndex);
+            }
+            builder.SetSingleChoiceItems(values, SelectedValueIndex, dialogItem_Selected);
 
             return builder.Create();
         }
