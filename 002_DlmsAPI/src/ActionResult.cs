@@ -93,7 +93,7 @@ namespace DlmsAPI
 /// </summary>
 public enum Ascii : byte
     {
-        NAK = 0x0F,
+        NAK = 0x15,
         CR = 0x0D,
         LF = 0x0A,
         ACK = 0x06,
