@@ -397,10 +397,10 @@ namespace DlmsAPI
                     }
                     oac.SetAuthenticationKey(AuthenticationKey);
                     ByteBuffer stoCReceived = new ByteBuffer(aare.RespondingAuthenticationValue);
-                    // A fixed responder title is used when computing f(StoC), with invocation
-                    // counter 1.
-                    ByteBuffer responderAuthenticationKey = new ByteBuffer("444E563031323335");
-                    ByteBuffer stoC = oac.AuthenticateOnly(responderAuthenticationKey, 1, stoCReceived);
+                    // The client's calling title from the AARQ is used when computing f(StoC),
+                    // with the current send invocation counter (1 when no ciphering is set).
+                    ByteBuffer responderAuthenticationKey = new ByteBuffer(aarq.CallingAPTitle);
+                    ByteBuffer stoC = oac.AuthenticateOnly(responderAuthenticationKey, Ciphering != null ? Ciphering.InvocationCounterSend : 1u, stoCReceived);
                     ByteBuffer stoCBuffer = new ByteBuffer();
                     // Method parameter encoded as an octet-string: tag 0x09, the length, then the
                     // value.
