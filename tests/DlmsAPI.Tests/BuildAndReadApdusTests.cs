@@ -98,6 +98,7 @@ namespace DlmsAPI.Tests
         [InlineData("C501C100")]
         [InlineData("C301C1000F0000280000FF0101" + "0903010203")]
         [InlineData("C701C100010009020A0B")]
+        [InlineData("C701C100010104")]
         [InlineData("6203800100")]
         [InlineData("6303800100")]
         [InlineData("D80102")]

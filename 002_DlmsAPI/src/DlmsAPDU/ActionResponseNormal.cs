@@ -66,12 +66,20 @@ namespace DlmsAPI.DlmsAPDU
             if (null != ReturnParameters)
             {
                 ActionResponseNormalByteArray.AddUInt8(0x01);
-                // The DataAccessResult byte is written in the choice position, so a value of 0
-                // marks the following Data bytes as data.
-                ActionResponseNormalByteArray.AddUInt8((byte)ReturnParameters.DataAccessResult);
-                if (ReturnParameters.Data != null)
+                // A DataAccessResult of 0 writes choice 0 followed by the Data bytes; any other
+                // value writes choice 1 followed by the DataAccessResult byte.
+                if ((byte)ReturnParameters.DataAccessResult == 0)
                 {
-                    ActionResponseNormalByteArray.AddRange(ReturnParameters.Data);
+                    ActionResponseNormalByteArray.AddUInt8(0x00);
+                    if (ReturnParameters.Data != null)
+                    {
+                        ActionResponseNormalByteArray.AddRange(ReturnParameters.Data);
+                    }
+                }
+                else
+                {
+                    ActionResponseNormalByteArray.AddUInt8(0x01);
+                    ActionResponseNormalByteArray.AddUInt8((byte)ReturnParameters.DataAccessResult);
                 }
             }
             else
