@@ -193,7 +193,7 @@ namespace DlmsAPI.DlmsAPDU
                 // at the top of the byte, mirroring the right shift in Parse.
                 var unusedBits = (byte)2;
                 data.AddUInt8(unusedBits);
-                var convertedProtocol = BitString.ConvertToByteArray(_protocolVersion.Value);
+                var convertedProtocol = BitString.ConvertToByteArray((_protocolVersion ?? new BitString(this.ProtocolVersion)).Value);
                 if (convertedProtocol.Length >= 1)
                 {
                     data.AddUInt8((byte)(convertedProtocol[0] << unusedBits));
