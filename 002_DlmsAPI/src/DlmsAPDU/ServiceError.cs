@@ -66,10 +66,14 @@ namespace DlmsAPI.DlmsAPDU
         ByteBuffer byteRepresentation = new ByteBuffer();
         byteRepresentation.AddUInt8((byte)this.subType);
 
-        // Only the Service detail is written, and it must be non-null here or .Value throws.
+        // The detail matching the subtype is written, and it must be non-null here or .Value throws.
         if (this.subType == DlmsAPI.ServiceError.Service) 
         {
             byteRepresentation.AddUInt8((byte)this.Service.Value);
+        }
+        else if (this.subType == DlmsAPI.ServiceError.Initiate)
+        {
+            byteRepresentation.AddUInt8((byte)this.Initiate.Value);
         }
 
         return byteRepresentation.ToArray();
