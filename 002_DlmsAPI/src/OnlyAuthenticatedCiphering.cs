@@ -62,16 +62,17 @@ namespace DlmsAPI
             aad.AddRange(systemTitle);
             aad.AddUInt32(frameCounterSend);
 
-            // With no unicast key the broadcast key is used and 0x40 is set in SecurityControl;
-            // that bit stays set for later calls on this object.
+            // With no unicast key the broadcast key is used and 0x40 is set in the control byte
+            // for this call only.
+            var securityControl = SecurityControl;
             ByteBuffer key = UnicastKey;
             if (key == null)
             {
-                SecurityControl |= 0x40;
+                securityControl |= 0x40;
                 key = BroadcastKey;
             }
             ByteBuffer plainData = new ByteBuffer();
-            plainData.AddUInt8(SecurityControl); // Not included in AAD
+            plainData.AddUInt8(securityControl); // Not included in AAD
             plainData.AddRange(AuthenticationKey);
             plainData.AddRange(data);
 
@@ -80,7 +81,7 @@ namespace DlmsAPI
             GcmMemory(out authenticationTag, aad, key, plainData, empty, GCM_DIRECTION.GCM_ENCRYPT, false, 3);
 
             ByteBuffer returned = new ByteBuffer();
-            returned.AddUInt8(SecurityControl); // Not included in AAD
+            returned.AddUInt8(securityControl); // Not included in AAD
             returned.AddUInt32(frameCounterSend);
             // Only control byte, counter and tag are returned; the caller sends the data
             // separately.
