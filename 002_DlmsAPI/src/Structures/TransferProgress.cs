@@ -118,7 +118,7 @@ namespace DlmsAPI.Structures
                                 numberOfItems++;
                             }
                         }
-                        if (positionTemp + numberOfItems >= buffer.Length)
+                        if (positionTemp + numberOfItems > buffer.Length)
                         {
                             actualPosition -= 1;
                             return false;
