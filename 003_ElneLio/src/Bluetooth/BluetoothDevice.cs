@@ -84,7 +84,7 @@ namespace ElneLio.Bluetooth
         /// <summary>
         /// Wraps a WMI Win32_PnPEntity object and throws unless PNPClass is exactly "Bluetooth"
         /// (case-sensitive). Every property is read as a string through PropertyManager, which
-        /// gives null for missing values and "error" on failure.
+        /// gives null for missing values and on failure.
         /// </summary>
         public BluetoothDevice(ManagementObject bluetoothDeviceObject)
         {
@@ -120,8 +120,7 @@ namespace ElneLio.Bluetooth
             Status = status;
 
             var statusInfoStr = PropertyManager.GetPropertyValue("StatusInfo", properties);
-            // UInt16.Parse throws on "error" or on any non-numeric text, and then construction
-            // fails.
+            // UInt16.Parse throws on any non-numeric text, and then construction fails.
             UInt16? statusInfo = statusInfoStr == null ? (UInt16?) null : UInt16.Parse(statusInfoStr);
             StatusInfo = statusInfo;
         }

@@ -136,7 +136,7 @@ namespace ElneLio.Bluetooth
             InstallDate = installDate;
             
             var presentStr = PropertyManager.GetPropertyValue("Present", properties);
-            // bool.Parse accepts "True" and "False" in any case. It throws on "error".
+            // bool.Parse accepts "True" and "False" in any case.
             bool? present = presentStr == null ? (bool?)null : bool.Parse(presentStr);
             Present = present;
             

@@ -11,8 +11,8 @@ namespace ElneLio.Bluetooth
         public static string GetPropertyValue(string propertyName, PropertyDataCollection properties)
         {
             // Returns null for an empty collection or a null value, and joins string arrays with
-            // ";". Any exception, e.g. an unknown property name, returns the literal "error", so
-            // callers get that as a real value.
+            // ";". Any exception, e.g. an unknown property name, returns null, the same as a
+            // missing value.
             try
             {
                 if (properties == null || properties.Count == 0)
@@ -36,7 +36,7 @@ namespace ElneLio.Bluetooth
             }
             catch (Exception)
             {
-                return "error";
+                return null;
             }
         }
 
