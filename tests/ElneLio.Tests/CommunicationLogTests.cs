@@ -101,6 +101,24 @@ namespace ElneLio.Tests
         }
 
         [Fact]
+        public void Logging_on_with_no_creator_writes_nothing()
+        {
+            CommunicationLogManager.ClearLogs();
+            CommunicationLogManager.Creator = null;
+            CommunicationLogManager.EnableLogging();
+            try
+            {
+                WriteConversation();
+
+                Assert.Null(CommunicationLogManager.GetLog(0));
+            }
+            finally
+            {
+                CommunicationLogManager.DisableLogging();
+            }
+        }
+
+        [Fact]
         public void File_log_closes_a_section_on_change_and_stamps_the_time_when_asked()
         {
             using (var log = new LogCapture())

@@ -19,8 +19,8 @@ namespace ElneLio.Communication.Logging
         private static readonly object WritingLock = new object();
         
         /// <summary>
-        /// Only GetLog takes WritingLock; AddLog, RemoveLog, GetLog(int) and ClearLogs touch this
-        /// dictionary without it.
+        /// AddLog, RemoveLog, both GetLog overloads and ClearLogs take WritingLock when touching
+        /// this dictionary.
         /// </summary>
         private static readonly Dictionary<int, ICommunicationLog> Logs = new Dictionary<int, ICommunicationLog>();
 
@@ -29,34 +29,46 @@ namespace ElneLio.Communication.Logging
         /// </summary>
         public static void AddLog(int id, ICommunicationLog log)
         {
-            if (!Logs.ContainsKey(id))
+            lock (WritingLock)
             {
-                Logs.Add(id, log);
-            }
-            else
-            {
-                Logs[id] = log;
+                if (!Logs.ContainsKey(id))
+                {
+                    Logs.Add(id, log);
+                }
+                else
+                {
+                    Logs[id] = log;
+                }
             }
         }
 
         public static void RemoveLog(int id)
         {
-            if (!Logs.ContainsKey(id))
+            lock (WritingLock)
             {
-                return;
-            }
+                if (!Logs.ContainsKey(id))
+                {
+                    return;
+                }
 
-            Logs.Remove(id);
+                Logs.Remove(id);
+            }
         }
 
         public static ICommunicationLog GetLog(int id)
         {
-            return !Logs.ContainsKey(id) ? null : Logs[id];
+            lock (WritingLock)
+            {
+                return !Logs.ContainsKey(id) ? null : Logs[id];
+            }
         }
 
         public static void ClearLogs()
         {
-            Logs.Clear();
+            lock (WritingLock)
+            {
+                Logs.Clear();
+            }
         }
 
         /// <summary>
@@ -107,9 +119,13 @@ namespace ElneLio.Communication.Logging
                 return;
             }
 
-            // Callers dereference the result directly, so logging while enabled with no Creator
-            // and no registered log throws NullReferenceException.
+            // With no Creator and no registered log, GetLog returns null and nothing is written.
             ICommunicationLog log = GetLog();
+
+            if (log == null)
+            {
+                return;
+            }
 
             log.WriteLine(section, text);
 
@@ -135,6 +151,11 @@ namespace ElneLio.Communication.Logging
 
             ICommunicationLog log = GetLog();
 
+            if (log == null)
+            {
+                return;
+            }
+
             log.WriteLine(section, text, includeTimeStamp);
 
             if (finishSectionNow)
@@ -152,6 +173,11 @@ namespace ElneLio.Communication.Logging
 
             ICommunicationLog log = GetLog();
 
+            if (log == null)
+            {
+                return;
+            }
+
             log.WriteRawByteBuffer(section, byteBuffer);
 
             if (finishSectionNow)
@@ -168,6 +194,11 @@ namespace ElneLio.Communication.Logging
             }
 
             ICommunicationLog log = GetLog();
+
+            if (log == null)
+            {
+                return;
+            }
 
             log.WriteRawByteBuffer(section, byteBuffer, includeTimeStamp);
 
@@ -188,7 +219,7 @@ namespace ElneLio.Communication.Logging
                 return;
             }
 
-            GetLog().WriteByteBuffer(section, byteBuffer);
+            GetLog()?.WriteByteBuffer(section, byteBuffer);
         }
         
         public static void Log(string section, byte[] byteBuffer, bool includeTimeStamp)
@@ -198,7 +229,7 @@ namespace ElneLio.Communication.Logging
                 return;
             }
 
-            GetLog().WriteByteBuffer(section, byteBuffer, includeTimeStamp);
+            GetLog()?.WriteByteBuffer(section, byteBuffer, includeTimeStamp);
         }
 
         public static void EnableLogging()
@@ -233,7 +264,7 @@ namespace ElneLio.Communication.Logging
                 return;
             }
 
-            GetLog().WriteSectionEnd();
+            GetLog()?.WriteSectionEnd();
         }
 
         public static void LogSectionBegin(string section)
@@ -243,7 +274,7 @@ namespace ElneLio.Communication.Logging
                 return;
             }
 
-            GetLog().WriteSectionBegin(section);
+            GetLog()?.WriteSectionBegin(section);
         }
     }
 }
