@@ -225,8 +225,7 @@ namespace ElneLio.Communication.Serial
             try
             {
                 // Throws NullReferenceException if the port was never opened or is already closed.
-                // That throw happens outside the catch, so Close on a fresh instance propagates
-                // the exception.
+                // That throw is caught and logged below.
                 if (_serialPort.IsOpen)
                 {
                     _serialPort.DiscardInBuffer();
@@ -246,7 +245,8 @@ namespace ElneLio.Communication.Serial
                 CommunicationLogManager.Log("SERIAL.CLOSE", "Error occurred during closing port. " + ex, true);
             }
             // The port object is discarded. The next Open builds a new one from _parameters.
-            this._serialPort.Dispose();
+            if (this._serialPort != null)
+                this._serialPort.Dispose();
             this._serialPort = null;
         }
 
