@@ -98,8 +98,7 @@ namespace ElneLio.Tests
 
             Assert.Equal(("/dev/ttyUSB7", 4800, 7, Parity.Even, StopBits.One), (loaded.PortName, loaded.BaudRate, loaded.DataBits, loaded.Parity, loaded.StopBits));
             Assert.Equal((1500, 700, 25, "\n"), (loaded.ReadTimeout, loaded.WriteTimeout, loaded.ReadIntervalTimeout, loaded.NewLine));
-            // The file holds no handshake and no DTR/RTS lines, so those come back as defaults.
-            Assert.Equal((Handshake.None, true), (loaded.Handshake, loaded.DtrEnable));
+            Assert.Equal((Handshake.RequestToSend, false), (loaded.Handshake, loaded.DtrEnable));
         }
 
         [Fact]

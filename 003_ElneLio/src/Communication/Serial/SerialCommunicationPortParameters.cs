@@ -191,9 +191,8 @@ namespace ElneLio.Communication.Serial
         }
 
         /// <summary>
-        /// Writes every parameter except Handshake, RtsEnable and DtrEnable, so those return to
-        /// defaults when the file is loaded again. Failures are rethrown wrapped with the original
-        /// exception as inner exception.
+        /// Writes every parameter, so all of them read back when the file is loaded again.
+        /// Failures are rethrown wrapped with the original exception as inner exception.
         /// </summary>
         public void Save(string filePath)
         {
@@ -254,6 +253,21 @@ namespace ElneLio.Communication.Serial
                         textWriter.WriteStartElement("Parameter");
                         textWriter.WriteAttributeString("Id", ParameterId.NEW_LINE.ToString());
                         textWriter.WriteAttributeString("Value", NewLine);
+                        textWriter.WriteEndElement();
+
+                        textWriter.WriteStartElement("Parameter");
+                        textWriter.WriteAttributeString("Id", ParameterId.HANDSHAKE.ToString());
+                        textWriter.WriteAttributeString("Value", Handshake.ToString());
+                        textWriter.WriteEndElement();
+
+                        textWriter.WriteStartElement("Parameter");
+                        textWriter.WriteAttributeString("Id", ParameterId.RTS_ENABLE.ToString());
+                        textWriter.WriteAttributeString("Value", RtsEnable.ToString());
+                        textWriter.WriteEndElement();
+
+                        textWriter.WriteStartElement("Parameter");
+                        textWriter.WriteAttributeString("Id", ParameterId.DTR_ENABLE.ToString());
+                        textWriter.WriteAttributeString("Value", DtrEnable.ToString());
                         textWriter.WriteEndElement();
                     }
                 }
