@@ -615,32 +615,30 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth
                     return 0;
                 }
 
-                // The using block disposes the socket's input stream when it ends, so Read and
-                // Write called afterwards may fail on that stream.
-                using (var inputStream = Socket.InputStream)
+                // The socket's input stream is not disposed here, so Read and Write called
+                // afterwards can still use that stream.
+                var inputStream = Socket.InputStream;
+                if (!inputStream.IsDataAvailable())
                 {
-                    if (!inputStream.IsDataAvailable())
-                    {
-                        CommunicationLogManager.Log("BLUETOOTH.DATA.AVAILABLE","Brak danych dostępnych do odczytu.",true);
+                    CommunicationLogManager.Log("BLUETOOTH.DATA.AVAILABLE","Brak danych dostępnych do odczytu.",true);
 
-                        return 0;
-                    }
-
-                    var stream = AndroidHelper.GetJavaInputStream(inputStream);
-
-                    if (stream == null)
-                    {
-                        CommunicationLogManager.Log("BLUETOOTH.DATA.AVAILABLE","Brak informacji nt. ilości danych dostępnych do odczytu.", true);
-
-                        return 0;
-                    }
-
-                    var availableBytes = stream.Available();
-
-                    CommunicationLogManager.Log("BLUETOOTH.DATA.AVAILABLE","Ilość danych dostępnych do odczytu: " + availableBytes + "B", true);
-
-                    return availableBytes;
+                    return 0;
                 }
+
+                var stream = AndroidHelper.GetJavaInputStream(inputStream);
+
+                if (stream == null)
+                {
+                    CommunicationLogManager.Log("BLUETOOTH.DATA.AVAILABLE","Brak informacji nt. ilości danych dostępnych do odczytu.", true);
+
+                    return 0;
+                }
+
+                var availableBytes = stream.Available();
+
+                CommunicationLogManager.Log("BLUETOOTH.DATA.AVAILABLE","Ilość danych dostępnych do odczytu: " + availableBytes + "B", true);
+
+                return availableBytes;
             }
             catch (Exception ex)
             {
