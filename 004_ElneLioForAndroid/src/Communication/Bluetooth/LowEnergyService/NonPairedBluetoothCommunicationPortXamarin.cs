@@ -283,16 +283,14 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
         }
 
         /// <summary>
-        /// Returns 0 when closed or on error and 1 otherwise; the service's own count is called but
-        /// its result is not used.
+        /// Returns 0 when closed or on error and the service's own count otherwise.
         /// </summary>
         public override int NumberOfAvailableBytes()
         {
             try
             {
                 if (!IsOpened()) return 0;
-                _nornelinBleService.NumberOfAvailableBytes();
-                return 1;
+                return _nornelinBleService.NumberOfAvailableBytes();
             }
             catch (Exception ex)
             {
