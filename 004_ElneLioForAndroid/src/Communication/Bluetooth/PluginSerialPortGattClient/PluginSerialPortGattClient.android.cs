@@ -60,6 +60,8 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
         private IDisposable _mtuChangedSubscription;
         private IDisposable _getCharacteristicsSubscription;
         private IDisposable _writeSubscription;
+        private IDisposable _getKnownDeviceSubscription;
+        private IDisposable _connectionSubscription;
 
         #endregion
 
@@ -165,11 +167,16 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
 
         private bool PerformBluetoothConnection()
         {
+            _deviceConnected.Reset();
             PerformBluetoothConnection(_address);
             // The wait is 15 s and covers both finding the device and connecting to it.
             if (!_deviceConnected.WaitOne(15000))
             {
                 Log.Error(TAG, $"[{GetTimeStamp()}] - Unable to connect to device {_address}.");
+                _getKnownDeviceSubscription?.Dispose();
+                _connectionSubscription?.Dispose();
+                CancelConnection();
+                _deviceConnected.Reset();
                 return false;
             }
 
@@ -195,12 +202,12 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
 
             // No callback runs if the device is never found, so the caller learns of failure only
             // through the 15 s wait on _deviceConnected.
-            var getKnownDeviceSubscription = adapter.GetKnownDevice(new Guid(address)).Subscribe(device =>
+            _getKnownDeviceSubscription = adapter.GetKnownDevice(new Guid(address)).Subscribe(device =>
             {
                 _globalDevice = device;
                 
                 var connection1 = _globalDevice.ConnectWait();
-                var connectionSubscription = connection1.Subscribe(device1 =>
+                _connectionSubscription = connection1.Subscribe(device1 =>
                 {
                     _deviceConnected.Set();
                 });
@@ -540,16 +547,16 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
 
                 while (remainingTime > 0)
                 {
-                    if (_rxQueue.Count > 0)
+                    lock (_rxQueue)
                     {
-                        data[i] = _rxQueue.Dequeue();
-                        break;
+                        if (_rxQueue.Count > 0)
+                        {
+                            data[i] = _rxQueue.Dequeue();
+                            break;
+                        }
                     }
-                    else
-                    {
-                        remainingTime -= 100;
-                        Thread.Sleep(100);
-                    }
+                    remainingTime -= 100;
+                    Thread.Sleep(100);
                 }
                 // This triggers only when the polling loop ran out. A timeout that is not a
                 // multiple of 100, such as 8050, ends at -50, which still counts. A timeout of 0
@@ -567,9 +574,12 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
 
         public void AddToQueue(byte[] bytes)
         {
-            foreach (byte b in bytes)
+            lock (_rxQueue)
             {
-                _rxQueue.Enqueue(b);
+                foreach (byte b in bytes)
+                {
+                    _rxQueue.Enqueue(b);
+                }
             }
         }
 
@@ -618,7 +628,6 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     exception =>
                     {
                         Log.Error(TAG, exception.Message + " DATA Sent=" + BitConverter.ToString(buffer).Replace("-", ""));
-                        throw exception;
                     });
             }
             else if (_characteristicTx.CanWriteWithoutResponse())
@@ -644,7 +653,6 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                     exception =>
                     {
                         Log.Error(TAG, exception.Message + " @ DATA Sent=" + BitConverter.ToString(buffer).Replace("-", ""));
-                        throw exception;
                     });
             }
         }
@@ -921,7 +929,10 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
 
         public void ClearBuffers()
         {
-            _rxQueue?.Clear();
+            lock (_rxQueue)
+            {
+                _rxQueue.Clear();
+            }
         }
         #endregion
     }
