@@ -209,7 +209,7 @@ namespace ElneLio.ForAndroid.Communication.Serial
             // null here.
             try
             {
-                if (_serialPort.IsOpen)
+                if (_serialPort != null && _serialPort.IsOpen)
                 {
                     _serialPort.Close();
                     CommunicationLogManager.Log("SERIAL.CLOSE", ElneLio.ForAndroid.Properties.Messages.msgPortIsClosed, true);
@@ -224,7 +224,7 @@ namespace ElneLio.ForAndroid.Communication.Serial
                 CommunicationLogManager.Log("SERIAL.CLOSE", ElneLio.ForAndroid.Properties.Messages.msgUnsuccessfulPortClosing + " " + e, true);
             }
 
-            _serialPort.Dispose();
+            _serialPort?.Dispose();
             _serialPort = null;
         }
 
