@@ -18,14 +18,14 @@ namespace ElneLio.ForAndroid
         }
 
         /// <summary>
-        /// API 18 and below get the single app files directory. Newer versions prefer a removable
+        /// API 20 and below get the single app files directory. Newer versions prefer a removable
         /// volume and fall back to the emulated one.
         /// </summary>
         public static string GetMostExternalCardsPath()
         {
             string externalStoragePath = "";
 
-            if ((int)Android.OS.Build.VERSION.SdkInt <= 18)
+            if ((int)Android.OS.Build.VERSION.SdkInt <= 20)
             {
                 externalStoragePath = GetExternalSdCardPath();
             }
@@ -108,6 +108,8 @@ namespace ElneLio.ForAndroid
             var type = (ExternalSdStorageType)(Android.OS.Environment.InvokeIsExternalStorageEmulated(new File(pathToPresent)) ? 0 : 1);
 
             string virtualPath = GetExternalStoragePath(type);
+            if (string.IsNullOrEmpty(virtualPath))
+                return pathToPresent;
             // Swaps the volume root for a localized label, e.g.
             // "/storage/emulated/0/Download/a.csv" becomes "<internal label>:/Download/a.csv".
             return pathToPresent.Replace(virtualPath, type == ExternalSdStorageType.Emulated ?
