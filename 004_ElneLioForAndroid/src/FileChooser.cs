@@ -368,7 +368,7 @@ namespace ElneLio.ForAndroid
 
         /// <summary>
         /// A file matches only if its name, byte length and last write time all agree. The time is
-        /// compared as UTC text to the second with "Z" appended, against the text of FileTime.
+        /// compared in whole UTC seconds against the FileTime.
         /// </summary>
         private static string MySearchLocalFiles(string parentFolder, string onlyFileName, long? fileSize, FileTime fileStamp)
         {
@@ -380,7 +380,7 @@ namespace ElneLio.ForAndroid
 
                 if (fileInfo.Exists && fileSize != null && fileInfo.Length == fileSize && fileStamp != null)
                 {
-                    if ((fileInfo.LastWriteTime.ToUniversalTime().ToString("s") + "Z").ToString() == fileStamp.ToString())
+                    if (new DateTimeOffset(fileInfo.LastWriteTimeUtc).ToUnixTimeSeconds() == fileStamp.ToMillis() / 1000)
                     {
                         return fileInfo.FullName;
                     }

@@ -267,16 +267,6 @@ namespace Java.Nio.FileNio.Attributes
 
         public static FileTime FromMillis(long value) => new FileTime(value);
 
-        /// <summary>ISO 8601 in UTC as Java writes it: 2020-01-31T10:15:30Z, fractions of a second only when present.</summary>
-        public override string ToString()
-        {
-            DateTime t = DateTime.UnixEpoch.AddMilliseconds(_millis);
-            string text = t.ToString("yyyy-MM-ddTHH:mm:ss");
-            if (_millis % 1000 != 0)
-            {
-                text += "." + (((_millis % 1000) + 1000) % 1000).ToString("000").TrimEnd('0');
-            }
-            return text + "Z";
-        }
+        public long ToMillis() => _millis;
     }
 }
