@@ -215,8 +215,8 @@ namespace ElneLio.ForAndroid
                                      try
                                      {
                                          // Opens the app details screen, where the user can grant
-                                         // the permission by hand. OnActivityResult then runs the
-                                         // granted action without re-checking.
+                                         // the permission by hand. OnActivityResult then re-checks
+                                         // it before running the granted or denied action.
                                          Intent intent = new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + Application.Context.PackageName));
                                          currentActivity.StartActivityForResult(intent, (int)PermissionRequestResult.WriteExternalStorage);
                                      }
@@ -300,10 +300,16 @@ namespace ElneLio.ForAndroid
             switch (requestCode)
             {
                 case (int)PermissionRequestResult.WriteExternalStorage:
-                    // The return value of this check is discarded. The granted action below runs
-                    // whatever the user chose in settings.
-                    Application.Context.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage);
-                    _permissionsGrantedAction?.Invoke();
+                    // The granted action runs only if the user granted the permission in settings.
+                    if (Application.Context.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted)
+                    {
+                        AndroidHelper.DisplayToast(Messages.msgAllFilesAccessOperationDisabled);
+                        _permissionsDeniedAction?.Invoke();
+                    }
+                    else
+                    {
+                        _permissionsGrantedAction?.Invoke();
+                    }
                     break;
 
                 case (int)PermissionRequestResult.ManageExternalStorage:
