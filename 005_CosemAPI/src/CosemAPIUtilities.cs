@@ -128,9 +128,9 @@ namespace CosemAPI
 
                     if (valueType == CosemDataTypes.Types.BIT_STRING && length != null)
                     {
-                        // Bits become whole bytes by integer division, so 12 bits gives 1 byte and
-                        // 7 bits gives 0.
-                        length = length.Value / 8;
+                        // Bits are rounded up to whole bytes, so 12 bits gives 2 bytes and
+                        // 7 bits gives 1.
+                        length = (length.Value + 7) / 8;
                     }
 
                     // The value must fit entirely within the buffer; for example a length of 5

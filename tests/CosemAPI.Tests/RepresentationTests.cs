@@ -92,13 +92,14 @@ namespace CosemAPI.Tests
         public void DlmsBufferIsExplainedAsXml()
         {
             // structure { long-unsigned 258, octet-string "ABC", array { integer 5, enum 3 } }, then a
-            // visible-string, a double-long-unsigned and a null-data (one byte, the last) after it.
-            byte[] buffer = Convert.FromHexString("020312010209034142430102" + "0F05" + "1603" + "0A0548656C6C6F" + "06000004D2" + "00");
+            // visible-string, a double-long-unsigned, a bit-string of 12 bits and a null-data (one byte,
+            // the last) after it.
+            byte[] buffer = Convert.FromHexString("020312010209034142430102" + "0F05" + "1603" + "0A0548656C6C6F" + "06000004D2" + "040CABC0" + "00");
 
             XmlElement data = CosemAPIUtilities.ExplainDlmsData(buffer).DocumentElement;
 
             Assert.Equal("data", data.Name);
-            Assert.Equal(4, data.ChildNodes.Count);
+            Assert.Equal(5, data.ChildNodes.Count);
             XmlElement structure = (XmlElement)data.ChildNodes[0];
             Assert.Equal("3", structure.GetAttribute("Fields"));
             Assert.Equal("258", ((XmlElement)structure.ChildNodes[0]).GetAttribute("Value"));
@@ -109,7 +110,8 @@ namespace CosemAPI.Tests
             Assert.Equal("5", ((XmlElement)array.ChildNodes[0]).GetAttribute("Value"));
             Assert.Equal("Hello", ((XmlElement)data.ChildNodes[1]).GetAttribute("Value"));
             Assert.Equal("1234", ((XmlElement)data.ChildNodes[2]).GetAttribute("Value"));
-            Assert.Equal("NULL_DATA", data.ChildNodes[3].Name);
+            Assert.Equal("ABC0", ((XmlElement)data.ChildNodes[3]).GetAttribute("HexValue"));
+            Assert.Equal("NULL_DATA", data.ChildNodes[4].Name);
         }
 
         [Theory]
