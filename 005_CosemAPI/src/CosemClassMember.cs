@@ -502,6 +502,11 @@ namespace CosemAPI
                         System.Type propType = property.GetValue(value, null) == null ? property.PropertyType : property.GetValue(value, null).GetType();
                         XmlElement xmlStructureFieldValue =
                             this.ConvertToXmlRepresentation(property.GetValue(value, null), propType, property.Name, showDescriptions, showHexValues, xmlRep);
+                        if (xmlStructureFieldValue == null)
+                        {
+                            xmlStructureFieldValue = xmlRep.CreateElement("NullValue");
+                            xmlStructureFieldValue.InnerText = "NULL";
+                        }
                         if (showDescriptions)
                         {
                             // atrybut nazwa pola struktury
