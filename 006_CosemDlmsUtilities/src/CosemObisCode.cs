@@ -227,11 +227,10 @@ namespace CosemDlmsUtilities
 
                     return;
                 }
-                else if (isShortObisAllowed && parts.Length >= 2)
+                else if (isShortObisAllowed && parts.Length >= 2 && parts.Length <= 4)
                 {
-                    // With isShortObisAllowed, every string of two or more parts takes this path,
-                    // even a full six-part code. "1-0:1.8.0*255" then gives C=1, D=0, E=1, F=8,
-                    // and the rest is ignored.
+                    // With isShortObisAllowed, strings of two to four parts take this path; longer
+                    // codes such as "1-0:1.8.0*255" are parsed by the long form below.
                     int id = 0;
 
                     // Only the first character decides between number and letter. For a letter the
@@ -545,6 +544,15 @@ namespace CosemDlmsUtilities
             }
 
             return this.Equals((CosemObisCode)obis);
+        }
+
+        /// <summary>
+        /// Returns a hash code consistent with Equals.
+        /// </summary>
+        /// <returns>Hash code of the OBIS code.</returns>
+        public override int GetHashCode()
+        {
+            return this.ToString().GetHashCode();
         }
 
         /// <summary>

@@ -18,6 +18,7 @@ namespace CosemDlmsUtilities.Tests
         [InlineData("1.8.0", false, "0.0.0.1.8.0")]
         [InlineData("1.8", true, "0.0.1.8.0.255")]
         [InlineData("L.P.2.3", true, "0.0.98.99.2.3")]
+        [InlineData("1-0:1.8.0*255", true, "1.0.1.8.0.255")]
         public void ObisCodeIsParsedFromEveryForm(string text, bool shortAllowed, string expected)
         {
             CosemObisCode obis = new CosemObisCode(text, shortAllowed);
@@ -37,6 +38,7 @@ namespace CosemDlmsUtilities.Tests
             Assert.Equal("C.1.0", clock.ToStringFieldsCDEonly());
             Assert.Equal(new byte[] { 1, 0, 1, 8, 0, 255 }, energy.GetBytes());
             Assert.True(energy.Equals(new CosemObisCode(energy.ToHexString())));
+            Assert.Contains(new CosemObisCode(energy.ToHexString()), new System.Collections.Generic.HashSet<CosemObisCode> { energy });
             Assert.True(energy.Contains("1.8.0"));
             Assert.True(CosemObisCode.CheckIfIsCosemObisCode(energy.ToString()));
         }
