@@ -16,7 +16,8 @@ namespace CosemDlmsUtilities.CosemTypes
         /// <returns>Decimal value of given string.</returns>
         public static decimal ConvertBCDStringToDecimal(string bcd)
         {
-            Int32 retValue = 0;
+            decimal retValue = 0;
+            decimal power = 1;
             // Length must be a multiple of 4; an empty string passes and returns 0.
             if (bcd.Length % 4 == 0)
             {
@@ -44,7 +45,11 @@ namespace CosemDlmsUtilities.CosemTypes
 
                     // Groups are taken from the right with weight 10^i, so "00010010" gives 2 +
                     // 1*10 = 12.
-                    retValue = retValue + (iBits * (int)Math.Pow(10, i));
+                    if (i > 0)
+                    {
+                        power = power * 10;
+                    }
+                    retValue = retValue + (iBits * power);
                     // Removing the group just read moves the next Substring one digit to the left.
                     bcd = bcd.Remove(bcd.Length - 4, 4);
                 }
