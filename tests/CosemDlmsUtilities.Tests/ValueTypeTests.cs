@@ -35,7 +35,7 @@ namespace CosemDlmsUtilities.Tests
             Assert.True(bits.BitIsOn(9));
             Assert.True(bits.BitIsOff(1));
             Assert.Equal(new byte[] { 0x80, 0x40 }, BitString.ConvertToByteArray(bits.Value));
-            Assert.Equal("0000 0001 1000 0000", BitString.ConvertFromByteArray(new byte[] { 0x80, 0x01 }, true));
+            Assert.Equal("1000 0000 0000 0001", BitString.ConvertFromByteArray(new byte[] { 0x80, 0x01 }, true));
             Assert.Throws<FormatException>(() => new BitString("10201"));
         }
 

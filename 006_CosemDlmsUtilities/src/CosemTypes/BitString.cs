@@ -137,10 +137,13 @@ namespace CosemDlmsUtilities.CosemTypes
          if(bytes.Length == 0) return "";
 
 
-         // BitArray puts the least significant bit of bytes[0] at index 0. Each bit is prepended,
-         // so the string reads from the last byte's most significant bit down to bytes[0]'s least
-         // significant bit. For example {0x01, 0x80} gives "1000000000000001".
-         var bits = new System.Collections.BitArray(bytes);
+         // The bytes are reversed first, so BitArray puts the least significant bit of the last
+         // byte at index 0. Each bit is prepended, so the string reads from bytes[0]'s most
+         // significant bit down to the last byte's least significant bit, matching
+         // ConvertToByteArray. For example {0x01, 0x80} gives "0000000110000000".
+         var reversedBytes = (byte[])bytes.Clone();
+         Array.Reverse(reversedBytes);
+         var bits = new System.Collections.BitArray(reversedBytes);
          var bitsString = "";
          for (var i = 0; i < bits.Count; i++)
          {
