@@ -788,7 +788,7 @@ namespace CosemDlmsUtilities.CosemTypes
                             VerifyComplexDataLength(dlmsBytes, offset);
                             valueSize = GetCosemComplexTypeSize(dlmsBytes, ref i);
                             offset = i + valueSize;
-                            return new Utf8String(Encoding.Default.GetString(dlmsBytes, i, valueSize));
+                            return new Utf8String(Encoding.UTF8.GetString(dlmsBytes, i, valueSize));
                         case CosemDataTypes.Types.DATE:
                             {
                                 // The date-time reader advances i itself, and the result is copied
