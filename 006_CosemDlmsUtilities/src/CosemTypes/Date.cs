@@ -408,6 +408,12 @@ namespace CosemDlmsUtilities.CosemTypes
             return ToString() == comparedData.ToString();
         }
 
+        /// <inheritdoc/>
+        public override int GetHashCode()
+        {
+            return ToString().GetHashCode();
+        }
+
 
         public bool Contains(string searchedData)
         {
