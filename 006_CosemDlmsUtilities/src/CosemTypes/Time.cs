@@ -159,11 +159,10 @@ namespace CosemDlmsUtilities.CosemTypes
                     //jesli czas jest w ciągu znaków np. "22EE3BFF"
                     if ((strings.Length == 1) && ((time.Length == 8) || (time.Length == 14)) )
                     {
-                        // For a 14-character string the first four characters are dropped. The
-                        // fields below, however, are read from strings[0], which still holds the
-                        // full text.
+                        // For a 14-character string the first four characters are dropped before
+                        // the fields below are read from strings[0].
                         if (time.Length == 14)
-                          time = time.Substring(4);
+                          strings[0] = strings[0].Substring(4);
 
                         var intValue = TypeConverter.ConvertHexStringToBytes(strings[0].Substring(0, 2));
                         Hour = intValue[0];
