@@ -27,9 +27,8 @@ namespace CosemDlmsUtilities.CosemTypes
                     return;
                 }
 
-                // The text goes through the platform default encoding and back as UTF-8, which can
-                // change characters that do not survive that round trip.
-                byte[] utf8H = System.Text.Encoding.Default.GetBytes(value);
+                // The text goes through UTF-8 encoding and back as UTF-8.
+                byte[] utf8H = System.Text.Encoding.UTF8.GetBytes(value);
                 _value = System.Text.Encoding.UTF8.GetString(utf8H, 0, utf8H.Length);
             }
         }
