@@ -628,6 +628,12 @@ namespace CosemDlmsUtilities.CosemTypes
             return ToString() == comparedDate.ToString();
         }
 
+        /// <inheritdoc/>
+        public override int GetHashCode()
+        {
+            return ToString().GetHashCode();
+        }
+
 
         #endregion
 

@@ -277,6 +277,12 @@ namespace CosemDlmsUtilities.CosemTypes
                 return (this.ToString() == comparedTime.ToString());
             }
 
+            /// <inheritdoc/>
+            public override int GetHashCode()
+            {
+                return ToString().GetHashCode();
+            }
+
             /// <summary>
             /// Check if the parameter value is time in correct format.
             /// </summary>
