@@ -5,7 +5,7 @@ using CosemAPI.Structures;
 
 namespace CosemAPI.Tests
 {
-    /// <summary>Job 7: access rights from their text forms.</summary>
+    /// <summary>Access rights from their text forms.</summary>
     public class AccessRightsTests
     {
         [Fact]

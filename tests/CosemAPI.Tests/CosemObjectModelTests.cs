@@ -6,7 +6,7 @@ using CosemDlmsUtilities;
 
 namespace CosemAPI.Tests
 {
-    /// <summary>Job 1: build the COSEM object model through CosemClassFactory.</summary>
+    /// <summary>Build the COSEM object model through CosemClassFactory.</summary>
     public class CosemObjectModelTests
     {
         [Theory]

@@ -11,7 +11,7 @@ using CosemDlmsUtilities.Exceptions;
 
 namespace CosemAPI.Tests
 {
-    /// <summary>Job 2: read and write attribute and method values in their DLMS (A-XDR) form.</summary>
+    /// <summary>Read and write attribute and method values in their DLMS (A-XDR) form.</summary>
     public class MemberValuesTests
     {
         private static byte[] Hex(string hex) => Convert.FromHexString(hex);

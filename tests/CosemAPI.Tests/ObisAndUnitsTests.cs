@@ -4,7 +4,7 @@ using CosemDlmsUtilities;
 
 namespace CosemAPI.Tests
 {
-    /// <summary>Job 4: classify OBIS codes and physical units.</summary>
+    /// <summary>Classify OBIS codes and physical units.</summary>
     public class ObisAndUnitsTests
     {
         [Fact]

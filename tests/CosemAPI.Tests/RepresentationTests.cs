@@ -7,7 +7,7 @@ using CosemDlmsUtilities.Exceptions;
 
 namespace CosemAPI.Tests
 {
-    /// <summary>Job 3: objects as XML and as text and back, and any A-XDR buffer explained as XML.</summary>
+    /// <summary>Objects as XML and as text and back, and any A-XDR buffer explained as XML.</summary>
     public class RepresentationTests
     {
         private static readonly CosemObisCode TokenGateway = new CosemObisCode("0.0.19.40.0.255");

@@ -8,7 +8,7 @@ using CosemDlmsUtilities.CosemTypes;
 
 namespace CosemAPI.Tests
 {
-    /// <summary>Job 5: selective access described from XML.</summary>
+    /// <summary>Selective access described from XML.</summary>
     public class SelectiveAccessTests
     {
         private static XmlDocument Xml(string text)

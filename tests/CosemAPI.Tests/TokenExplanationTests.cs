@@ -7,7 +7,7 @@ using CosemDlmsUtilities.CosemTypes;
 
 namespace CosemAPI.Tests
 {
-    /// <summary>Job 6: explain token records and token delivery status.</summary>
+    /// <summary>Explain token records and token delivery status.</summary>
     public class TokenExplanationTests
     {
         private const string Accepted = "Kod został przyjęty przez licznik. ";

@@ -8,7 +8,7 @@ using Types = CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types;
 namespace CosemDlmsUtilities.Tests
 {
     /// <summary>
-    /// Job 4: encode and decode A-XDR with CosemDataTypesConverter.
+    /// Encode and decode A-XDR with CosemDataTypesConverter.
     /// </summary>
     public class AxdrConversionTests
     {

@@ -5,7 +5,7 @@ using Types = CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types;
 namespace CosemDlmsUtilities.Tests
 {
     /// <summary>
-    /// Job 6: convert COSEM dates and times.
+    /// Convert COSEM dates and times.
     /// </summary>
     public class DateTimeConversionTests
     {

@@ -5,7 +5,7 @@ using CosemDlmsUtilities.CosemTypes;
 namespace CosemDlmsUtilities.Tests
 {
     /// <summary>
-    /// Job 8: describe members and selective access.
+    /// Describe members and selective access.
     /// </summary>
     public class MemberAndSelectiveAccessTests
     {

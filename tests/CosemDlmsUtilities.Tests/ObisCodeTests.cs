@@ -3,7 +3,7 @@ using System;
 namespace CosemDlmsUtilities.Tests
 {
     /// <summary>
-    /// Job 5: parse and format OBIS codes.
+    /// Parse and format OBIS codes.
     /// </summary>
     public class ObisCodeTests
     {

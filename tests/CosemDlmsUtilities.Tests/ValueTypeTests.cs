@@ -7,7 +7,7 @@ using Types = CosemDlmsUtilities.CosemTypes.CosemDataTypes.Types;
 namespace CosemDlmsUtilities.Tests
 {
     /// <summary>
-    /// Job 7: the other value types.
+    /// The other value types.
     /// </summary>
     public class ValueTypeTests
     {

@@ -5,7 +5,7 @@ using AndroidStandIn;
 namespace QuaviRix.Tests
 {
     /// <summary>
-    /// Job 1: entering the 20-digit code on the main screen's keypad.
+    /// Entering the 20-digit code on the main screen's keypad.
     /// </summary>
     public class CodeEntryTests : IDisposable
     {

@@ -8,7 +8,7 @@ using QuaviRix.Dialogs;
 namespace QuaviRix.Tests
 {
     /// <summary>
-    /// Job 3: picking a value from the String, Int and Double picker dialogs.
+    /// Picking a value from the String, Int and Double picker dialogs.
     /// </summary>
     public class PickValueTests : System.IDisposable
     {

@@ -8,7 +8,7 @@ using AndroidStandIn;
 namespace QuaviRix.Tests
 {
     /// <summary>
-    /// Job 2: picking the Bluetooth device with the scanner, started from the main screen.
+    /// Picking the Bluetooth device with the scanner, started from the main screen.
     /// </summary>
     public class ScanForDeviceTests : IDisposable
     {

@@ -6,7 +6,7 @@ using Meter;
 namespace QuaviRix.Tests
 {
     /// <summary>
-    /// Job 4: sending the entered code as a token to the chosen BLE probe's meter (the meter
+    /// Sending the entered code as a token to the chosen BLE probe's meter (the meter
     /// stand-in on a loopback port).
     /// </summary>
     public class SendCodeTests : IDisposable
