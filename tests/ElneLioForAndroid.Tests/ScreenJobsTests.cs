@@ -10,7 +10,7 @@ using static ElneLio.ForAndroid.PermissionsHelper;
 
 namespace ElneLioForAndroid.Tests
 {
-    /// <summary>The app side of the phone jobs: a launcher on 004's PermissionsHelper that keeps the results it gets back.</summary>
+    /// <summary>The app side of the phone jobs: a launcher on ElneLio.ForAndroid's PermissionsHelper that keeps the results it gets back.</summary>
     [Activity(MainLauncher = true, Label = "Host")]
     public class HostActivity : PermissionsHelper
     {
