@@ -399,8 +399,8 @@ namespace DlmsAPI
                     ByteBuffer stoCReceived = new ByteBuffer(aare.RespondingAuthenticationValue);
                     // The client's calling title from the AARQ is used when computing f(StoC),
                     // with the current send invocation counter (1 when no ciphering is set).
-                    ByteBuffer responderAuthenticationKey = new ByteBuffer(aarq.CallingAPTitle);
-                    ByteBuffer stoC = oac.AuthenticateOnly(responderAuthenticationKey, Ciphering != null ? Ciphering.InvocationCounterSend : 1u, stoCReceived);
+                    ByteBuffer callingTitle = new ByteBuffer(aarq.CallingAPTitle);
+                    ByteBuffer stoC = oac.AuthenticateOnly(callingTitle, Ciphering != null ? Ciphering.InvocationCounterSend : 1u, stoCReceived);
                     ByteBuffer stoCBuffer = new ByteBuffer();
                     // Method parameter encoded as an octet-string: tag 0x09, the length, then the
                     // value.
