@@ -5,7 +5,8 @@ namespace QuaviRix
 	
 	/// <summary>
 	/// The app's own resource ids, strings and layouts (Resources/), and the Styleable arrays that
-	/// Resource.3.Designer.cs fills. Values follow the ranges of Resource.2.Designer.cs, past its last id.
+	/// Resource.Styleable.Designer.cs fills. Values follow the ranges of
+	/// Resource.UpdateIdValues.Designer.cs, past its last id.
 	/// </summary>
 	public partial class Resource
 	{
