@@ -428,30 +428,26 @@ namespace CosemDlmsUtilities.CosemTypes
                             // The offset is advanced by the table size of the type rather than by
                             // the bytes read, so the caller's position stays in step with
                             // GetCosemSimpleTypeSize.
-                            byte b = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                            offset += b;
+                            offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                             // Any non-zero byte gives true.
                             return Convert.ToBoolean(dlmsBytes[i]);
                         case CosemDataTypes.Types.UNSIGNED:
                         case CosemDataTypes.Types.ENUM:
                         case CosemDataTypes.Types.DELTA_UNSIGNED:
                             VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                            byte u = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                            offset += u;
+                            offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                             return Convert.ToByte(dlmsBytes[i]);
                         case CosemDataTypes.Types.INTEGER:
                         case CosemDataTypes.Types.DELTA_INTEGER:
                             VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                            byte z = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                            offset += z;
+                            offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                             // The raw byte is reinterpreted as two's complement. For example 0xFF
                             // gives -1.
                             return (sbyte)dlmsBytes[i];
                         case CosemDataTypes.Types.LONG:
                         case CosemDataTypes.Types.DELTA_LONG:
                             VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                            byte f = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                            offset += f;
+                            offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                             // The wire stores multi-byte numbers big-endian. On a little-endian
                             // host the slice is copied and reversed before conversion. For example
                             // 01 02 gives 258 as Int16.
@@ -476,8 +472,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         case CosemDataTypes.Types.DELTA_LONG_UNSIGNED:
                             {
                                 VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                                byte p = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                                offset += p;
+                                offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                                 if (isLittleEndian == true)
                                 {
                                     byte[] valueToConvert;
@@ -498,8 +493,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         case CosemDataTypes.Types.DELTA_DOUBLE_LONG:
                             {
                                 VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                                byte y = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                                offset += y;
+                                offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                                 if (isLittleEndian == true)
                                 {
                                     byte[] valueToConvert;
@@ -520,8 +514,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         case CosemDataTypes.Types.DELTA_DOUBLE_LONG_UNSIGNED:
                             {
                                 VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                                byte d = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                                offset += d;
+                                offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                                 if (isLittleEndian == true)
                                 {
                                     byte[] valueToConvert;
@@ -541,8 +534,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         case CosemDataTypes.Types.LONG64:
                             {
                                 VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                                byte s = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                                offset += s;
+                                offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                                 if (isLittleEndian == true)
                                 {
                                     byte[] valueToConvert;
@@ -562,8 +554,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         case CosemDataTypes.Types.LONG64_UNSIGNED:
                             {
                                 VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                                byte x = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                                offset += x;
+                                offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                                 if (isLittleEndian == true)
                                 {
                                     byte[] valueToConvert;
@@ -583,8 +574,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         case CosemDataTypes.Types.FLOAT32:
                             {
                                 VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                                byte v = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                                offset += v;
+                                offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                                 if (isLittleEndian == true)
                                 {
                                     byte[] valueToConvert;
@@ -604,8 +594,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         case CosemDataTypes.Types.FLOAT64:
                             {
                                 VerifySimpleDataLength(dlmsBytes, offset, cosemValueType);
-                                byte w = CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
-                                offset += w;
+                                offset += CosemDataTypes.GetCosemSimpleTypeSize(cosemValueType);
                                 if (isLittleEndian == true)
                                 {
                                     byte[] valueToConvert;
