@@ -1011,9 +1011,9 @@ namespace CosemDlmsUtilities.CosemTypes
                                 // A MAC address is a 6-byte octet string whose colon-separated
                                 // fields are parsed as hexadecimal.
                                 resultDlmsBytes.Add(6);
-                                string[] obisCodeFields = StringHelper.Split(stringRepresentation, new char[] { ':' }, true);
+                                string[] macAddressFields = StringHelper.Split(stringRepresentation, new char[] { ':' }, true);
                                 //It is safeway. Verification is performed in split function
-                                foreach (string field in obisCodeFields)
+                                foreach (string field in macAddressFields)
                                 {
                                     resultDlmsBytes.Add(Convert.ToByte(field, 16));
                                 }
@@ -1496,7 +1496,7 @@ namespace CosemDlmsUtilities.CosemTypes
                 // This saves the position of the length prefix before decoding advances the
                 // offset. The prefix can then be read again below to report the declared character
                 // count.
-                int i1 = offset;
+                int lengthPrefixOffset = offset;
                 object value = ConvertValueFromDlmsToSimpleType(dlmsBytes,
                                                                 ref offset, 
                                                                 valueType, 
@@ -1511,7 +1511,7 @@ namespace CosemDlmsUtilities.CosemTypes
                         // This reads the length prefix again from the saved position. It uses a
                         // copy so the main offset, which the decoder has already moved past the
                         // value, is left untouched.
-                        ushort octetStringSize = GetCosemComplexTypeSize(dlmsBytes, ref i1);
+                        ushort octetStringSize = GetCosemComplexTypeSize(dlmsBytes, ref lengthPrefixOffset);
                         xmlSimpleValueElement.SetAttribute("NumberOfChars", octetStringSize.ToString());
                     }
                 }
@@ -1837,11 +1837,11 @@ namespace CosemDlmsUtilities.CosemTypes
                 {
                     // The value must implement ICollection. Otherwise the cast throws, and the
                     // failure is wrapped below.
-                    ICollection temp_array = (ICollection)value;
-                    byte[] sizeOfArray = ConvertComplexTypeSizeToDlms(temp_array.Count);
+                    ICollection arrayItems = (ICollection)value;
+                    byte[] sizeOfArray = ConvertComplexTypeSizeToDlms(arrayItems.Count);
                     resultDlmsBytes.Add((byte)cosemValueType);
                     resultDlmsBytes.AddRange(sizeOfArray);
-                    foreach (object item in temp_array)
+                    foreach (object item in arrayItems)
                     {
                         if (item == null)
                         {
