@@ -81,10 +81,10 @@ namespace CosemAPI
                     int valuePosition = actualPosition;
                     // For complex types the value after the tag is the element count, not a byte
                     // length.
-                    var simpleTypeSize = CosemDataTypesConverter.GetCosemComplexTypeSizeSafeVersion(buffer, ref valuePosition);
+                    var numberOfItems = CosemDataTypesConverter.GetCosemComplexTypeSizeSafeVersion(buffer, ref valuePosition);
 
                     // On a missing count or an overrun, nothing is consumed and null is returned.
-                    if (simpleTypeSize == null || valuePosition > buffer.Length)
+                    if (numberOfItems == null || valuePosition > buffer.Length)
                     {
                         actualPosition--;
                         return null;
@@ -93,11 +93,11 @@ namespace CosemAPI
                     actualPosition = valuePosition;
 
                     var structureElement = xmlDoc.CreateElement(valueType.ToString());
-                    structureElement.SetAttribute("Fields", simpleTypeSize.Value.ToString());
+                    structureElement.SetAttribute("Fields", numberOfItems.Value.ToString());
 
                     // Children that fail to decode are skipped, so the "Fields" attribute can be
                     // larger than the number of child elements.
-                    for (uint i = 0; i < simpleTypeSize; i++)
+                    for (uint i = 0; i < numberOfItems; i++)
                     {
                         var innerElement = DecodeTagLengthValue(buffer, ref actualPosition, xmlDoc);
 
@@ -308,8 +308,9 @@ namespace CosemAPI
             // Only attribute 2 of class ids 3, 4 and 5, and attribute 3 of class id 5, count as
             // scalable.
             return
-                ((classId == 3 || classId == 4 || classId == 5) && attributeId == 2) ||
-                (classId == 5 && attributeId == 3);
+                ((classId == (ushort)CosemClassInformations.CosemClassIds.Register || classId == (ushort)CosemClassInformations.CosemClassIds.ExtendedRegister ||
+                  classId == (ushort)CosemClassInformations.CosemClassIds.DemandRegister) && attributeId == 2) ||
+                (classId == (ushort)CosemClassInformations.CosemClassIds.DemandRegister && attributeId == 3);
         }
 
         /// <summary>

@@ -612,7 +612,7 @@ namespace CosemAPI
 
             // For class 1, the decision falls back to the name-based list in IsDateTime, with
             // archival values not accepted.
-            if (classId == 1 && IsDateTime(obisCode))
+            if (classId == (int)CosemClassInformations.CosemClassIds.Data && IsDateTime(obisCode))
                 return true;
 
             return false;
@@ -762,11 +762,11 @@ namespace CosemAPI
             // The comparison works on a copy, so setting B here leaves the caller's object
             // unchanged. B is forced to 0 so that every channel matches the one scheduler
             // identifier.
-            CosemObisCode meterIdObis = obisCode.Clone();
+            CosemObisCode channelZeroObis = obisCode.Clone();
 
-            meterIdObis.b = 0;
+            channelZeroObis.b = 0;
 
-            return IsPushScheduler(meterIdObis.ToString());
+            return IsPushScheduler(channelZeroObis.ToString());
         }
 
         private static bool IsPushScheduler(string obis)
