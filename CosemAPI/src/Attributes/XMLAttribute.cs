@@ -32,7 +32,7 @@ namespace CosemAPI.Attributes
 		{
 			// Attributes sit eight apart after the class short name. For example, id 1 gives the
 			// class short name and id 3 gives it plus 16.
-			ShortName = (int)ic.ShortName + ((int)id - 1) * 8;
+			ShortName = ic.ShortName + ((int)id - 1) * 8;
 			Value = null;
 		}
 
@@ -45,7 +45,7 @@ namespace CosemAPI.Attributes
 		/// <param name="valueCosemType">Typ COSEM atrybutu</param>
 		public XMLAttribute(string name, uint id, string description, Types valueCosemType, CosemClass ic) : base(name, id, description, valueCosemType, typeof(XmlDocument), ic)
 		{
-			ShortName = (int)ic.ShortName + ((int)id - 1) * 8;
+			ShortName = ic.ShortName + ((int)id - 1) * 8;
 			Value = null;
 		}
 

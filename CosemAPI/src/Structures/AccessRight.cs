@@ -143,7 +143,7 @@ namespace CosemAPI.Structures
                 // bits 4-5.
                 int shift = ((int)(attribute.Id) * 2 - 2);
                 // Any code 0..3 is cast without checking that the enum defines it.
-                ulong code = (ulong)((accessRights >> shift) & 0x3);
+                ulong code = (accessRights >> shift) & 0x3;
                 attributeAccess.AccessMode = (Enums.AttributeAccessMode)code;
                 accessRightObj.AttributesAccess.Add(attributeAccess);
             }
@@ -155,7 +155,7 @@ namespace CosemAPI.Structures
                 // class's attribute count, not the highest id. With 8 attributes, method 1 is bit
                 // 16 and method 2 is bit 17.
                 int shift = (numberOfAttributes * 2 + (int)method.Id - 1);
-                ulong code = (ulong)((accessRights >> shift) & 0x1);
+                ulong code = (accessRights >> shift) & 0x1;
                 methodAccess.AccessMode = (Enums.MethodAccessMode)code;
                 accessRightObj.MethodsAccess.Add(methodAccess);
             }

@@ -308,11 +308,8 @@ namespace CosemDlmsUtilities.CosemTypes
                     // used. For example, "0xFFC4" gives -60. A shorter value throws and is
                     // reported as a FormatException.
                     byte[] tempDeviation = TypeConverter.ConvertHexStringToBytes(deviationH);
-                    byte tDevH = tempDeviation[0];
-                    byte tDevL = tempDeviation[1];
-
-                    tempDeviationH = tDevH;
-                    tempDeviationL = tDevL;
+                    tempDeviationH = tempDeviation[0];
+                    tempDeviationL = tempDeviation[1];
                 }
 
                 byte? tempStatus = null;
@@ -379,7 +376,7 @@ namespace CosemDlmsUtilities.CosemTypes
             // Utc-kind value gives 0. An Unspecified kind is treated as local by ToUniversalTime.
             int deviation = (int)(dateTime - utcTime).TotalMinutes;
             // The constructor leaves defineStatus false, so the status ends up as 0xFF.
-            byte status = defineStatus ? (byte)(dateTime.IsDaylightSavingTime() ? 0x80 : 0xFF) : (byte)0xFF;
+            byte status = defineStatus ? (byte)(dateTime.IsDaylightSavingTime() ? DateTimeStatusFlag.DAYLIGHT_SAVING_ACTIVE : DateTimeStatusFlag.NOT_SPECIFIED) : (byte)DateTimeStatusFlag.NOT_SPECIFIED;
 
             Date = newDate;
             Time = newTime;
@@ -717,7 +714,7 @@ namespace CosemDlmsUtilities.CosemTypes
             string result = "";
 
             // 0xFF is handled first because every flag's bits are set in 0xFF.
-            if(status == 0xFF)
+            if(status == (byte)DateTimeStatusFlag.NOT_SPECIFIED)
             {
                 return DateTimeStatusFlag.NOT_SPECIFIED.ToString();
             }

@@ -71,15 +71,13 @@ namespace CosemDlmsUtilities.CosemTypes
             // bytes.
             if (StringHelper.IsHexString(hexString))
             {
-                var value = TypeConverter.ConvertHexStringToBytes(hexString);
-                _value = value;
+                _value = TypeConverter.ConvertHexStringToBytes(hexString);
             }
             else
             {
                 try
                 {
-                    var value = System.Text.Encoding.ASCII.GetBytes(hexString);
-                    _value = value;
+                    _value = System.Text.Encoding.ASCII.GetBytes(hexString);
                 }
                 catch (Exception)
                 {
