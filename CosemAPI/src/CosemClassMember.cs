@@ -740,22 +740,22 @@ namespace CosemAPI
             cosemClass.Description = this.IC.Description;
             cosemClass.AccessRights = this.IC.AccessRights.Clone();
 
-            CosemClassMember memberValue = null;
+            CosemClassMember clonedMember = null;
             // The member is located by Id in the new class, so the copy has the same kind and
             // position as this member.
             if (this.MemberType == CosemMemberType.ATTRIBUTE)
             {
-                memberValue = cosemClass.GetAttributeById(this.Id);
+                clonedMember = cosemClass.GetAttributeById(this.Id);
             }
             else
             {
-                memberValue = cosemClass.GetMethodById(this.Id);
+                clonedMember = cosemClass.GetMethodById(this.Id);
             }
 
             // The value is copied by encoding and decoding it through DLMS, so the copy shares no
             // value objects with the original. The value must therefore survive that round trip.
-            memberValue.SetValueFromDLMSRepresentation(this.ConvertToDLMSRepresentation());
-            return memberValue;
+            clonedMember.SetValueFromDLMSRepresentation(this.ConvertToDLMSRepresentation());
+            return clonedMember;
         }
 
         #endregion Common Methods

@@ -49,11 +49,11 @@ namespace CosemAPI.Structures
             }
         }
 
-        public static NoAccessRightsDescriptor FromXml(XmlNode classIdsDescriptorNode)
+        public static NoAccessRightsDescriptor FromXml(XmlNode noAccessRightsDescriptorNode)
         {
             try
             {
-                if (classIdsDescriptorNode == null)
+                if (noAccessRightsDescriptorNode == null)
                     throw new ArgumentException(string.Format("No node \"{0}\".",
                         "no_access_rights_descriptor"));
 
@@ -65,7 +65,7 @@ namespace CosemAPI.Structures
             }
             catch (Exception exception)
             {
-                var xml = classIdsDescriptorNode == null ? "null" : classIdsDescriptorNode.InnerXml;
+                var xml = noAccessRightsDescriptorNode == null ? "null" : noAccessRightsDescriptorNode.InnerXml;
                 var message = string.Format("Wrong xml representation: {0}.", xml);
                 Logger.Error(
                     $"{nameof(NoAccessRightsDescriptor)}.{nameof(FromXml)} - Unsuccessful setting from xml representation. {message}",

@@ -145,13 +145,13 @@ namespace CosemAPI.Structures
         /// <summary>
         /// Creates a new instance from its xml representation
         /// </summary>
-        /// <param name="rangeDescriptorNode">Xml node, which should contain CosemObjectId descriptor</param>
+        /// <param name="objectIdDescriptorNode">Xml node, which should contain CosemObjectId descriptor</param>
         /// <returns>Created object id descriptor</returns>
-        public static ObjectIdDescriptor FromXml(XmlNode rangeDescriptorNode)
+        public static ObjectIdDescriptor FromXml(XmlNode objectIdDescriptorNode)
         {
             try
             {
-                if (rangeDescriptorNode == null)
+                if (objectIdDescriptorNode == null)
                 {
                     // A null node yields null rather than an exception. The document overload
                     // never reaches this, because it throws first when the node is missing.
@@ -160,7 +160,7 @@ namespace CosemAPI.Structures
 
                 // Throws InvalidCastException if the node is not an element, for example a text or
                 // comment node.
-                XmlElement el = (XmlElement)rangeDescriptorNode;
+                XmlElement el = (XmlElement)objectIdDescriptorNode;
 
                 if (!el.HasAttribute("obis"))
                 {
@@ -198,7 +198,7 @@ namespace CosemAPI.Structures
             }
             catch (Exception ex)
             {
-                string xml = rangeDescriptorNode == null ? "null" : rangeDescriptorNode.InnerXml;
+                string xml = objectIdDescriptorNode == null ? "null" : objectIdDescriptorNode.InnerXml;
                 string msg = string.Format("Wrong xml representation: {0}.", xml);
                 Logger.Error("ObjectIdDescriptor.FromXml - Unsuccessful setting from xml representation. " + msg, ex);
                 throw;
