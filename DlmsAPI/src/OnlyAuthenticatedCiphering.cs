@@ -115,11 +115,11 @@ namespace DlmsAPI
             ByteBuffer authenticationTag = data.GetRangeBuffer(data.Count - 12, 12);
 
             ByteBuffer empty = new ByteBuffer();
-            ByteBuffer decryptedData;
+            ByteBuffer calculatedTag;
             // Verification recomputes the tag in encrypt direction and compares, since nothing is
             // encrypted to undo.
-            GcmMemory(out decryptedData, aad, UnicastKey, plainData, empty, GCM_DIRECTION.GCM_ENCRYPT, false, 3);
-            if (!decryptedData.IsEqual(authenticationTag))
+            GcmMemory(out calculatedTag, aad, UnicastKey, plainData, empty, GCM_DIRECTION.GCM_ENCRYPT, false, 3);
+            if (!calculatedTag.IsEqual(authenticationTag))
             {
                 throw (new System.Exception("Invalid Auth"));
             }

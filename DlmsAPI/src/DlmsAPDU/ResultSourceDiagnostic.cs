@@ -31,8 +31,8 @@ namespace DlmsAPI.DlmsAPDU
         /// </summary>
         public void Parse(ByteBuffer byteRepresentation)
         {
-            byte byt = byteRepresentation.ParseUInt8();
-            if (byt != 161)
+            byte tag = byteRepresentation.ParseUInt8();
+            if (tag != 161)
             {//0xA1
                 return;
             }

@@ -99,8 +99,8 @@ namespace DlmsAPI.Frames
                 {
                     // Each parent serializes as its own document rooted at "frame", so the node is
                     // imported into this document before appending.
-                    XmlNode frame_pars_1 = framesParent[i].ToXml().SelectSingleNode("frame");   // Parent already is "frame".
-                    src_frames.AppendChild(doc.ImportNode(frame_pars_1, true));
+                    XmlNode parentFrameNode = framesParent[i].ToXml().SelectSingleNode("frame");   // Parent already is "frame".
+                    src_frames.AppendChild(doc.ImportNode(parentFrameNode, true));
                 }
                 root.AppendChild(src_frames);                
             }

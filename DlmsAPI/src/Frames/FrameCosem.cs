@@ -90,11 +90,11 @@ namespace DlmsAPI.Frames
                 send.ParseUInt8();  // general global cipher.
                 send.ParseLength8182();
                 send.ParseUInt8();
-                uint systemTitleLength = send.ParseUInt32();
+                uint invocationCounter = send.ParseUInt32();
                 ByteBuffer encryptedData = send.ParseData(false, 0);
 
                 // Without ciphering the whole original buffer is kept, still ciphered.
-                sendBytes = ciphering == null ? send.Clone() : ciphering.DecryptSendWithSystemTitle(encryptedData, systemTitleLength);
+                sendBytes = ciphering == null ? send.Clone() : ciphering.DecryptSendWithSystemTitle(encryptedData, invocationCounter);
             }
             else
             {
@@ -141,12 +141,12 @@ namespace DlmsAPI.Frames
                 pdu = ciphering.Encrypt(pdu.Clone());
 
                 // Wrapped form is the global tag, then the ciphertext length, then the ciphertext.
-                ByteBuffer n_pdu = new ByteBuffer();
-                n_pdu.AddUInt8((byte)pduForSend);
-                n_pdu.AddLength8182(pdu.Count);
-                n_pdu.AddRange(pdu);
+                ByteBuffer wrappedPdu = new ByteBuffer();
+                wrappedPdu.AddUInt8((byte)pduForSend);
+                wrappedPdu.AddLength8182(pdu.Count);
+                wrappedPdu.AddRange(pdu);
 
-                return n_pdu;
+                return wrappedPdu;
             }
 
             return sendBytes.Clone();
@@ -172,12 +172,12 @@ namespace DlmsAPI.Frames
                 // The indexer is absolute, so this still checks the tag.
                 if (recv[0] == (byte)PDU.glo_get_or_read_dedicatedResponse)
                 {
-                    ByteBuffer clientSystemTitle = new ByteBuffer();
+                    ByteBuffer meterSystemTitle = new ByteBuffer();
                     // An 8-byte system title precedes the length here.
                     for (int i = 0; i < 8; i++)
-                        clientSystemTitle.AddUInt8(recv.ParseUInt8());
+                        meterSystemTitle.AddUInt8(recv.ParseUInt8());
                     if (ciphering != null)
-                        ciphering.SetMeterName(clientSystemTitle);
+                        ciphering.SetMeterName(meterSystemTitle);
                 }
 
                 // general-glo-ciphering gives the sender's system title ahead of the ciphered content.

@@ -135,18 +135,18 @@ namespace DlmsAPI.Structures
 
         public static string ToString(ProgressDataStatistics parentItem, int deepth)
         {
-            var hexString = new StringBuilder();
+            var text = new StringBuilder();
             if (parentItem == null)
             {
-                return hexString.ToString();
+                return text.ToString();
             }
             deepth++;
             var indentation = (deepth == 0) ? "" : "".PadRight(deepth, '\t');
             var totalChildsItem = (parentItem.ChildsItems != null) ? parentItem.ChildsItems.Length : 0;
-            hexString.AppendLine(indentation + parentItem.CosemType.ToString() + ":" + totalChildsItem.ToString());
+            text.AppendLine(indentation + parentItem.CosemType.ToString() + ":" + totalChildsItem.ToString());
             if (parentItem.ChildsItems == null)
             {
-                return hexString.ToString();
+                return text.ToString();
             }
             var numberChilds = 0;
             foreach (ProgressDataStatistics childItem in parentItem.ChildsItems)
@@ -154,14 +154,14 @@ namespace DlmsAPI.Structures
                 if (childItem != null)
                 {
                     numberChilds++;
-                    hexString.Append(ToString(childItem, deepth));
+                    text.Append(ToString(childItem, deepth));
                 }
             }
             if (deepth == 0)
             {
-                hexString.AppendLine("#" + numberChilds.ToString());
+                text.AppendLine("#" + numberChilds.ToString());
             }
-            return hexString.ToString();
+            return text.ToString();
         } 
     }
 }

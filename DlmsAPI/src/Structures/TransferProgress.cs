@@ -27,9 +27,9 @@ namespace DlmsAPI.Structures
                 }
             }
             var childsInfo = ProgressDataStatistics.GetChildsInfo(_head);
-            var actualNumberOfItems = childsInfo.TotalNumberOfChilds;
-            var totalNumberOfItems = childsInfo.ActualNumberOfChilds;
-            return new TransferProgressInfo() { CurrentPosition = currentPosition, ActualNumberOfItems = totalNumberOfItems, TotalNumberOfItems = actualNumberOfItems };
+            var totalNumberOfItems = childsInfo.TotalNumberOfChilds;
+            var actualNumberOfItems = childsInfo.ActualNumberOfChilds;
+            return new TransferProgressInfo() { CurrentPosition = currentPosition, ActualNumberOfItems = actualNumberOfItems, TotalNumberOfItems = totalNumberOfItems };
         }
 
         public int GetProgressPercentages()
