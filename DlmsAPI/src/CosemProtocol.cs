@@ -404,7 +404,7 @@ namespace DlmsAPI
                     ByteBuffer stoCBuffer = new ByteBuffer();
                     // Method parameter encoded as an octet-string: tag 0x09, the length, then the
                     // value.
-                    stoCBuffer.Add(0x09);
+                    stoCBuffer.Add((byte)CosemDataTypes.Types.OCTET_STRING);
                     stoCBuffer.AddLength8182(stoC.Count);
                     stoCBuffer.AddRange(stoC);
                     try
@@ -416,7 +416,7 @@ namespace DlmsAPI
                         // A reply starting with 0x09 (octet-string) carries the meter's f(CtoS).
                         // Any other tag skips the check without failing.
                         byte auth = response.ParseUInt8();
-                        if (auth == 0x09)
+                        if (auth == (byte)CosemDataTypes.Types.OCTET_STRING)
                         {
                             ByteBuffer ctosReceived = response.ParseData(true);
 
@@ -510,7 +510,7 @@ namespace DlmsAPI
                 cipheringPdu = PDU.none;
                 break;
             }
-            if ((byte)cipheringPdu == 0)
+            if (cipheringPdu == PDU.none)
             {
                 return send;
             }
@@ -1031,7 +1031,7 @@ namespace DlmsAPI
                     msg = msg + ";optionalData=" + methodParameters.ToString();
                 }
                 Log("COSEM.SEND", msg, false);
-                MethodDescriptor mtdd = new MethodDescriptor
+                MethodDescriptor methodDescriptor = new MethodDescriptor
                 {
                     MethodId = method.Id,
                     ClassId = method.ClassId,
@@ -1040,7 +1040,7 @@ namespace DlmsAPI
 
                 byte[] arrayParams = methodParameters == null ? null : methodParameters.ToByteArray();
 
-                List<IDlmsApdu> requestsToSend = ActionRequest.GenerateApdusForActionRequest(InvokeIdAndPriority, mtdd, arrayParams, (ushort)NegoMaxApduSizeSendCorrected);
+                List<IDlmsApdu> requestsToSend = ActionRequest.GenerateApdusForActionRequest(InvokeIdAndPriority, methodDescriptor, arrayParams, (ushort)NegoMaxApduSizeSendCorrected);
 
                 List<RequestResult> responses = ActionResponse.ProcessResponseApdus(DoTransaction(requestsToSend), false);
                 if (responses == null)
@@ -1097,7 +1097,6 @@ namespace DlmsAPI
                 // unless the caller overrides the size.
                 var sendApduSize = (ushort)(overrideApduSize.HasValue ? overrideApduSize.Value : NegoMaxApduSizeSendCorrected - 20);
 
-                var invokeIdAndPriority = InvokeIdAndPriority;
                 var attr = new AttributeDescriptorWithSelection();
                 attr.AttributeDescriptor = new AttributeDescriptor
                 {
@@ -1106,7 +1105,7 @@ namespace DlmsAPI
                     InstanceId = new CosemObisCode(attributeDescriptor.Obis).GetBytes()
                 };
 
-                List<IDlmsApdu> requestsToSend = SetRequest.GenerateApdusForSetRequest(invokeIdAndPriority, attr, dataToWrite.ToByteArray(), sendApduSize);
+                List<IDlmsApdu> requestsToSend = SetRequest.GenerateApdusForSetRequest(InvokeIdAndPriority, attr, dataToWrite.ToByteArray(), sendApduSize);
 
                 foreach (var item in requestsToSend)
                 {
@@ -1132,7 +1131,7 @@ namespace DlmsAPI
             {
                 var sendApduSize = (ushort)(overrideApduSize.HasValue ? overrideApduSize.Value : NegoMaxApduSizeSendCorrected - 20);
 
-                MethodDescriptor mtdd = new MethodDescriptor
+                MethodDescriptor methodDescriptor = new MethodDescriptor
                 {
                     MethodId = attributeDescriptor.Id,
                     ClassId = attributeDescriptor.ClassId,
@@ -1151,7 +1150,7 @@ namespace DlmsAPI
                     bb.AddRange(dataToWrite);
                 }
 
-                List<IDlmsApdu> requestsToSend = ActionRequest.GenerateApdusForActionRequest(InvokeIdAndPriority, mtdd, bb.ToByteArray(), sendApduSize);
+                List<IDlmsApdu> requestsToSend = ActionRequest.GenerateApdusForActionRequest(InvokeIdAndPriority, methodDescriptor, bb.ToByteArray(), sendApduSize);
 
                 foreach (var item in requestsToSend)
                 {
@@ -1189,7 +1188,7 @@ namespace DlmsAPI
                     return info;
                 }
                 int pos = 0;
-                if ((byte)cosemBlock[pos++] != (byte)PDU.getResponse)
+                if (cosemBlock[pos++] != (byte)PDU.getResponse)
                 {
                     return info;
                 }
@@ -1205,7 +1204,7 @@ namespace DlmsAPI
                 pos += 4;
 
                 // Fill info about response status
-                info.GetDataResult = (byte)cosemBlock[pos++];
+                info.GetDataResult = cosemBlock[pos++];
                 if (info.GetDataResult != 0)
                 {
                     // special data response case - 4 bytes invokeIdAndPriority. no need to calculate remaining objects

@@ -31,7 +31,7 @@ namespace DlmsAPI.DlmsAPDU
             if (Tag != (PDU)currentTag)
                 throw new InvalidEnumArgumentException("Invalid PDU type: " + currentTag);
             var choice = byteRepresentation.ParseUInt8();
-            if (choice == 1)
+            if (choice == ActionResponseNormal.SubType)
             {
                 ActionResponseNormal = new ActionResponseNormal();
                 ActionResponseNormal.Parse(byteRepresentation);

@@ -68,7 +68,7 @@ namespace DlmsAPI.DlmsAPDU
                 ActionResponseNormalByteArray.AddUInt8(0x01);
                 // A DataAccessResult of 0 writes choice 0 followed by the Data bytes; any other
                 // value writes choice 1 followed by the DataAccessResult byte.
-                if ((byte)ReturnParameters.DataAccessResult == 0)
+                if (ReturnParameters.DataAccessResult == DataAccessResult.Success)
                 {
                     ActionResponseNormalByteArray.AddUInt8(0x00);
                     if (ReturnParameters.Data != null)

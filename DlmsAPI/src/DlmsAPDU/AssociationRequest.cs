@@ -267,7 +267,7 @@ namespace DlmsAPI.DlmsAPDU
                     // The encrypted form is wrapped as tag 0x21 plus its length, so 2 bytes are
                     // added to the inner length.
                     gloRepresentation.AddLength8182(_gloInitiateRequest.Length + 2);
-                    gloRepresentation.AddUInt8(0x21);
+                    gloRepresentation.AddUInt8((byte)PDU.glo_initiateRequest);
                     gloRepresentation.AddLength8182(this._gloInitiateRequest.Length);
                     gloRepresentation.AddRange(_gloInitiateRequest);
                 }
@@ -310,14 +310,14 @@ namespace DlmsAPI.DlmsAPDU
                 {
                     var challenge = new ByteBuffer("503677524A323146");
                     var size = 64;
-                    var _challenge = new byte[size];
+                    var randomBytes = new byte[size];
                     // Clear drops the bytes given to the constructor, so the challenge is just the
                     // 64 random bytes.
                     challenge.Clear();
-                    RandomNumberGenerator.Fill(_challenge);
+                    RandomNumberGenerator.Fill(randomBytes);
                     for (int i = 0; i < size; i++)
                     {
-                        challenge.Add(_challenge[i]);
+                        challenge.Add(randomBytes[i]);
                     }
                     this.CallingAuthenticationValue = challenge.ToByteArray();
                     this.CallingAPTitle = new ByteBuffer("444E563031323335").ToByteArray();

@@ -43,7 +43,7 @@ namespace DlmsAPI.DlmsAPDU
             }
             // This choice byte selects the response form; any value other than 1 or 3 throws.
             var i = byteRepresentation.ParseUInt8();
-            if (i == 1)
+            if (i == GetResponseNormal.SubType)
             {
                 this.GetResponseNormal = new GetResponseNormal();
                 this.GetResponseNormal.Parse(byteRepresentation);

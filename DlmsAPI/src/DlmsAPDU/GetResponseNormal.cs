@@ -55,7 +55,7 @@ namespace DlmsAPI.DlmsAPDU
             {
                 // A DataAccessResult of 0 is treated as success: a 0 choice byte then Data, which
                 // must not be null.
-                if (Result.DataAccessResult == 0)
+                if (Result.DataAccessResult == DataAccessResult.Success)
                 {
                     GetResponseNormalByteArray.AddUInt8((byte)Result.DataAccessResult);
                     if (null != Result.Data)

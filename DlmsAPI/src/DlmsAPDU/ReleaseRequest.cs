@@ -63,7 +63,7 @@ namespace DlmsAPI.DlmsAPDU
                             // The inner tag is always stored, but the payload is read only when
                             // that tag is 0x21.
                             this.UserInformationTag = frame.ParseUInt8();
-                            if (this.UserInformationTag == 0x21)
+                            if (this.UserInformationTag == (byte)PDU.glo_initiateRequest)
                             {
                                 frame = frame.ParseData(true);
                                 this.UserInformation = frame.ToByteArray();
@@ -101,7 +101,7 @@ namespace DlmsAPI.DlmsAPDU
                 data.AddLength8182(this.UserInformation.Length + 2);
                 // When no tag was parsed, 0x21 is used, the same wrapper tag the association
                 // request uses for encrypted content.
-                data.AddUInt8(this.UserInformationTag ?? (byte)0x21);
+                data.AddUInt8(this.UserInformationTag ?? (byte)PDU.glo_initiateRequest);
                 data.AddLength8182(this.UserInformation.Length);
                 data.AddRange(new ByteBuffer(this.UserInformation));
             }

@@ -73,7 +73,7 @@ namespace DlmsAPI.DlmsAPDU
                         UserInformationTag = fieldData.ParseUInt8();
                         // With any other inner tag, UserInformationTag keeps that value but
                         // UserInformation stays unset.
-                        if (UserInformationTag == 40)//28
+                        if (UserInformationTag == (byte)PDU.glo_initiateResponse)
                         {
                             fieldData = fieldData.ParseData(true);
                             UserInformation = fieldData.ToByteArray();//decode next

@@ -38,7 +38,7 @@ namespace DlmsAPI.DlmsAPDU
                 throw new InvalidEnumArgumentException("Invalid PDU type: " + tag);
             }
             var i = byteRepresentation.ParseUInt8();
-            if (i == 1)
+            if (i == SetRequestNormal.SubType)
             {
                 this.SetRequestNormal = new SetRequestNormal();
                 this.SetRequestNormal.Parse(byteRepresentation);

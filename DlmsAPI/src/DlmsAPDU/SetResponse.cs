@@ -39,7 +39,7 @@ namespace DlmsAPI.DlmsAPDU
                 throw new InvalidEnumArgumentException("Invalid PDU type: " + tag);
             }
             var i = byteRepresentation.ParseUInt8();
-            if (i == 1)
+            if (i == SetResponseNormal.SubType)
             {
                 this.SetResponseNormal = new SetResponseNormal();
                 this.SetResponseNormal.Parse(byteRepresentation);
