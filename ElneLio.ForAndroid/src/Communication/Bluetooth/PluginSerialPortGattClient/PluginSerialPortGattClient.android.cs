@@ -206,8 +206,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
             {
                 _globalDevice = device;
                 
-                var connection1 = _globalDevice.ConnectWait();
-                _connectionSubscription = connection1.Subscribe(device1 =>
+                _connectionSubscription = _globalDevice.ConnectWait().Subscribe(connectedDevice =>
                 {
                     _deviceConnected.Set();
                 });
@@ -284,8 +283,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                                 // Any other two-byte value enables the feed. Indication is used
                                 // when the characteristic supports it, otherwise notification.
                                 // _rxConfigured is set only after the enable call completes.
-                                var enableNotifications1 = _characteristicRx.EnableNotifications(_characteristicRx.CanIndicate());
-                                var enableNotifications2 = enableNotifications1.Subscribe(test => 
+                                _characteristicRx.EnableNotifications(_characteristicRx.CanIndicate()).Subscribe(result =>
                                 {
                                     Log.Debug(TAG, $"[{GetTimeStamp()}] - Notification/Indication enabled now");
 
@@ -338,9 +336,9 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
         {
             Log.Debug(TAG, $"Setting parity to {(Parity)parity}...");
 
-            IGattCharacteristic characteristicOfCharacteristics = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_PARITY);
+            IGattCharacteristic parityCharacteristic = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_PARITY);
 
-            if (characteristicOfCharacteristics == null)
+            if (parityCharacteristic == null)
             {
                 Log.Debug(TAG, "No characteristic of parity");
                 return;
@@ -349,17 +347,16 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
             // Values are sent only when the characteristic accepts write-without-response.
             // Otherwise nothing is written, the configured event never fires, and
             // ConfigureCharacteristics reports Parity.
-            if (characteristicOfCharacteristics.CanWriteWithoutResponse())
+            if (parityCharacteristic.CanWriteWithoutResponse())
             {
                 byte[] valueBytes = { parity };
 
-                var writeWithoutResponse1 = characteristicOfCharacteristics.WriteWithoutResponse(valueBytes);
-                var writeWithoutResponse2 = writeWithoutResponse1.Subscribe(result =>
+                parityCharacteristic.WriteWithoutResponse(valueBytes).Subscribe(result =>
                 {
-                    byte[] s = result.Data;
-                    if (s != null && s.Length != 0)
+                    byte[] writtenData = result.Data;
+                    if (writtenData != null && writtenData.Length != 0)
                     {   
-                        Log.Debug(TAG, "Parity=" + BitConverter.ToString(s).Replace("-", ""));
+                        Log.Debug(TAG, "Parity=" + BitConverter.ToString(writtenData).Replace("-", ""));
                     }
 
                     _parityConfigured.Set();
@@ -376,24 +373,23 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
         public void ConfigureStopBits(byte stopBits)
         {
             Log.Debug(TAG, $"Setting stopBits to {(StopBits)stopBits}...");
-            IGattCharacteristic characteristicOfCharacteristics = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_STOP_BITS);
+            IGattCharacteristic stopBitsCharacteristic = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_STOP_BITS);
 
-            if (characteristicOfCharacteristics == null)
+            if (stopBitsCharacteristic == null)
             {
                 Log.Debug(TAG, "No characteristic of stopBits");
                 return;
             }
             
-            if (characteristicOfCharacteristics.CanWriteWithoutResponse())
+            if (stopBitsCharacteristic.CanWriteWithoutResponse())
             {
                 byte[] valueBytes = { stopBits };
-                var writeWithoutResponse1 = characteristicOfCharacteristics.WriteWithoutResponse(valueBytes);
-                var writeWithoutResponse2 = writeWithoutResponse1.Subscribe(result =>
+                stopBitsCharacteristic.WriteWithoutResponse(valueBytes).Subscribe(result =>
                 {
-                    byte[] s = result.Data;
-                    if (s != null && s.Length != 0)
+                    byte[] writtenData = result.Data;
+                    if (writtenData != null && writtenData.Length != 0)
                     {
-                        Log.Debug(TAG, "StopBits=" + BitConverter.ToString(s).Replace("-", ""));
+                        Log.Debug(TAG, "StopBits=" + BitConverter.ToString(writtenData).Replace("-", ""));
                     }
 
                     _stopBitsConfigured.Set();
@@ -410,25 +406,24 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
         public void ConfigureDataBits(byte dataBits)
         {
             Log.Debug(TAG, $"Setting dataBits to {dataBits}...");
-            IGattCharacteristic characteristicOfCharacteristics = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_DATA_BITS);
+            IGattCharacteristic dataBitsCharacteristic = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_DATA_BITS);
             
-            if (characteristicOfCharacteristics == null)
+            if (dataBitsCharacteristic == null)
             {
                 Log.Debug(TAG, "No characteristic of dataBits");
                 return;
             }
             
-            if (characteristicOfCharacteristics.CanWriteWithoutResponse())
+            if (dataBitsCharacteristic.CanWriteWithoutResponse())
             {
                 byte[] valueBytes = { dataBits };
                    
-                var writeWithoutResponse1 = characteristicOfCharacteristics.WriteWithoutResponse(valueBytes);
-                var writeWithoutResponse2 = writeWithoutResponse1.Subscribe(result =>
+                dataBitsCharacteristic.WriteWithoutResponse(valueBytes).Subscribe(result =>
                 {
-                    byte[] s = result.Data;
-                    if (s != null && s.Length != 0)
+                    byte[] writtenData = result.Data;
+                    if (writtenData != null && writtenData.Length != 0)
                     {
-                        Log.Debug(TAG, "DataBits=" + BitConverter.ToString(s).Replace("-", ""));
+                        Log.Debug(TAG, "DataBits=" + BitConverter.ToString(writtenData).Replace("-", ""));
                     }
 
                     _dataBitsConfigured.Set();
@@ -445,27 +440,26 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
         public void ConfigureBaudRate(int baudRate)
         {
             Log.Debug(TAG, $"Setting baudRate to {baudRate}...");
-            IGattCharacteristic characteristicOfCharacteristics = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_BAUD_RATE);
+            IGattCharacteristic baudRateCharacteristic = _availableCharacteristics.Find(c => c.Uuid.ToString() == UUID_SPS_BAUD_RATE);
 
-            if (characteristicOfCharacteristics == null)
+            if (baudRateCharacteristic == null)
             {
                 Log.Debug(TAG, "No characteristic of baudRate");
                 return;
             }
             
-            if (characteristicOfCharacteristics.CanWriteWithoutResponse())
+            if (baudRateCharacteristic.CanWriteWithoutResponse())
             {
                 // BitConverter.GetBytes produces 4 bytes in machine byte order. On little-endian
                 // Android targets, 19200 is sent as 00-4B-00-00.
                 byte[] valueBytes = BitConverter.GetBytes(baudRate);
 
-                var writeWithoutResponse1 = characteristicOfCharacteristics.WriteWithoutResponse(valueBytes);
-                var writeWithoutResponse2 = writeWithoutResponse1.Subscribe(result =>
+                baudRateCharacteristic.WriteWithoutResponse(valueBytes).Subscribe(result =>
                 {
-                    byte[] s = result.Data;
-                    if (s != null && s.Length != 0)
+                    byte[] writtenData = result.Data;
+                    if (writtenData != null && writtenData.Length != 0)
                     {
-                        Log.Debug(TAG, "BaudRate=" + BitConverter.ToString(s).Replace("-", ""));
+                        Log.Debug(TAG, "BaudRate=" + BitConverter.ToString(writtenData).Replace("-", ""));
                     }
                     _baudRateConfigured.Set();
                     // The stored baud rate changes only after the write has completed.
@@ -604,24 +598,23 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
             // Write-with-response is preferred whenever it is available.
             if (_characteristicTx.CanWriteWithResponse())
             {
-                var write1 = _characteristicTx.Write(buffer);
-                var write2 = write1.Subscribe(result =>
+                _characteristicTx.Write(buffer).Subscribe(result =>
                 {
-                    byte[] s = result.Data;
-                    if (s != null && s.Length != 0)
+                    byte[] writtenData = result.Data;
+                    if (writtenData != null && writtenData.Length != 0)
                     {
                         // This check only picks the log label. A frame counts as DLMS when it is
                         // longer than 3 bytes, starts and ends with 0x7E, and byte 2 equals the
-                        // length minus 2. A 10-byte frame, for example, needs s[2] == 8.
-                        if (s.Length > 3 && s[0] == 0x7e && s[s.Length - 1] == 0x7e && s[2] == s.Length - 2)
+                        // length minus 2. A 10-byte frame, for example, needs writtenData[2] == 8.
+                        if (writtenData.Length > 3 && writtenData[0] == 0x7e && writtenData[writtenData.Length - 1] == 0x7e && writtenData[2] == writtenData.Length - 2)
                         {
-                            Log.Debug(TAG, $"[{GetTimeStamp()}] - DLMS DATA Sent=" + BitConverter.ToString(s).Replace("-", ""));
+                            Log.Debug(TAG, $"[{GetTimeStamp()}] - DLMS DATA Sent=" + BitConverter.ToString(writtenData).Replace("-", ""));
                         }
                         else
                         {
-                            Log.Debug(TAG, $"[{GetTimeStamp()}] - OTHER DATA Sent=" + BitConverter.ToString(s).Replace("-", ""));
+                            Log.Debug(TAG, $"[{GetTimeStamp()}] - OTHER DATA Sent=" + BitConverter.ToString(writtenData).Replace("-", ""));
                         }
-                        CommunicationLogManager.LogRaw("BLUETOOTH.WRITE", s, true);
+                        CommunicationLogManager.LogRaw("BLUETOOTH.WRITE", writtenData, true);
                     }
                     _byteSent.Set();
                 },
@@ -632,21 +625,20 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
             }
             else if (_characteristicTx.CanWriteWithoutResponse())
             {
-                var writeWithoutResponse1 = _characteristicTx.WriteWithoutResponse(buffer);
-                _writeSubscription = writeWithoutResponse1.Subscribe(result =>
+                _writeSubscription = _characteristicTx.WriteWithoutResponse(buffer).Subscribe(result =>
                 {
-                    byte[] s = result.Data;
-                    if (s != null && s.Length != 0)
+                    byte[] writtenData = result.Data;
+                    if (writtenData != null && writtenData.Length != 0)
                     {
-                        if (s.Length > 3 && s[0] == 0x7e && s[s.Length - 1] == 0x7e && s[2] == s.Length - 2)
+                        if (writtenData.Length > 3 && writtenData[0] == 0x7e && writtenData[writtenData.Length - 1] == 0x7e && writtenData[2] == writtenData.Length - 2)
                         {
-                            Log.Debug(TAG, $"[{GetTimeStamp()}] - DLMS DATA Sent=" + BitConverter.ToString(s).Replace("-", ""));
+                            Log.Debug(TAG, $"[{GetTimeStamp()}] - DLMS DATA Sent=" + BitConverter.ToString(writtenData).Replace("-", ""));
                         }
                         else
                         {
-                            Log.Debug(TAG, $"[{GetTimeStamp()}] - OTHER DATA Sent=" + BitConverter.ToString(s).Replace("-", ""));
+                            Log.Debug(TAG, $"[{GetTimeStamp()}] - OTHER DATA Sent=" + BitConverter.ToString(writtenData).Replace("-", ""));
                         }
-                        CommunicationLogManager.LogRaw("BLUETOOTH.WRITE", s, true);
+                        CommunicationLogManager.LogRaw("BLUETOOTH.WRITE", writtenData, true);
                     }
                     _byteSent.Set();
                 },
@@ -750,8 +742,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                 // earlier connection are not reused.
                 _availableCharacteristics = new List<IGattCharacteristic>();
 
-                var getCharacteristicsForService1 = device.GetCharacteristicsForService(Guid.Parse(UUID_SPS_SERVER));
-                _getCharacteristicsSubscription = getCharacteristicsForService1.Subscribe(OnDiscovery);
+                _getCharacteristicsSubscription = device.GetCharacteristicsForService(Guid.Parse(UUID_SPS_SERVER)).Subscribe(OnDiscovery);
 
             }
             catch (Exception e)
