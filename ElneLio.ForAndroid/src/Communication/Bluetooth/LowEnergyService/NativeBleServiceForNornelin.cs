@@ -284,12 +284,12 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 			// read starts on an empty queue.
 			if (numberOfBytes != 3 && _rxQueue.Count > 0)
 			{
-				var tmp = new byte[_rxQueue.Count];
-				for (var i = 0; i < tmp.Length; i++) 
+				var leftoverBytes = new byte[_rxQueue.Count];
+				for (var i = 0; i < leftoverBytes.Length; i++) 
 				{
-					tmp[i] = _rxQueue.Dequeue();
+					leftoverBytes[i] = _rxQueue.Dequeue();
 				}
-				Log.Error(Tag, "UNEXPECTED RX bytes!!! 0x" + BitConverter.ToString(tmp).Replace("-", ""));
+				Log.Error(Tag, "UNEXPECTED RX bytes!!! 0x" + BitConverter.ToString(leftoverBytes).Replace("-", ""));
 			}
 			return outBuffer;
 		}
@@ -307,9 +307,9 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 			return outBuffer;
 		}
 
-		internal void AddToQueue(byte[] getValue)
+		internal void AddToQueue(byte[] bytes)
 		{
-			foreach (var t in getValue)
+			foreach (var t in bytes)
 			{
 				_rxQueue.Enqueue(t);
 			}
@@ -489,9 +489,9 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 			var value = new byte[] { 0x6F, 0xFA, 0xA4, 0x8A, 0x20, 0x07 };
 			BluetoothGattCharacteristic currentCharacteristic = null;
 			var expectedUuid = Java.Util.UUID.FromString(UUID_SPS_FWU_OAD_START_OR_RESET);
-			foreach (var outerlist in callback.GattServicesAndCharacteristics)
+			foreach (var serviceCharacteristics in callback.GattServicesAndCharacteristics)
 			{
-				currentCharacteristic = outerlist.Find(c => c.Uuid.CompareTo(expectedUuid) == 0);
+				currentCharacteristic = serviceCharacteristics.Find(c => c.Uuid.CompareTo(expectedUuid) == 0);
 				if (currentCharacteristic != null)
 					break;
 			}
@@ -621,7 +621,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 				Log.Debug(Tag, "Trying to create a new connection.");
 				WaitForConnectionResultOrThrowTimeoutException();
 
-				var data = new byte[] {1};
+				var data = new byte[] {(byte)OadCmd.GET_BLOCK_SIZE};
 				var response = _fwuCallback.WriteGenericCharacteristicAndGetResponse(_bluetoothGatt,
 					Java.Util.UUID.FromString(UUID_SPS_FWU_OAD_EXTENDED_CONTROL), data);
 				var blockSize = 0;
@@ -653,12 +653,12 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 					                                              BitConverter.ToString(response, 1)
 					                                            : ""));
 				// Any non-zero status aborts, always reported as an authentication failure.
-				if ((int) status != 0)
+				if (status != OadStatus.OAD_SUCCESS)
 					throw new InvalidDataException(OadStatus.OAD_AUTH_FAIL.ToString());
 
 				Report(0);
 
-				data = new byte[] {0x03};
+				data = new byte[] {(byte)OadCmd.START_PROCESS};
 				response = _fwuCallback.WriteGenericCharacteristicAndGetResponse(_bluetoothGatt,
 					Java.Util.UUID.FromString(UUID_SPS_FWU_OAD_EXTENDED_CONTROL), data);
 				var cmd = (OadCmd) response[0];
@@ -712,7 +712,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 						               (responseData.Length > 0 ? " data=0x" + BitConverter.ToString(responseData) : ""));
 						// A non-zero status ends the loop. Only OAD_DL_COMPLETE counts as success
 						// in the check after the loop.
-						if (status > 0) break;
+						if (status != OadStatus.OAD_SUCCESS) break;
 						// An echoed index advances to the next block; any other index replaces the
 						// counter with the one the target asks for.
 						if (respBlockIndex == blockIndex)
@@ -734,14 +734,14 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 					throw new InvalidDataException(status.ToString());
 
 				//Procedure complete, request image status
-				data = new byte[] {0x08};
+				data = new byte[] {(byte)OadCmd.GET_IMAGE_STATUS};
 				response = _fwuCallback.WriteGenericCharacteristicAndGetResponse(_bluetoothGatt,
 					Java.Util.UUID.FromString(UUID_SPS_FWU_OAD_EXTENDED_CONTROL), data);
 				// The image status is only logged; its value does not affect the result.
 				if (data[0] == response[0] && response.Length > 1)
 					Log.Debug(Tag, "IMAGE STATUS= " + (OadStatus) response[1]);
 
-				data = new byte[] {0x04};
+				data = new byte[] {(byte)OadCmd.ENABLE_IMAGE};
 				response = _fwuCallback.WriteGenericCharacteristicAndGetResponse(_bluetoothGatt,
 					Java.Util.UUID.FromString(UUID_SPS_FWU_OAD_EXTENDED_CONTROL), data);
 				cmd = (OadCmd) response[0];
@@ -783,8 +783,8 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 		/// </summary>
 		private bool IsDeviceInOadMode(NornelinOptoCallback callback, Java.Util.UUID expectedUuid)
 		{
-			return callback.GattServicesAndCharacteristics.Select(outerlist =>
-				outerlist.Find(c => c.Uuid.CompareTo(expectedUuid) == 0)).Any(tmp => tmp != null);
+			return callback.GattServicesAndCharacteristics.Select(serviceCharacteristics =>
+				serviceCharacteristics.Find(c => c.Uuid.CompareTo(expectedUuid) == 0)).Any(characteristic => characteristic != null);
 		}
 
 		private void DumpBlock(List<byte> byteBuffer)
@@ -792,42 +792,41 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 			var packetBuffer = byteBuffer.ToList();
 			for (var iByte = 0; iByte < packetBuffer.Count; iByte += 16)
 			{
-				var m = iByte == 0 ? " Value          : " : "                  ";
-				var count2 = packetBuffer.Count - iByte;
-				if (count2 > 16) count2 = 16;
-				var packetBuffer2 = packetBuffer.GetRange(iByte, count2);
-				for (var i = 0; i < packetBuffer2.Count; i += 16)
+				var line = iByte == 0 ? " Value          : " : "                  ";
+				var lineLength = packetBuffer.Count - iByte;
+				if (lineLength > 16) lineLength = 16;
+				var lineBytes = packetBuffer.GetRange(iByte, lineLength);
+				for (var i = 0; i < lineBytes.Count; i += 16)
 				{
-					var count = packetBuffer2.Count - i;
+					var count = lineBytes.Count - i;
 					if (count > 16) count = 16;
-					var s = BitConverter.ToString(packetBuffer2.GetRange(i, count).ToArray()).Replace("-", ":");
-					m += s + " ";
+					var s = BitConverter.ToString(lineBytes.GetRange(i, count).ToArray()).Replace("-", ":");
+					line += s + " ";
 				}
-				System.Console.Out.WriteLine(m);
+				System.Console.Out.WriteLine(line);
 			}
 		}
 
 		private string DumpBlock(BluetoothGattCharacteristic characteristic)
 		{
 			var log = "";
-			var m = "-Type           : 0x" + characteristic.WriteType + "\n Value          : ";
-			var byteBuffer = characteristic.GetValue().ToList();
-			var packetBuffer = byteBuffer.ToList();
+			var header = "-Type           : 0x" + characteristic.WriteType + "\n Value          : ";
+			var packetBuffer = characteristic.GetValue().ToList();
 			for (var iByte = 0; iByte < packetBuffer.Count; iByte += 16)
 			{
-				var k = iByte == 0 ? m : "                  ";
-				var count2 = packetBuffer.Count - iByte;
-				if (count2 > 16) count2 = 16;
-				var packetBuffer2 = packetBuffer.GetRange(iByte, count2);
-				for (var i = 0; i < packetBuffer2.Count; i += 16)
+				var line = iByte == 0 ? header : "                  ";
+				var lineLength = packetBuffer.Count - iByte;
+				if (lineLength > 16) lineLength = 16;
+				var lineBytes = packetBuffer.GetRange(iByte, lineLength);
+				for (var i = 0; i < lineBytes.Count; i += 16)
 				{
-					var count = packetBuffer2.Count - i;
+					var count = lineBytes.Count - i;
 					if (count > 16) count = 16;
-					var s = BitConverter.ToString(packetBuffer2.GetRange(i, count).ToArray()).Replace("-", ":");
-					k += s + " ";
+					var s = BitConverter.ToString(lineBytes.GetRange(i, count).ToArray()).Replace("-", ":");
+					line += s + " ";
 				}
-				System.Console.Out.WriteLine(k);
-				log += k + "\n";
+				System.Console.Out.WriteLine(line);
+				log += line + "\n";
 			}
 
 			return log;
