@@ -56,12 +56,12 @@ namespace ElneLio.ForAndroid
             {
                 if (externalFilesDirectories.Length > 1)//based on http://stackoverflow.com/questions/11281010/how-can-i-get-external-sd-card-path-for-android-4-0/13648873
                 {
-                    var firstExternalStoragePath = externalFilesDirectories[1];
+                    var secondExternalStoragePath = externalFilesDirectories[1];
                     // GetExternalFilesDirs may hold null entries for volumes that are not
                     // available, hence the null check.
-                    if (firstExternalStoragePath != null && Android.OS.Environment.InvokeIsExternalStorageRemovable(firstExternalStoragePath))//http://stackoverflow.com/questions/23238698/sdk-version-independent-api-for-android-isexternalstorageremovable
+                    if (secondExternalStoragePath != null && Android.OS.Environment.InvokeIsExternalStorageRemovable(secondExternalStoragePath))//http://stackoverflow.com/questions/23238698/sdk-version-independent-api-for-android-isexternalstorageremovable
                     {
-                        path = externalFilesDirectories[1].AbsolutePath;
+                        path = secondExternalStoragePath.AbsolutePath;
                     }
                 }
 
@@ -105,7 +105,7 @@ namespace ElneLio.ForAndroid
         public static string ChangeToUserFriendlyPathName(string pathToPresent)
         {
             // Any path not on emulated storage is treated as removable.
-            var type = (ExternalSdStorageType)(Android.OS.Environment.InvokeIsExternalStorageEmulated(new File(pathToPresent)) ? 0 : 1);
+            var type = Android.OS.Environment.InvokeIsExternalStorageEmulated(new File(pathToPresent)) ? ExternalSdStorageType.Emulated : ExternalSdStorageType.Removable;
 
             string virtualPath = GetExternalStoragePath(type);
             if (string.IsNullOrEmpty(virtualPath))

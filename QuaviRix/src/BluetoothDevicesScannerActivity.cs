@@ -262,10 +262,10 @@ namespace QuaviRix
                     DateTime timeLastSeen = pair.Value.Item2;
                     if (NewDevicesArrayAdapter.GetPosition(entry) == -1)
                     {
-                        var timeElapsedSinceFirstSeen = DateTime.Now.Subtract(pair.Value.Item2);
+                        var timeElapsedSinceLastSeen = DateTime.Now.Subtract(timeLastSeen);
                         // A device is added only if seen within the last 4 s, and removed after 5
                         // s unseen; this check runs only when some advertisement arrives.
-                        if (timeElapsedSinceFirstSeen.TotalSeconds < 4)
+                        if (timeElapsedSinceLastSeen.TotalSeconds < 4)
                         {
                             NewDevicesArrayAdapter.Add(entry);    
                         }

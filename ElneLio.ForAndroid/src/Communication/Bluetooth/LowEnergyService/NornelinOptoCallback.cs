@@ -30,9 +30,9 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
         public AutoResetEvent DisconnectionTimeoutEvent { get; }
         protected readonly int MtuSize;
 
-        public NornelinOptoCallback(NativeBleServiceForNornelin s, int mtuSize = 512)
+        public NornelinOptoCallback(NativeBleServiceForNornelin gapService, int mtuSize = 512)
         {
-            GapService = s;
+            GapService = gapService;
             _ = new AutoResetEvent(false);
             ReceiveTimeoutEvent = new AutoResetEvent(false);
             SentTimeoutEvent = new AutoResetEvent(false);
@@ -207,32 +207,32 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
         /// </summary>
         public virtual bool WriteGenericCharacteristic(BluetoothGatt gatt, UUID uuidToWrite, byte[] dataToWrite)
         {
-            BluetoothGattCharacteristic characteristicToRead = null;
+            BluetoothGattCharacteristic characteristicToWrite = null;
             foreach (List<BluetoothGattCharacteristic> item in GattServicesAndCharacteristics)
             {
                 BluetoothGattCharacteristic searchingForCharacteristic = item.Find(c =>
                     c.Uuid.CompareTo(uuidToWrite) == 0);
                 if (searchingForCharacteristic == null) continue;
-                characteristicToRead = searchingForCharacteristic;
+                characteristicToWrite = searchingForCharacteristic;
                 break;
             }
 
-            if (characteristicToRead == null)
+            if (characteristicToWrite == null)
             {
                 string message = $"Expected UUID {uuidToWrite} not found in service/characteristic list!";
                 Android.Util.Log.Debug(NornelinOptoFirmwareUpdateCallback.Tag, message);
                 throw new Exception(message);
             }
 
-            GattProperty characteristicToReadProperties = characteristicToRead.Properties;
-            if (!((characteristicToReadProperties & GattProperty.Write) > 0 ||
-                  (characteristicToReadProperties & GattProperty.WriteNoResponse) > 0))
+            GattProperty characteristicToWriteProperties = characteristicToWrite.Properties;
+            if (!((characteristicToWriteProperties & GattProperty.Write) > 0 ||
+                  (characteristicToWriteProperties & GattProperty.WriteNoResponse) > 0))
             {
                 return false;
             }
 
-            characteristicToRead.SetValue(dataToWrite);
-            gatt?.WriteCharacteristic(characteristicToRead);
+            characteristicToWrite.SetValue(dataToWrite);
+            gatt?.WriteCharacteristic(characteristicToWrite);
 
             if (!SentTimeoutEvent.WaitOne(3000))
             {

@@ -22,7 +22,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
         private readonly Boolean _slowMode;
         private int receivedFrameMaxLength;
 
-        public NornelinOptoDlmsCommunicationCallback(NativeBleServiceForNornelin s, int meterBaudRate, int mtuSize) : base(s, mtuSize)
+        public NornelinOptoDlmsCommunicationCallback(NativeBleServiceForNornelin gapService, int meterBaudRate, int mtuSize) : base(gapService, mtuSize)
         {
             _uuidTx = UUID.FromString("07005991-b131-3396-014c-664c9867b918") ??
                       throw new InvalidOperationException();

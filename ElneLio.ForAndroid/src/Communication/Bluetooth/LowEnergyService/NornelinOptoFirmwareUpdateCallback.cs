@@ -16,7 +16,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
         private int _index;
         private const int TotalIndexes = 3;
         
-        public NornelinOptoFirmwareUpdateCallback(NativeBleServiceForNornelin s, UUID uuidToRead) : base(s)
+        public NornelinOptoFirmwareUpdateCallback(NativeBleServiceForNornelin gapService, UUID uuidToRead) : base(gapService)
         {
         }
         protected override void PostServicesDiscoveredMethod(BluetoothGatt gatt)
