@@ -26,7 +26,7 @@ namespace ElneLio.ForAndroid
         /// </summary>
         public static string GetDeviceSpecificName()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 28)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.P)
             {
                 return Android.OS.Build.Serial;
             }
@@ -62,11 +62,11 @@ namespace ElneLio.ForAndroid
             {
                 // Error codes 10035 (would-block) and 10061 (refused) are also reported as
                 // timeouts here.
-                SocketException innerException = (SocketException)ex;
+                SocketException socketException = (SocketException)ex;
                 //10035 == WSAEWOULDBLOCK
                 //10060 == WSAETIMEDOUT
                 //10061 == WSAECONNREFUSED
-                if (innerException.Message.ToLowerInvariant().Contains("socket might closed or timeout") || innerException.ErrorCode == 10035 || innerException.ErrorCode == 10060 || innerException.ErrorCode == 10061)
+                if (socketException.Message.ToLowerInvariant().Contains("socket might closed or timeout") || socketException.ErrorCode == 10035 || socketException.ErrorCode == 10060 || socketException.ErrorCode == 10061)
                     return true;
             }
 

@@ -68,14 +68,13 @@ namespace ElneLio.ForAndroid
             base.OnCreate(savedInstanceState);
 
             _mimeType = Intent.GetStringExtra(EXTRA_FILE_TYPE_TO_SELECT) ?? "*/*";
-            string mimeType = _mimeType;
             if (Intent.HasExtra(EXTRA_LAST_SELECTED_PATH_INDEX))
             {
                 // The int extra is narrowed through sbyte, so callers should pass only 0 or 1.
                 _lastSelectedPathIndex = (LastSelectedPathIndex)(sbyte)Intent.GetIntExtra(EXTRA_LAST_SELECTED_PATH_INDEX, Int32.MinValue);
             }
 
-            BrowseForFileType(mimeType);
+            BrowseForFileType(_mimeType);
         }
 
         public string GetDeviceManufacturer()
@@ -132,12 +131,12 @@ namespace ElneLio.ForAndroid
             
             if (!string.IsNullOrEmpty(selectedFilePath))
             {
-                string isValidExtension = Path.GetExtension(selectedFilePath);
+                string extension = Path.GetExtension(selectedFilePath);
                 switch(_mimeType)
                 {
                     case "*/*": return true;
-                    case "text/xml": return isValidExtension.Equals(".xml");
-                    case "text/comma-separated-values": return isValidExtension.Equals(".csv");
+                    case "text/xml": return extension.Equals(".xml");
+                    case "text/comma-separated-values": return extension.Equals(".csv");
                     default: return true;
                 }
             }
@@ -450,8 +449,7 @@ namespace ElneLio.ForAndroid
             }
             catch (ActivityNotFoundException)
             {
-                string msg = Messages.msgNoFilesManager;
-                Toast.MakeText(ApplicationContext, msg, ToastLength.Short).Show();
+                Toast.MakeText(ApplicationContext, Messages.msgNoFilesManager, ToastLength.Short).Show();
 
             }
 

@@ -55,11 +55,11 @@ namespace ElneLio.Communication.Serial
             {
                 if (node.Attributes != null && (node.Attributes["Id"] != null && node.Attributes["Value"] != null))
                 {
-                    string parameterId = node.Attributes["Id"].Value;
+                    string idText = node.Attributes["Id"].Value;
                     string parameterValue = node.Attributes["Value"].Value;
 
-                    ParameterId parameterID = EnumHelper.GetValue<ParameterId>(parameterId);
-                    SetParameter(parameterID, parameterValue);
+                    ParameterId parameterId = EnumHelper.GetValue<ParameterId>(idText);
+                    SetParameter(parameterId, parameterValue);
                 }
             }
         }
