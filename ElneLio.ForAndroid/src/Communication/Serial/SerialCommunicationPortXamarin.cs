@@ -478,7 +478,7 @@ namespace ElneLio.ForAndroid.Communication.Serial
             // Uses ten bit times per character, a start bit, eight data bits and one stop bit. For
             // example, at 9600 baud this gives 1.0417 ms per byte. A zero baud rate divides by
             // zero in float and yields infinity, not an exception.
-            return (float) (1F / baudRate * 10000);
+            return 1F / baudRate * 10000;
         }
 
         private static readonly ILog Logger = LogManager.GetLogger(typeof(SerialCommunicationPortXamarin));

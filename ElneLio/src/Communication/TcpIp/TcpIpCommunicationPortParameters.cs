@@ -70,25 +70,25 @@ namespace ElneLio.Communication.TcpIp
                 }
             }
 
-            string temp = "";
+            string addressIp = "";
             if (parameters.ContainsKey(ParameterId.ADDRESS_IP))
             {
-                temp = parameters[ParameterId.ADDRESS_IP];
-                if (temp == String.Empty)
+                addressIp = parameters[ParameterId.ADDRESS_IP];
+                if (addressIp == String.Empty)
                     throw new ArgumentException(string.Format(Messages.msgIncorrectParameter,
                         parameters[ParameterId.ADDRESS_IP], ParameterId.ADDRESS_IP));
             }
-            this.AddressIp = temp;
+            this.AddressIp = addressIp;
 
             // Absent keys get per-field fallbacks. The timeouts here fall back to 1000, while
             // InitializeByDefaultValues uses 30000, so a partial file and a broken file end up
             // with different timeouts.
-            int num = 81;
+            int portNumber = 81;
             if (parameters.ContainsKey(ParameterId.PORT_NUMBER)
-                && !int.TryParse(parameters[ParameterId.PORT_NUMBER], out num))
+                && !int.TryParse(parameters[ParameterId.PORT_NUMBER], out portNumber))
                 throw new ArgumentException(string.Format(Messages.msgIncorrectParameter,
                     parameters[ParameterId.PORT_NUMBER], ParameterId.PORT_NUMBER));
-            this.PortNumber = num;
+            this.PortNumber = portNumber;
 
             int recTimeout = 1000;
             if (parameters.ContainsKey(ParameterId.RECEIVE_TIMEOUT)

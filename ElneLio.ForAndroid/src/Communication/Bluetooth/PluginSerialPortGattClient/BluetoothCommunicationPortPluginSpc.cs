@@ -158,8 +158,8 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
             }
             catch (Exception ex)
             {
-                string barr = "Odczytane dane: " + BitConverter.ToString(buffer).Replace("-", "");
-                string errorMessage = "Błąd odczytu danych z portu. " + ex.Message + "\n" + barr;
+                string receivedDataText = "Odczytane dane: " + BitConverter.ToString(buffer).Replace("-", "");
+                string errorMessage = "Błąd odczytu danych z portu. " + ex.Message + "\n" + receivedDataText;
                 CommunicationLogManager.Log("BLUETOOTH.READ", errorMessage, true);
 
                 if (CommonMethods.IsTimeoutException(ex))
@@ -209,9 +209,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
                             continue;
                         }
 
-                        byte[] toBeAdded = _pluginSerialPortGattClient.ReadFromQueue();
-                        IEnumerable<byte> temp = toBeAdded.Take(toBeAdded.Length);
-                        result.AddRange(temp);
+                        result.AddRange(_pluginSerialPortGattClient.ReadFromQueue());
                         break;
                     }
                     catch (Exception e)
@@ -229,8 +227,8 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
             {
                 Logger.Error("Error occurred during reading data through interface.", ex);
 
-                string barr = "Odczytane dane: " + BitConverter.ToString(result.ToArray()).Replace("-", "");
-                string errorMessage = Properties.Messages.msgUnsuccessfulDataReceiving + " " + ex.Message + "\n" + barr;
+                string receivedDataText = "Odczytane dane: " + BitConverter.ToString(result.ToArray()).Replace("-", "");
+                string errorMessage = Properties.Messages.msgUnsuccessfulDataReceiving + " " + ex.Message + "\n" + receivedDataText;
                 CommunicationLogManager.Log("BLUETOOTH.READ", errorMessage, true);
 
                 if (CommonMethods.IsTimeoutException(ex))
