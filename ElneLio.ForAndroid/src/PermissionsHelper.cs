@@ -56,7 +56,7 @@ namespace ElneLio.ForAndroid
             }
             // The early exit for storage that is already granted runs only when ExternalStorage is
             // the sole flag set. If any other flag is also set, the code falls through to the
-            // general check on line 63.
+            // general PermissionAlreadyRequested check below.
             if (requests == PermissionRequest.ExternalStorage)
             {
                 if (HasAccessStoragePermission())
@@ -90,8 +90,8 @@ namespace ElneLio.ForAndroid
                 return;
             }
             // This point is reached only when the list holds a permission that is not granted yet
-            // nothing was collected as ungranted. With the check on line 63 just above, that
-            // cannot happen.
+            // nothing was collected as ungranted. With the PermissionAlreadyRequested check above,
+            // that cannot happen.
             onPermissionsDeniedAction?.Invoke();
         }
         private static List<string> GetAccessStoragePermissions()
@@ -193,8 +193,8 @@ namespace ElneLio.ForAndroid
                             else
                             {
                                 // Only reached on P or lower, where this permission has no
-                                // settings path. The permission is then listed in the toast on
-                                // line 243.
+                                // settings path. The permission is then listed in the
+                                // unknownPermissions toast at the end.
                                 unknownPermissions += permissions[i] + System.Environment.NewLine;
                             }
 

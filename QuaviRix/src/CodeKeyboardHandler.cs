@@ -23,11 +23,11 @@ namespace QuaviRix
         private StringBuilder enteredCode = new StringBuilder();
         private Activity activity;
 
-        public CodeKeyboardHandler(Activity activity, TextView codeDisplayTextView, BlinkingCursorTextView _textView)
+        public CodeKeyboardHandler(Activity activity, TextView codeDisplayTextView, BlinkingCursorTextView blinkingCursorTextView)
         {
             this.activity = activity;
             this.codeDisplayTextView = codeDisplayTextView;
-            this.blinkingCursorTextView = _textView;
+            this.blinkingCursorTextView = blinkingCursorTextView;
 
             tooShortMsg = activity.FindViewById<TextView>(Resource.Id.tooShortMsg);
             tooShortMsg.Text = "";
@@ -145,15 +145,15 @@ namespace QuaviRix
 
         public void InsertCharacter(char character)
         {
-            var _textView = this.blinkingCursorTextView;
-            if (_textView == null)
+            var textView = this.blinkingCursorTextView;
+            if (textView == null)
             {
                 return;
             }
-            int _cursorPosition = _textView.CursorPosition;
+            int cursorPosition = textView.CursorPosition;
             // Maps a display offset to a digit index by removing one space per five display
             // characters, e.g. offset 10 gives index 8.
-            int nonWhitespaceCount = _cursorPosition - (_cursorPosition / 5);
+            int nonWhitespaceCount = cursorPosition - (cursorPosition / 5);
             if (nonWhitespaceCount >= 0 && nonWhitespaceCount <= enteredCode.Length)
             {
                 enteredCode = enteredCode.Insert(nonWhitespaceCount, character.ToString());
@@ -161,32 +161,32 @@ namespace QuaviRix
                 // Maps the digit index after the insert back to display offset, e.g. index 8 gives
                 // 11, then a space at that offset is skipped.
                 int newCursorPosition = nonWhitespaceCount + 1 + (nonWhitespaceCount / 4);
-                if (newCursorPosition < _textView.Text.Length && (_textView.Text[newCursorPosition] == ' '))
+                if (newCursorPosition < textView.Text.Length && (textView.Text[newCursorPosition] == ' '))
                 {
                     newCursorPosition += 1;
                 }
-                _textView.SetCursorPosition(newCursorPosition);
-                _textView.Invalidate();
+                textView.SetCursorPosition(newCursorPosition);
+                textView.Invalidate();
             }
         }
 
         public void DeleteCharacterBeforeCursor()
         {
-            var _textView = this.blinkingCursorTextView;
-            if (_textView == null)
+            var textView = this.blinkingCursorTextView;
+            if (textView == null)
             {
                 return;
             }
-            if (_textView.CursorPosition > 0 && _textView.Text.Length > 0)
+            if (textView.CursorPosition > 0 && textView.Text.Length > 0)
             {
                 // Calculate cursor position in terms of non-whitespace characters
-                int _cursorPosition = blinkingCursorTextView.CursorPosition;
-                if (_cursorPosition <= 0 || enteredCode.Length == 0)
+                int cursorPosition = blinkingCursorTextView.CursorPosition;
+                if (cursorPosition <= 0 || enteredCode.Length == 0)
                 {
                     return;
                 }
 
-                int nonWhitespaceCount = _cursorPosition - (_cursorPosition / 5); // Subtract whitespace count
+                int nonWhitespaceCount = cursorPosition - (cursorPosition / 5); // Subtract whitespace count
 
                 // Delete character if within bounds
                 if (nonWhitespaceCount > 0 && nonWhitespaceCount <= enteredCode.Length)
@@ -199,13 +199,13 @@ namespace QuaviRix
                 int newCursorPosition = nonWhitespaceCount - 1 + ((nonWhitespaceCount - 1) / 4);
 
                 // Keeps the cursor from landing right after a group space.
-                if (newCursorPosition > 0 && _textView.Text[newCursorPosition - 1] == ' ')
+                if (newCursorPosition > 0 && textView.Text[newCursorPosition - 1] == ' ')
                 {
                     newCursorPosition--;
                 }
 
-                _textView.SetCursorPosition(newCursorPosition);
-                _textView.Invalidate();
+                textView.SetCursorPosition(newCursorPosition);
+                textView.Invalidate();
             }
         }
 
