@@ -43,8 +43,7 @@ namespace ElneLio.ForAndroid
             _permissionsToCheck = new List<string>();
             if ((requests & PermissionRequest.ExternalStorage) == PermissionRequest.ExternalStorage)
             {
-                List<string> storagePermissions = GetAccessStoragePermissions();
-                _permissionsToCheck.AddRange(storagePermissions);
+                _permissionsToCheck.AddRange(GetAccessStoragePermissions());
             }
             else if ((requests & PermissionRequest.Bluetooth) == PermissionRequest.Bluetooth)
             {

@@ -111,8 +111,7 @@ namespace ElneLio.ForAndroid.Bluetooth
 
             // Bonded devices are copied into a new list on each call, so each lookup below queries
             // the adapter again.
-            var result = bluetoothAdapter.BondedDevices.ToList<BluetoothDevice>();
-            return result;
+            return bluetoothAdapter.BondedDevices.ToList<BluetoothDevice>();
         }
 
         public static bool DeviceWithGivenNameIsBonded(string deviceName, Context context)

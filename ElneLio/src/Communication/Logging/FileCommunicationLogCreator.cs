@@ -42,9 +42,7 @@ namespace ElneLio.Communication.Logging
             }
 
             string logFilePath = Path.Combine(taskIdPath, _logFileName);
-            FileCommunicationLog log = new FileCommunicationLog(logFilePath);
-
-            return log;
+            return new FileCommunicationLog(logFilePath);
         }
     }
 }

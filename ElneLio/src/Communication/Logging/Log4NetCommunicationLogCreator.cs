@@ -43,9 +43,7 @@ namespace ElneLio.Communication.Logging
                 XmlConfigurator.ConfigureAndWatch(repository, new FileInfo(_loggerConfigFileName));
             }
 
-            Log4NetCommunicationLog log = new Log4NetCommunicationLog(repositoryName, _loggerName);
-
-            return log;
+            return new Log4NetCommunicationLog(repositoryName, _loggerName);
         }
     }
 }

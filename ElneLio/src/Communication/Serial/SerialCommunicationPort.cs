@@ -382,8 +382,7 @@ namespace ElneLio.Communication.Serial
             }
             catch (Exception ex)
             {
-                var byteArray = values.ToArray();
-                string result = BitConverter.ToString(byteArray).Replace("-", "");
+                string result = BitConverter.ToString(values.ToArray()).Replace("-", "");
 
                 Logger.Error("Error occurred during reading data through communication port.", ex);
                 CommunicationLogManager.Log("SERIAL.RECEIVED", "Error occurred during reading data through communication port. " + ex.Message + Environment.NewLine + "Received data: " + result, true);

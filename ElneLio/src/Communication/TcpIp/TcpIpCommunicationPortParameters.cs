@@ -185,8 +185,7 @@ namespace ElneLio.Communication.TcpIp
         public ICommunicationPortParameters Clone()
         {
             string xml = XmlHelper.Serialize<TcpIpCommunicationPortParameters>(this);
-            TcpIpCommunicationPortParameters parameters = XmlHelper.Deserialize<TcpIpCommunicationPortParameters>(xml);
-            return parameters;
+            return XmlHelper.Deserialize<TcpIpCommunicationPortParameters>(xml);
         }
     }
 }

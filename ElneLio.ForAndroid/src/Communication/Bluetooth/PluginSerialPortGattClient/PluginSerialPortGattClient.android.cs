@@ -512,8 +512,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.PluginSerialPortGattClient
         {
             // The count is taken at the moment of the call. An empty queue returns an empty array
             // immediately, with no wait.
-            int num = _rxQueue.Count;
-            return ReadFromQueue(num);
+            return ReadFromQueue(_rxQueue.Count);
         }
 
         public byte[] ReadFromQueue(int numberOfBytes)
