@@ -308,8 +308,7 @@ namespace CosemAPI
             // Only attribute 2 of class ids 3, 4 and 5, and attribute 3 of class id 5, count as
             // scalable.
             return
-                ((classId == (ushort)CosemClassInformations.CosemClassIds.Register || classId == (ushort)CosemClassInformations.CosemClassIds.ExtendedRegister ||
-                  classId == (ushort)CosemClassInformations.CosemClassIds.DemandRegister) && attributeId == 2) ||
+                (CosemClass.ContainsUnitAndScaler(classId) && attributeId == 2) ||
                 (classId == (ushort)CosemClassInformations.CosemClassIds.DemandRegister && attributeId == 3);
         }
 
