@@ -188,7 +188,7 @@ namespace QuaviRix
             // picks nothing.
             if (deviceIdString != null && deviceIdString.Contains('\n'))
             {
-                string[] data = deviceIdString.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+                string[] data = deviceIdString.Split('\n');
 
                 string nameOnly = data[0];
                 string address = data[1];

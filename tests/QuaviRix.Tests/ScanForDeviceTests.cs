@@ -57,6 +57,19 @@ namespace QuaviRix.Tests
         }
 
         [Fact]
+        public void ScanForDevice_DeviceWithNoName_KeepsItsAddress()
+        {
+            PhoneRun.Start("bt |  | 00:11:22:33:44:88 | Uncategorized | None | -61 | 127.0.0.1:4059");
+
+            Phone.Tap("buttonScan");
+            Assert.Equal(new[] { "\n00:11:22:33:44:88\n-61 dBm" }, Rows());
+            Phone.Item(0);
+
+            Assert.Equal("", Phone.OnUi(SettingsManager.GetBluetoothDeviceName));
+            Assert.Equal("00:11:22:33:44:88", Phone.OnUi(SettingsManager.GetBluetoothDeviceAddress));
+        }
+
+        [Fact]
         public void ScanForDevice_NoDevicesFound_RowPicksNothing()
         {
             PhoneRun.Start(BondedMeter, Headset);
