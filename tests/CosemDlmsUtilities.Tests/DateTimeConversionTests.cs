@@ -32,6 +32,17 @@ namespace CosemDlmsUtilities.Tests
         }
 
         [Fact]
+        public void AddedTimeKeepsHundredthsDeviationAndStatus()
+        {
+            // Wednesday 23:59:30 plus 45 s is Thursday, day 4.
+            DateTimeType dateTime = new DateTimeType("2022-03-16-03 23:59:30:50;0x003C;0x80");
+
+            dateTime.AddSeconds(45);
+
+            Assert.Equal("2022-03-17-04 00:00:15:50;0x003C;0x80", dateTime.ToString());
+        }
+
+        [Fact]
         public void DateTimeIsTakenFromSystemDateTime()
         {
             // 16 March 2024 is a Saturday, day 6 when Monday is 1.

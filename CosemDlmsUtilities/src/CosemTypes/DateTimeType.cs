@@ -571,23 +571,31 @@ namespace CosemDlmsUtilities.CosemTypes
         {
             DateTimeOffset dt = ToDateTime();
             dt = dt.AddSeconds(numberOfSeconds);
-            // The result is written back without an offset. The deviation, status and weekday
-            // therefore become unspecified and the hundredths are lost. This throws if the current
-            // value cannot be converted.
-            FromString(dt.ToString("yyyy-MM-dd HH:mm:ss"));
+            // This throws if the current value cannot be converted.
+            FromShiftedDateTime(dt);
         }
 
         public void AddMinutes(double numberOfMinutes)
         {
             DateTimeOffset dt = ToDateTime();
             dt = dt.AddMinutes(numberOfMinutes);
-            FromString(dt.ToString("yyyy-MM-dd HH:mm:ss"));
+            FromShiftedDateTime(dt);
         }
         public void AddHours(double numberOfHours)
         {
             DateTimeOffset dt = ToDateTime();
             dt = dt.AddHours(numberOfHours);
-            FromString(dt.ToString("yyyy-MM-dd HH:mm:ss"));
+            FromShiftedDateTime(dt);
+        }
+
+        /// <summary>
+        /// Writes a shifted value back with this value's hundredths, deviation and status; a
+        /// specified weekday becomes the weekday of the new date.
+        /// </summary>
+        private void FromShiftedDateTime(DateTimeOffset dt)
+        {
+            string weekDay = Date.DayOfWeek == 0xFF ? "FF" : (dt.DayOfWeek == System.DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek).ToString();
+            FromString(dt.ToString("yyyy-MM-dd-") + weekDay + dt.ToString(" HH:mm:ss:") + Time.Hundredths + $";0x{DeviationHigh:X2}{DeviationLow:X2};0x{Status:X2}");
         }
 
         /// <summary>
