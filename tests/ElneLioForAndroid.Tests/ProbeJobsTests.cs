@@ -142,6 +142,44 @@ namespace ElneLioForAndroid.Tests
             Assert.Equal("01.00.00", firmware);
             Assert.Equal("100%", battery);
             Assert.Equal(before + 30, port.GetSleepDelay());
+            // The service as Android creates it, with no Bluetooth manager handed in.
+            Assert.Equal("01.00.00", new NativeBleServiceForNornelin().CheckFirmware(FarEnd.MeterBleAddress));
+        }
+
+        /// <summary>The stand-in's Android log lines written on the thread that made it.</summary>
+        private sealed class ThreadTrace : System.Diagnostics.TraceListener
+        {
+            private readonly int _thread = Environment.CurrentManagedThreadId;
+
+            public List<string> Lines { get; } = new List<string>();
+
+            public override void Write(string message) { }
+
+            public override void WriteLine(string message)
+            {
+                if (Environment.CurrentManagedThreadId == _thread) Lines.Add(message);
+            }
+        }
+
+        [Fact]
+        public void ProbeCommands_AfterTheDlmsLineWasClosed_CloseTheirOwnConnection()
+        {
+            var port = ProbePort(FarEnd.MeterBleAddress, 9600);
+            port.Open();
+            port.Close();
+            var trace = new ThreadTrace();
+            System.Diagnostics.Trace.Listeners.Add(trace);
+            try
+            {
+                Assert.Equal("01.00.00", port.CheckFirmware());
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(trace);
+            }
+
+            // The disconnect is confirmed to the firmware check's own callback, and the connection closed.
+            Assert.Contains("D/NativeBleServiceForNornelin: BT after disconnected", trace.Lines);
         }
 
         /// <summary>Records what the update reports; asks to cancel once a given byte offset is reported.</summary>

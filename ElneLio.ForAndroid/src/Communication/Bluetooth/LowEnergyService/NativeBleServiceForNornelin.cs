@@ -20,14 +20,16 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 	/// </summary>
 	public class NativeBleServiceForNornelin : Service
 	{
-		public NativeBleServiceForNornelin() { }
+		public NativeBleServiceForNornelin()
+		{
+			// Devices below API level 24 (Nougat) get 30 s to connect, newer ones 15 s; the wait
+			// loop counts this down in 100 ms steps.
+			ConnectionTimeout = (int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N ? 30000 : 15000;
+		}
 
 		public NativeBleServiceForNornelin(BluetoothManager bluetoothManager) : this()
 		{
 			_bluetoothManager = bluetoothManager;
-			// Devices below API level 24 (Nougat) get 30 s to connect, newer ones 15 s; the wait
-			// loop counts this down in 100 ms steps.
-			ConnectionTimeout = (int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N ? 30000 : 15000;
 		}
 
 		public bool IsReady
@@ -186,6 +188,9 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 			_bluetoothDeviceAddress = _bluetoothGatt.Device.Address;
 			var str = String.Format(Messages.msgBtDeviceUnreachable, deviceName); 
 			Log.Warn(Tag, str);
+			// The client of a connection that did not come up is released before the failure is
+			// reported.
+			Close();
 			throw new Exception(str);
 		}
 
@@ -214,8 +219,8 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 
 		/// <summary>
 		/// Picks the first non-null callback in a fixed order: DLMS, read, write, firmware update.
-		/// The first one set wins even if a later operation created another, and this throws when
-		/// none exist.
+		/// Close clears them, so this is the callback of the open connection; it throws when none
+		/// exist.
 		/// </summary>
 		private NornelinOptoCallback GetActiveCallback()
 		{
@@ -241,6 +246,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 
 		public void Close()
 		{
+			_optoDlmsCommunicationCallback = _readCharacteristicCallback = _writeCharacteristicCallback = _fwuCallback = null;
 			if (_bluetoothGatt == null)
 				return;
 			_bluetoothGatt.Close();
@@ -329,7 +335,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 				var connectedDevices = _bluetoothManager.GetConnectedDevices(ProfileType.Gatt);
 				if (_bluetoothDeviceAddress != null)
 				{
-					var connectedDevice = connectedDevices.First(a => a.Address == _bluetoothDeviceAddress);
+					var connectedDevice = connectedDevices.FirstOrDefault(a => a.Address == _bluetoothDeviceAddress);
 				}
 			}
 			_optoDlmsCommunicationCallback.WriteGenericCharacteristic(_bluetoothGatt, Java.Util.UUID.FromString(UUID_SPS_SERVER_TX), buffer);
@@ -714,7 +720,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 						// in the check after the loop.
 						if (status != OadStatus.OAD_SUCCESS) break;
 						// An echoed index advances to the next block; any other index replaces the
-						// counter with the one the target asks for.
+						// counter with the one the target asks for, and the image offset follows it.
 						if (respBlockIndex == blockIndex)
 							blockIndex++;
 						else
@@ -726,7 +732,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
 						Log.Debug(Tag, msg);
 						throw new InvalidDataException(msg);
 					}
-					iByte += blockSize;
+					iByte = (int) blockIndex * blockSize;
 				}
 
 				//See if we got to the end of the block transfer successfully

@@ -266,8 +266,7 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
         
         /// <summary>
         /// Returns null for a null gatt or a non-readable characteristic and throws for an unknown
-        /// UUID. A read is issued only when the characteristic has descriptors; otherwise the bytes
-        /// already queued are returned.
+        /// UUID.
         /// </summary>
         internal byte[] ReadGenericCharacteristic(string uuidToRead, BluetoothGatt gatt)
         {
@@ -312,15 +311,12 @@ namespace ElneLio.ForAndroid.Communication.Bluetooth.LowEnergyService
                 throw new Exception("Unexpected properties to read " + characteristicToReadProperties);
             }
             
-            if (characteristicToRead.Descriptors != null && characteristicToRead.Descriptors.Any())
+            gatt.ReadCharacteristic(characteristicToRead);
+            if (!ReceiveTimeoutEvent.WaitOne(3000))
             {
-                gatt.ReadCharacteristic(characteristicToRead);
-                if (!ReceiveTimeoutEvent.WaitOne(3000))
-                {
-                    string message = $"BT timeout during reading '{uuidToRead}' characteristic";
-                    Android.Util.Log.Warn(Tag, message);
-                    throw new TimeoutException(message);
-                }
+                string message = $"BT timeout during reading '{uuidToRead}' characteristic";
+                Android.Util.Log.Warn(Tag, message);
+                throw new TimeoutException(message);
             }
 
             // Drains the queue, so bytes from earlier notifications are returned along with the
