@@ -589,13 +589,14 @@ namespace CosemDlmsUtilities.CosemTypes
         }
 
         /// <summary>
-        /// Writes a shifted value back with this value's hundredths, deviation and status; a
-        /// specified weekday becomes the weekday of the new date.
+        /// Sets the date and time of a shifted value and keeps the hundredths, deviation and
+        /// status; a specified weekday becomes the weekday of the new date.
         /// </summary>
         private void FromShiftedDateTime(DateTimeOffset dt)
         {
-            string weekDay = Date.DayOfWeek == 0xFF ? "FF" : (dt.DayOfWeek == System.DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek).ToString();
-            FromString(dt.ToString("yyyy-MM-dd-") + weekDay + dt.ToString(" HH:mm:ss:") + Time.Hundredths + $";0x{DeviationHigh:X2}{DeviationLow:X2};0x{Status:X2}");
+            byte weekDay = Date.DayOfWeek == 0xFF ? (byte)0xFF : (byte)(dt.DayOfWeek == System.DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek);
+            Date = new Date((ushort)dt.Year, (byte)dt.Month, (byte)dt.Day, weekDay);
+            Time = new Time((byte)dt.Hour, (byte)dt.Minute, (byte)dt.Second, Time.Hundredths);
         }
 
         /// <summary>
